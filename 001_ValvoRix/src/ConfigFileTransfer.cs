@@ -195,7 +195,7 @@ namespace ValvoRix
                 for (col = 0; col < colNum; col += 3)
                 {
                     data_XlsxRow = (XSSFRow)dataSheet.GetRow(0);
-                    if (data_XlsxRow.GetCell(col).CellType == CellType.BLANK)
+                    if (data_XlsxRow.GetCell(col).CellType == CellType.Blank)
                     { col++; } // 直接拜訪下一個cell
 
                     // The group number is the header text after its first six characters. For
@@ -217,12 +217,12 @@ namespace ValvoRix
                     for (row = 3; row < UPDATE_DATE_ROW; row = row + 2)
                     {
                         data_XlsxRow = (XSSFRow)dataSheet.GetRow(row);                        
-                        if (data_XlsxRow.GetCell(col).CellType != CellType.BLANK)
+                        if (data_XlsxRow.GetCell(col).CellType != CellType.Blank)
                         {
                             // A formula cell refers to a row of "Safety_Function", and that row
                             // supplies the limits, unit and type. A plain text cell becomes a
                             // hidden placeholder item with fixed limits 0..65535.
-                            if (data_XlsxRow.GetCell(col).CellType == CellType.FORMULA) // AppIndexName
+                            if (data_XlsxRow.GetCell(col).CellType == CellType.Formula) // AppIndexName
                             {                                
                                 string formulaStr = data_XlsxRow.GetCell(col).CellFormula;
                                 // For the formula "Safety_Function!E12", paraCode is "E12".
@@ -249,7 +249,7 @@ namespace ValvoRix
                                 string unitStr;
                                 // When the bus unit cell is blank, "N/A" is used for both unit
                                 // fields.
-                                if (GetFirstCellInMergedRegionContainingCell(Par_XlsxRow.GetCell(BUS_UNIT_CELL_INDEX)).CellType != CellType.BLANK)
+                                if (GetFirstCellInMergedRegionContainingCell(Par_XlsxRow.GetCell(BUS_UNIT_CELL_INDEX)).CellType != CellType.Blank)
                                 {
                                     unitStr = GetFirstCellInMergedRegionContainingCell(Par_XlsxRow.GetCell(BUS_UNIT_CELL_INDEX)).RichStringCellValue.ToString(); // 單位
                                 }
@@ -469,7 +469,7 @@ namespace ValvoRix
             {
                 switch (inputCell.CellType)
                 {
-                    case CellType.STRING:
+                    case CellType.String:
 
                         if (inputCell.ToString().Trim() == "N/A")
                         {
@@ -481,14 +481,14 @@ namespace ValvoRix
                         }
 
                         break;
-                    case CellType.NUMERIC:
+                    case CellType.Numeric:
                         // The cast truncates toward zero, so 2.9 becomes 2 and -2.9 becomes -2.
                         returnVal = (long)inputCell.NumericCellValue;
                         break;
-                    case CellType.BOOLEAN:
+                    case CellType.Boolean:
                         returnVal = (bool)inputCell.BooleanCellValue ? (long)1 : (long)0;
                         break;
-                    case CellType.FORMULA:
+                    case CellType.Formula:
                         returnVal = (long)inputCell.NumericCellValue;
                         break;
 
@@ -1046,7 +1046,7 @@ namespace ValvoRix
                 // alarm is loaded.
                 for (; startRow <= tmpSheet.LastRowNum; startRow++)
                 {
-                    if (tmpSheet.GetRow(startRow).GetCell(4).CellType == CellType.STRING)
+                    if (tmpSheet.GetRow(startRow).GetCell(4).CellType == CellType.String)
                     {
                         if (tmpSheet.GetRow(startRow).GetCell(4).ToString()== "Error content for ASDAsafe")
                         {
@@ -1067,7 +1067,7 @@ namespace ValvoRix
                 {
                     // An unmerged blank cell in column C marks the end of the table. A blank cell
                     // that is part of a merge is still inside a block.
-                    if (tmpSheet.GetRow(i).GetCell(2).IsMergedCell == false && tmpSheet.GetRow(i).GetCell(2).CellType == CellType.BLANK)
+                    if (tmpSheet.GetRow(i).GetCell(2).IsMergedCell == false && tmpSheet.GetRow(i).GetCell(2).CellType == CellType.Blank)
                     {
                         strBuf = tmpSheet.GetRow(i - 1).GetCell(2).ToString();
 
@@ -1083,7 +1083,7 @@ namespace ValvoRix
 
                     alarmCodeStr = "0";
                     
-                    if (cellAlarmName.CellType != CellType.BLANK && cellErrorCode.CellType != CellType.BLANK)
+                    if (cellAlarmName.CellType != CellType.Blank && cellErrorCode.CellType != CellType.Blank)
                     {
                         // Rows whose column C value contains "-" are skipped.
                         if (cellASDAsafe.ToString().Contains("-") == false)
@@ -1092,7 +1092,7 @@ namespace ValvoRix
                             // The code is column C text followed by the column D number, or "0"
                             // when column D is not numeric. For example, "AL1" with 2 gives
                             // "AL12".
-                            alarmCodeStr = cellASDAsafe.ToString().Trim() + ((cellErrorCode.CellType == CellType.NUMERIC) ? cellErrorCode.ToString() : "0");
+                            alarmCodeStr = cellASDAsafe.ToString().Trim() + ((cellErrorCode.CellType == CellType.Numeric) ? cellErrorCode.ToString() : "0");
                             bool errorReleased = (cellErrorReleased.ToString().Trim().ToLower() == "o") ? true : false;                            
 
                             // Merged regions repeat the same code on following rows. Only the
@@ -1165,7 +1165,7 @@ namespace ValvoRix
                         }
 
 
-                        if (tmpSheet.GetRow(row).GetCell(0).CellType == CellType.BLANK)
+                        if (tmpSheet.GetRow(row).GetCell(0).CellType == CellType.Blank)
                         {
                             row++;
                             continue;
@@ -1378,7 +1378,7 @@ namespace ValvoRix
             int cnt = 1;
             for (; (pSheet.GetRow(row + cnt).GetCell(cell) != null) &&
                    (pSheet.GetRow(row + cnt).GetCell(cell).IsMergedCell != false) &&
-                   (pSheet.GetRow(row + cnt).GetCell(cell).CellType == CellType.BLANK) ;
+                   (pSheet.GetRow(row + cnt).GetCell(cell).CellType == CellType.Blank) ;
                cnt++);
 
             return cnt;
@@ -1459,7 +1459,7 @@ namespace ValvoRix
 
                 for (int i = 1; i <= tmpSheet.LastRowNum; i++)
                 {
-                    if(tmpSheet.GetRow(i).GetCell(0).CellType != CellType.BLANK)
+                    if(tmpSheet.GetRow(i).GetCell(0).CellType != CellType.Blank)
                     {
                         _modbunExceptionList.Add(
                             new ExceptionItem()
@@ -1543,7 +1543,7 @@ namespace ValvoRix
 
                 for (int i = 1; i <= tmpSheet.LastRowNum; i++)
                 {
-                    if (tmpSheet.GetRow(i).GetCell(0).CellType != CellType.BLANK)
+                    if (tmpSheet.GetRow(i).GetCell(0).CellType != CellType.Blank)
                     {
                         _asdExceptionList.Add(
                             new ExceptionItem()

@@ -21,7 +21,9 @@ namespace ValvoRix
         SUCCESS = 0,
         LEVEL_1 = 1,
         LEVEL_2 = 2,
-        LEVEL_3 = 3
+        LEVEL_3 = 3,
+        NULL = NONE,
+        NOT_SET = DEF
     }
 
     public enum FORWARD_ERROR : int
@@ -33,6 +35,9 @@ namespace ValvoRix
         ErrorTransmissionAddrType = 4,
         ErrorTransmissionAddr = 5,
         Unexpected_Communication_Failed = 0x0A,
+        NO_ERROR = NONE,
+        REC_TIMEOUT_OCCUR = TimeOut,
+        MODBUS_RESP_ERROR = Return_MB_Function_Code,
     }
 
     public enum PAR_FILE_SECTION : int
@@ -52,7 +57,9 @@ namespace ValvoRix
     public enum MOTOR_TYPE : int
     {
         Rotary = 0,
-        Linear = 1
+        Linear = 1,
+        MT_R = Rotary,
+        MT_L = Linear
     }
 
     public enum Parameter_Error : int
@@ -67,7 +74,11 @@ namespace ValvoRix
     public enum SAVING_CMD : int
     {
         CANCEL = 0,
-        ACCEPT = 1
+        ACCEPT = 1,
+        REVERT = CANCEL,
+        CONFIRM = ACCEPT,
+        SAVE_TO_EEPROM = ACCEPT,
+        SAVE_TO_RAM = CANCEL
     }
 
     /// <summary>
@@ -113,6 +124,8 @@ namespace ValvoRix
         HIDDEN = 3, 	    // {Control wd, Start wd, Reset time, La loop block, pulse/step, QIP offset, 
         //  Induction coding, General input, I/O polarity, Feedback scaling ratio, 
         //  Encoder, Vel limit, Stop mode, Overload}
+        SAFE_PARA = SAFE,
+        SAFE_HIDDEN = HIDDEN,
     }
 
     public enum HIDE_GROUP_NAME : int    //20110822: move from UI_ViewModel -> Library
@@ -156,6 +169,14 @@ namespace ValvoRix
         SLP,
         SBC,
         SBT
+    };
+
+    /// <summary>
+    /// Other name of the motor scaling group, SAFE_GROUP_NAME.RATIO.
+    /// </summary>
+    public enum SAFETY_PARA_GROUP : int
+    {
+        MOTOR_SCALING = (int)SAFE_GROUP_NAME.RATIO
     };
 
     /// <summary>
@@ -208,13 +229,25 @@ namespace ValvoRix
     public enum PAR_SURCE_TYPE : int   //20110822: move from UI_ViewModel -> Library 
     {
         ONLINE = 0,
-        SETTING = 1
+        SETTING = 1,
+        ONLINE_VALUE = ONLINE,
+        SETTING_VALUE = SETTING,
+        /// <summary>
+        /// CONFIG is the value configured in the tool, SM the value read from the safety module.
+        /// </summary>
+        CONFIG = SETTING,
+        SM = ONLINE
     };
 
     public enum OPERATION_MODE : int
     {
         IO_INPUT = 0,
-        FSOE_INPUT = 1
+        FSOE_INPUT = 1,
+        MODE_DI_Control = IO_INPUT,
+        OP_STANDARD = IO_INPUT,
+        SAFETY_FSOE = FSOE_INPUT,
+        OP_SAVE_WITHOUT_SRA = FSOE_INPUT,
+        CONFIG = 2
     };
 
     /// <summary>
@@ -236,7 +269,29 @@ namespace ValvoRix
         SLP = 10,
         SBC = 11,
         SBT = 12,
-        SP = 13
+        SP = 13,
+        S_ON = 14,
+        DSI_SSM_INP1 = 15,
+        SLPH = 16,
+        SAFE_HOME = 17,
+        None = NON,
+        DSI_None = NON,
+        DSI2 = SS2,
+        SLS1_EN = SLS_1,
+        SLS2_EN = SLS_2,
+        SLSR1_TRAV = SLS_1,
+        SLSR2_TRAV = SLS_2,
+        DSI_SLP_Enable = SLP,
+        DSI_SLI_Enable = SLI,
+        SDI_OFF = SDI_Fwd,
+        SDI_OFF_RESET = SDI_Bwd,
+        SB_RESET = SBC,
+        /// <summary>
+        /// The homing input; choosing it also claims DSI4 and DSO6 for SAFE_HOME.
+        /// </summary>
+        DSIGBSE = SLPH,
+        HomeSensor = SAFE_HOME,
+        DSI_HomeSensor = SAFE_HOME
     };
 
     public enum DSO_CODE : int
@@ -254,7 +309,27 @@ namespace ValvoRix
         SSM = 10,
         SMS = 11,
         SBT = 12,
-        SP = 13
+        SP = 13,
+        SLPH = 14,
+        SAFE_HOME = 15,
+        /// <summary>
+        /// Offered as pairs of outputs (DSO1+2, DSO3+4 ...).
+        /// </summary>
+        INTERLOCK = 16,
+        None = NON,
+        NULL = NON,
+        DSO_None = NON,
+        dSSO = SS1,
+        DSO2 = SS2,
+        SLS_R = SLS,
+        SLSR_OUT = SLS,
+        DSO_SLPValid = SLP,
+        DSO_SLI_valid = SLI,
+        DSO_SSM1 = SSM,
+        SDI_OFF_DIAGNOSTIC = SDI_Fwd,
+        SDI_OFF_RESET_DIAGNOSTIC = SDI_Bwd,
+        HomingComplete = SAFE_HOME,
+        DSO_HOME_SENSOR = SAFE_HOME
     };
 
     public enum UPDATE_FLAG : int
@@ -293,7 +368,8 @@ namespace ValvoRix
         NONE = 0,
         ID_Error = 1,
         Size_Error = 2,
-        CRC_Error = 3
+        CRC_Error = 3,
+        NO_ERROR = NONE
     }
 
     public enum SAFETY_DATA_ERROR : int
@@ -311,18 +387,32 @@ namespace ValvoRix
         Group_NotMatch = 8,
         DownloadData_NoMatch = 9,
         Return_Excrption = 11,
+        NO_ERROR = NONE,
+        /// <summary>
+        /// An exception reply of the module; its code tells which (9 servo on, 98 refused).
+        /// </summary>
+        MCU_REG_ERROR = Return_Excrption,
+        SERVO_ON_DISABLE_ACTION = Return_Excrption,
+        Password_Exception = Return_Excrption,
     }
 
     public enum PrecisionItem : int
     {
         Integer = 0,
         Float = 1,
+        None = Integer,
+        Rough = Integer,
+        Precise = Float,
+        DECIMAL_3 = Float,
     }
 
     public enum DEC_CAL_METHOD : int
     {
         DEC = 0,
         DEC_TIME = 1,
+        DEC_Cal_Method_Normal = DEC,
+        deceleration_speed_mode = DEC,
+        CAC_BY_TIME_155 = DEC_TIME,
     }
 
     /// <summary>
@@ -335,7 +425,12 @@ namespace ValvoRix
         VEL = 1,
         ACC = 2,
         TRQ = 3,
-        DEFAULT = 4
+        DEFAULT = 4,
+        DST = POS,
+        /// <summary>
+        /// Unit of the jump speed of an acceleration item, a velocity.
+        /// </summary>
+        Position = VEL
     }
 
     public struct UnitItem
@@ -367,7 +462,9 @@ namespace ValvoRix
     public enum MCU_Type : int
     {
         A = 0,
-        B = 1
+        B = 1,
+        MASTER = A,
+        SLAVER = B
     }
 
     //for xsl file.
@@ -432,6 +529,16 @@ namespace ValvoRix
         RadioVal = 6,
         ErrorAct = 7,
         ScalExp = 8,
+        NONE = Default,
+        DI = DI_Setting,
+        DO = DO_Setting,
+        SAFESWITCH1 = 9,
+        SAFESWITCH2 = 10,
+        SAFESWITCH3 = 11,
+        U16ASCII = 12,
+        U32ASCII = 13,
+        STR = 14,
+        DEC = 15,
     }
 
     public struct ExceptionItem

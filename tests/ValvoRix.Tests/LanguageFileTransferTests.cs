@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using ValvoRix;
+using Xunit;
+
+namespace ValvoRix.Tests
+{
+    public class LanguageFileTransferTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "lang_" + Guid.NewGuid().ToString("N"));
+
+        public LanguageFileTransferTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// A translation workbook: key column, one column per language ("Name:tag"), one sheet per
+        /// group of keys.
+        /// </summary>
+        private string WriteWorkbook()
+        {
+            XSSFWorkbook workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("Main");
+            string[][] rows =
+            {
+                new[] { "Key", "English:en", "Traditional Chinese:cht" },
+                new[] { "btnOK", "OK", "確定" },
+                new[] { "msgSave", "", "A&B" },
+            };
+            for (int r = 0; r < rows.Length; r++)
+            {
+                for (int c = 0; c < rows[r].Length; c++)
+                {
+                    (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
+                }
+            }
+            string path = Path.Combine(dir, "Language List.xlsx");
+            using (FileStream stream = new FileStream(path, FileMode.Create))
+            {
+                workbook.Write(stream);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void WorkbookBecomesXamlDictionariesAndIni()
+        {
+            string path = WriteWorkbook();
+            SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer() { folderPath = dir };
+            Assert.True(transfer.LoadLanguageToCollection_XamlFormat(path), transfer.GetDebugMsg());
+            Assert.True(transfer.ExportLangCollectionToXamlFiles(), transfer.GetDebugMsg());
+
+            XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+            Func<string, string, string> lookup = (lang, key) => XDocument.Load(Path.Combine(dir, "Stringdictionary." + lang + ".xaml"))
+                .Root.Elements().First(e => (string)e.Attribute(x + "Key") == key).Value;
+            Assert.Equal("OK", lookup("en", "btnOK"));
+            Assert.Equal("Empty", lookup("en", "msgSave"));
+            Assert.Equal("確定", lookup("cht", "btnOK"));
+            Assert.Equal("A＆B", lookup("cht", "msgSave"));
+
+            Assert.True(transfer.LoadLanguageToCollection(path), transfer.GetDebugMsg());
+            Assert.True(transfer.ExportLangCollectionToIniFiles(dir, "Lang.ini"), transfer.GetDebugMsg());
+            IniWorker ini = new IniWorker(Path.Combine(dir, "Lang.ini"));
+            Assert.Equal("OK", ini.ReadString("Main", "btnOK.0.Cap", null));
+            Assert.Equal("確定", ini.ReadString("Main", "btnOK.1.Cap", null));
+            Assert.Equal("", ini.ReadString("Main", "msgSave.0.Cap", null));
+        }
+
+        [Fact]
+        public void MissingWorkbookIsReported()
+        {
+            SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer();
+            Assert.False(transfer.LoadLanguageToCollection_XamlFormat(Path.Combine(dir, "none.xlsx")));
+            Assert.Contains("LoadLanguageToCollection_XamlFormat", transfer.GetDebugMsg());
+        }
+    }
+}
