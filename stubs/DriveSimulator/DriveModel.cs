@@ -1,0 +1,77 @@
+// Part of the drive simulator, which stands in for the servo drive with its safety module (a device).
+// This file holds the simulator's whole state: the drive registers and, per safety MCU, the parameter
+// images. Every access goes through DriveServer, which holds Sync.
+using System.Collections.Generic;
+
+namespace DriveSimulator
+{
+    /// <summary>
+    /// The drive's Modbus map and forward target (shared with the configurator's DeviceCOMM, which keeps
+    /// its own copy of these numbers). Drive parameter Pg.nnn is register (g &lt;&lt; 8) + nnn.
+    /// </summary>
+    public static class DriveMap
+    {
+        public const int REG_DRIVE_ALARM = 0x0001;      // P0.001: drive alarm code, 0 = none
+        public const int REG_P1_100 = 0x0164;           // P1.100: safety card setting, X = lowest hex digit
+        public const int REG_STATION_ID = 0x0300;       // P3.000: the drive's Modbus station id
+
+        public const byte FC_READ_HOLDING_REGISTERS = 0x03;
+        public const byte FWD_FUNCTION_CODE = 0x64;     // forward a safety frame to the module
+        public const byte FWD_ADDR_TYPE = 0x01;         // target type: option module
+        public const byte FWD_ADDR = 0x01;              // target address: the safety module
+        public const byte STATION_WILDCARD = 0xFF;      // the drive answers this unit id whatever its station
+
+        public const byte EXC_ILLEGAL_FUNCTION = 0x01;
+        public const byte EXC_ILLEGAL_ADDRESS = 0x02;
+        public const byte EXC_ILLEGAL_VALUE = 0x03;
+    }
+
+    /// <summary>Images of one safety MCU, keyed by group address (0x3000 + 0x20 * g).</summary>
+    public class McuState
+    {
+        /// <summary>Committed images, what a read returns. Created as zeros on first use.</summary>
+        public readonly Dictionary<int, uint[]> Saved = new Dictionary<int, uint[]>();
+
+        /// <summary>Downloaded images waiting for a saving request (accept commits, cancel drops).</summary>
+        public readonly Dictionary<int, uint[]> Pending = new Dictionary<int, uint[]>();
+
+        public uint[] GetSaved(int groupAddress)
+        {
+            uint[] image;
+            if (!Saved.TryGetValue(groupAddress, out image))
+            {
+                image = new uint[16];
+                Saved[groupAddress] = image;
+            }
+            return image;
+        }
+    }
+
+    /// <summary>State of the simulated drive and its safety module.</summary>
+    public class DriveModel
+    {
+        public readonly object Sync = new object();
+
+        // Drive
+        public int Station = 1;
+        public int P1_100 = 0x0001;                     // X digit 1: IO type safety module
+        public int DriveAlarm = 0;
+
+        // Safety module
+        public uint FirmwareVersion = 0x1000;           // names the model data folder V1000
+        public readonly McuState[] Mcu = { new McuState(), new McuState() };   // [0] MCU A, [1] MCU B
+
+        /// <summary>Value of a drive holding register; false for an address the drive does not have.</summary>
+        public bool ReadRegister(int address, out ushort value)
+        {
+            switch (address)
+            {
+                case DriveMap.REG_DRIVE_ALARM: value = (ushort)DriveAlarm; return true;
+                case DriveMap.REG_P1_100: value = (ushort)P1_100; return true;
+                case DriveMap.REG_STATION_ID: value = (ushort)Station; return true;
+            }
+            value = 0;
+            return false;
+        }
+    }
+}
