@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.IO.Compression;
 using Ionic.Zip;
 using System.IO;
 

@@ -151,7 +151,7 @@ namespace ValvoRix
             decimal tempScaledVal = 0.0m;
             try
             {
-                if (pParaWorker.GetMotorTypeEvent() == E_VALVORIX_MOTOR_TYPE.Rotary)
+                if (pParaWorker.GetMotorTypeEvent() == MOTOR_TYPE.Rotary)
                 {
                     if (isVelocity)
                         tempScaledVal = (decimal)pulseVal * (decimal)ScaleFactorGroupList[4].SettingVal *
@@ -195,7 +195,7 @@ namespace ValvoRix
             decimal tempPulseVal = 0.0m;
             try
             {
-                if (pParaWorker.GetMotorTypeEvent() == E_VALVORIX_MOTOR_TYPE.Rotary)
+                if (pParaWorker.GetMotorTypeEvent() == MOTOR_TYPE.Rotary)
                 {
                     if (isVelocity)
                         tempPulseVal = scaledVal * 60.0m * (decimal)ScaleFactorGroupList[1].SettingVal *
