@@ -31,8 +31,8 @@ namespace ASDA_Safe.Models
     public enum FUNC_ID
     {
         /// <summary>
-        /// Values are used as byte indexes into SafeParaGroupList, so each must stay within that
-        /// list's range and keep its position.
+        /// Identifies a page of the project tree (node function type, jump target); the safety
+        /// groups are indexed by SAFE_GROUP_NAME, not by these values.
         /// </summary>
         ID_NONE = 0, ID_DEVICE_INFO = 1, ID_STO = 2, ID_SS1 = 3,
         ID_SS2 = 4, ID_SOS = 5, ID_SLS = 6, ID_SSM = 7, ID_SMS = 8, ID_SLI = 9, ID_SLP = 10,

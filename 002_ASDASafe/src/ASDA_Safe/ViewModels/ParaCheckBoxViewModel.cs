@@ -36,7 +36,7 @@ namespace ASDA_Safe.ViewModels
         public override void UpdateParaDisplay()
         {
             // A hidden item keeps its previous check state.
-            if(itemVis != CustVisibility.Show)
+            if(itemVis != System.Windows.Visibility.Visible)
             {
                 return;
             }

@@ -52,7 +52,7 @@ namespace ASDA_Safe.ViewModels
         {
             // Items whose visibility is not Normal are not refreshed, and HasError always reports
             // false for them.
-            if (itemVis != ItemVis.Normal)
+            if (itemVis != Visibility.Visible)
                 return;
             // While a box has focus, reloading from par would overwrite the text the user is
             // typing, so the refresh is skipped until focus is lost.
@@ -556,7 +556,7 @@ namespace ASDA_Safe.ViewModels
         {
             get
             {
-                if (ItemVisibilty != ItemVis.Normal) return false;
+                if (ItemVisibilty != Visibility.Visible) return false;
                 return (par.IsSettingValError || HasScaledValError || HasSettingValError);
             }
             set

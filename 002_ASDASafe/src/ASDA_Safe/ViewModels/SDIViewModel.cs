@@ -1,4 +1,5 @@
 using ValvoRix;
+using PARAMETER = ValvoRix.SAFE_GROUP_NAME;
 
 using ASDA_Safe.Models;
 

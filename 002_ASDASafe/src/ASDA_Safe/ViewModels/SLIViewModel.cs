@@ -1,4 +1,5 @@
 using ValvoRix;
+using TREE_ITEM = ValvoRix.SAFE_GROUP_NAME;
 using ValvoRix.Models;
 using ASDA_Safety.ViewModels.ParaComponment;
 using Caliburn.Micro;

@@ -115,7 +115,7 @@ namespace ASDA_Safe.ViewModels
             {
                 // Read from the device group on every get, so the view always shows the stored
                 // activation state rather than a cached one.
-                _enableFunc = dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM].IsActivate;
+                _enableFunc = dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM].IsActivate;
                 return _enableFunc;
             }
             set
@@ -123,7 +123,7 @@ namespace ASDA_Safe.ViewModels
                 _enableFunc = value;
                 // Written through to the device group first so later reads of the getter agree
                 // with the new value.
-                dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM].IsActivate = _enableFunc;
+                dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM].IsActivate = _enableFunc;
 
                 for (int i = 0; i < ParaSettingList.Count; ++i)
                 {
@@ -166,11 +166,11 @@ namespace ASDA_Safe.ViewModels
                 // items.
                 ItemList.Clear();
                 ItemList.Add(new ParaSettingItem() { 
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM]._paraModelList[(byte)Para_Item.SSM_VelocityLimit], true) });
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM]._paraModelList[(byte)Para_Item.SSM_VelocityLimit], true) });
 
                 // The precision provider is attached to the model so its displayed precision
                 // follows the current unit scaling.
-                dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM]._paraModelList[(byte)Para_Item.SSM_VelocityLimit].Get_CurrentPrecisionTypeFunc =
+                dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM]._paraModelList[(byte)Para_Item.SSM_VelocityLimit].Get_CurrentPrecisionTypeFunc =
                     new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 // Count - 1 addresses the item just added; these wirings must stay directly after
                 // each Add.
@@ -181,9 +181,9 @@ namespace ASDA_Safe.ViewModels
                 ((ParaEditBoxViewModel)ItemList[ItemList.Count - 1].UISetting).ConvertUserUnittoPulseEvent = new ParaEditBoxViewModel.ConvertUserUnittoPulseFunc(dev.ParaWorker.unitScaling.ConvertScaledToPulse);
 
                 ItemList.Add(new ParaSettingItem() { 
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM]._paraModelList[(byte)Para_Item.SSM_PositionLimit], true) });
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM]._paraModelList[(byte)Para_Item.SSM_PositionLimit], true) });
 
-                dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM]._paraModelList[(byte)Para_Item.SSM_PositionLimit].Get_CurrentPrecisionTypeFunc =
+                dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM]._paraModelList[(byte)Para_Item.SSM_PositionLimit].Get_CurrentPrecisionTypeFunc =
                     new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
@@ -202,7 +202,7 @@ namespace ASDA_Safe.ViewModels
 
                 // Runs after all items exist so the setter can enable them and the DIO assignment
                 // consistently.
-                EnableFunc = dev.ParaWorker.SafeParaGroupList[(byte)FUNC_ID.ID_SSM].IsActivate;
+                EnableFunc = dev.ParaWorker.SafeParaGroupList[(byte)SAFE_GROUP_NAME.SSM].IsActivate;
                 
                 return true;
             }
