@@ -18,6 +18,7 @@ namespace ASDA_Safe
         public static bool Is_RD = false;
         public static Culture LangSW = Culture.EN;
         public static string AppTitle = string.Empty;
+        public static string SysEnter = Environment.NewLine;
         /// <summary>
         /// Paths come from the current working directory, not the executable folder, so starting
         /// the program from another directory moves the data and model folders.

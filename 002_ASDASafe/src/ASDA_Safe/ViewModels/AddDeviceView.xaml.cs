@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
-using ValvoRix.Device;
 
 namespace ASDA_Safe.ViewModels
 {

@@ -1,6 +1,4 @@
-using ASDA_Safe.Help;
 using ASDA_Safety;
-using ASDA_Safety.Properties;
 using ASDA_Safety.ViewModels;
 using ValvoRix;
 using ValvoRix.Models;

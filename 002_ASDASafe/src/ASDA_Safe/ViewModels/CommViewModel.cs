@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using Caliburn.Micro;
 using System.Windows;
-using ValvoRix.MotorIO;
 using System.Xml.Serialization;
 using System.Windows.Media;
 using System.Windows.Controls;

@@ -1,4 +1,3 @@
-using ASDA_Safe.Resources;
 using Caliburn.Micro;
 using System;
 using System.Collections.Generic;

@@ -11,10 +11,6 @@ namespace ASDA_Safe.ViewModels
 
     #endregion
 
-    /// <summary>
-    /// Callback that tells the host which function node to show after a device header is clicked.
-    /// </summary>
-    public delegate void RegisterChangeDeviceNodeFunc(NodeModel function_container);
     public class DeviceContainerViewModel : Screen
     {
         private RegisterChangeDeviceNodeFunc NotifyChangeDeviceFunc;

@@ -2,7 +2,6 @@ using System;
 using Caliburn.Micro;
 using System.Windows;
 using System.Windows.Controls;
-using ASDA_Safe.Resources;
 using ValvoRix;
 using ValvoRix.Models;
 using System.Windows.Input;

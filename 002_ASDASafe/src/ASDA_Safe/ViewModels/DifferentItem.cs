@@ -1,12 +1,10 @@
 using Caliburn.Micro;
 using ASDA_Safety;
-using ASDA_Safety.Properties;
 using ValvoRix;
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using BindableCollection = Caliburn.Micro.BindableCollection<ASDA_Safe.ViewModels.DifferentItem>;
-using ASDA_Safe.Help;
 using System.Windows;
 using System.Windows.Controls;
 using ASDA_Safety.ViewModels;

@@ -1,6 +1,5 @@
 using ValvoRix;
 using ValvoRix.Models;
-using ASDA_Safe.GUIs;
 using Caliburn.Micro;
 using System;
 using System.Linq;

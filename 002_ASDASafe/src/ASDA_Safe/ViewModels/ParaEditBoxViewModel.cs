@@ -1,7 +1,6 @@
 using ValvoRix;
 using ValvoRix.Models;
 using ASDA_Safety_Update;
-using ASDA_Safe_WPF_ConfigTool;
 using Caliburn.Micro;
 using System;
 using System.Globalization;

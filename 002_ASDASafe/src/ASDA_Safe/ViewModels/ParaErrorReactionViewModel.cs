@@ -1,7 +1,6 @@
 using ValvoRix.Models;
 using ASDA_Safe;
 using ASDA_Safe.Models;
-using ASDA_Safe_WPF_ConfigTool;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

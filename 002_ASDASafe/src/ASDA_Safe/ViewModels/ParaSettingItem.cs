@@ -3,7 +3,6 @@ using ValvoRix.Models;
 using Caliburn.Micro;
 using System.Windows;
 using System.Windows.Controls;
-using ASDA_Safe.GUIs;
 using System.Windows.Threading;
 using System.Resources;
 

@@ -2,7 +2,6 @@ using ValvoRix;
 using PARAMETER = ValvoRix.SAFE_GROUP_NAME;
 
 using ASDA_Safe.Models;
-using ASDA_Safe.Resources.Locales;
 using System;
 using System.Windows;
 

@@ -5,7 +5,6 @@ using ASDA_Safe.Models;
 
 using System;
 using System.Windows;
-using ASDA_Safe.Resources.Locales;
 using ASDA_Safety.ViewModels.ParaComponment;
 
 namespace ASDA_Safe.ViewModels

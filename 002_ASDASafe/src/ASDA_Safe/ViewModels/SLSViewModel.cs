@@ -1,9 +1,6 @@
 using Caliburn.Micro;
 using ValvoRix;
-using ValvoRix.Datas;
 using ValvoRix.Models;
-using ASDA_Safety_Update.Modules.CommonWindowServices;
-using ASDA_Safety_Update.Modules.NetworkService;
 using ASDA_Safe;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using ValvoRix;
 using ValvoRix.Models;
-using ASDA_Safety.Helpers;
 using Caliburn.Micro;
 using ConfigSoftware.Models;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Caliburn.Micro;
-using ASDA_Safe.Views;
 using System.Windows;
 using ASDA_Safety;
 using ASDA_Safety.ViewModels;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 
 using ValvoRix;
-using ValvoRix.DataAccess;
 using ValvoRix.Models;
 using ASDA_Safety.ViewModels;
 

@@ -1,7 +1,5 @@
 using ASDA_Safe;
-using ASDA_Safety.Views;
 using ValvoRix;
-using Safety_Update;
 using System;
 using System.IO;
 using System.Windows;

@@ -220,7 +220,7 @@ namespace ASDA_Safety.ViewModels
             posPulse = posPulse * (Int64)Math.Pow(10, _selectedPosScaling);
 
             decimal posScaled = 0;
-            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(ref posPulse, ref posScaled, false)))
+            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(posPulse, out posScaled, false)))
             {
                 ItemList.ElementAt((int)ScaledType.POS).HasError = true;
                 ItemList.ElementAt((int)ScaledType.POS).ToolTipStr = GlobalVar.LoadMessage("msgScalingError", "Out of conversion range. Please check the Scaling Factor.");
@@ -257,7 +257,7 @@ namespace ASDA_Safety.ViewModels
             decimal scaledVal = 0;
             // Velocity is never scaled by a power of ten and is the only conversion called with
             // true as the third argument.
-            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(ref inputVal, ref scaledVal, true)))
+            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(inputVal, out scaledVal, true)))
             {
                 ItemList.ElementAt((int)ScaledType.VEL).HasError = true;
                 ItemList.ElementAt((int)ScaledType.VEL).ToolTipStr = GlobalVar.LoadMessage("msgScalingError", "Out of conversion range. Please check the Scaling Factor.");
@@ -293,7 +293,7 @@ namespace ASDA_Safety.ViewModels
             inputVal = inputVal * (Int64)Math.Pow(10, _selectedDecScaling);
 
             decimal scaledVal = 0;
-            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(ref inputVal, ref scaledVal, false)))
+            if (!(dev.ParaWorker.unitScaling.ConvertPulseToScaling(inputVal, out scaledVal, false)))
             {
                 ItemList.ElementAt((int)ScaledType.ACC).HasError = true;
                 ItemList.ElementAt((int)ScaledType.ACC).ToolTipStr = GlobalVar.LoadMessage("msgScalingError", "Out of conversion range. Please check the Scaling Factor.");

@@ -8,7 +8,6 @@ using ASDA_Safe;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ASDA_Safety.Utilities;
 using Caliburn.Micro;
 
 namespace ASDA_Safety.ViewModels.ParaComponment
