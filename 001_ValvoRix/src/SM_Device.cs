@@ -221,12 +221,267 @@ namespace ValvoRix
         }
 
         /// <summary>
+        /// Uploads every safety, hidden and FSoE group: the values read become the setting values,
+        /// the raw values count as read from the device, and the scaled values and units follow.
+        /// Stops at the first group that cannot be read.
+        /// </summary>
+        public bool ReadAllGroup()
+        {
+            try
+            {
+                List<SM_ParaGroup> groups = new List<SM_ParaGroup>(ParaWorker.SafeParaGroupList);
+                groups.AddRange(ParaWorker.HiddenParaGroupList);
+                foreach (SM_ParaGroup group in groups)
+                {
+                    if (!ParaWorker.ReadParaGroupImage(group)) throw new Exception(ParaWorker.GetDebugMsg());
+                    if (!ParaWorker.SyncGroupSettingVal_wtih_OnlineVal(group)) throw new Exception(ParaWorker.GetDebugMsg());
+                }
+                foreach (SM_FSoEObjGroup group in ParaWorker.FSoEobjList)
+                {
+                    if (!ParaWorker.ReadFSoEGroupImage(group)) throw new Exception(ParaWorker.GetDebugMsg());
+                }
+                ParaWorker.IsEverUploadPara = true;
+                if (!ParaWorker.UpdateAllScaledParaVal()) throw new Exception(ParaWorker.GetDebugMsg());
+                ParaWorker.unitSelecter.UpdateUserUnit();
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadAllGroup() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// The module's firmware version, item 0 of the hidden group FW_VERSION, becomes the
+        /// device's FirmwareVersion.
+        /// </summary>
+        public bool ReadFirmwareVersion()
+        {
+            try
+            {
+                SM_ParaGroup group = ReadHiddenGroup(HIDE_GROUP_NAME.FW_VERSION, true);
+                DevInf.nFW_Ver = (int)group._paraModelList[0].RawVal;
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadFirmwareVersion() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Reads the hidden groups SERIAL_NO and GENERAL (model name); SerialNumber then shows the
+        /// module's serial number.
+        /// </summary>
+        public bool ReadSerialNumberAndModelName()
+        {
+            try
+            {
+                ReadHiddenGroup(HIDE_GROUP_NAME.SERIAL_NO, true);
+                ReadHiddenGroup(HIDE_GROUP_NAME.GENERAL, true);
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadSerialNumberAndModelName() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Reads the bus type parameter (RATIO group, item 6) that OperationMode follows.
+        /// </summary>
+        public bool ReadOperationMode()
+        {
+            try
+            {
+                SM_ParaGroup group = ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO];
+                if (!ParaWorker.ReadParaGroupImage(group)) throw new Exception(ParaWorker.GetDebugMsg());
+                if (!ParaWorker.SyncParaSettingVal_wtih_OnlineVal(group, BUS_TYPE_INDEX)) throw new Exception(ParaWorker.GetDebugMsg());
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadOperationMode() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Drops what the module holds downloaded but not saved: a cancelling saving request for
+        /// every safety group.
+        /// </summary>
+        public bool ClearParaState()
+        {
+            try
+            {
+                foreach (SM_ParaGroup group in ParaWorker.SafeParaGroupList)
+                {
+                    if (!ParaWorker.SavingGroupRequest(group, SAVING_CMD.CANCEL)) throw new Exception(ParaWorker.GetDebugMsg());
+                }
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ClearParaState() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Hook mode: the module holds a current alarm in MCU A or B (item 0 of the hidden group
+        /// ALARM, which is read fresh).
+        /// </summary>
+        public bool IsSafetyModuleHookMode(out bool isHook)
+        {
+            isHook = false;
+            try
+            {
+                SM_ParaGroup group = ReadHiddenGroup(HIDE_GROUP_NAME.ALARM, false);
+                isHook = group._paraModelList[0].RawVal != 0 || group._paraModelList[0].RawVal_B != 0;
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::IsSafetyModuleHookMode() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Reads the hidden group ALARM: item 0 the current alarm, items 1..5 the history, newest
+        /// first (RawVal MCU A, RawVal_B MCU B).
+        /// </summary>
+        public bool ReadAlarmHistory()
+        {
+            try
+            {
+                ReadHiddenGroup(HIDE_GROUP_NAME.ALARM, false);
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadAlarmHistory() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
         /// Leaves the device offline and closes its link; the link may already be closed.
         /// </summary>
         public void ReleaseDevice()
         {
             OnlineMode = false;
             Comm.DisConnect();
+        }
+        #endregion
+
+        #region Passwords and service commands
+        /// <summary>
+        /// Group address of the module's service commands: a download image to it carries the
+        /// command in slot 0 and its arguments in slots 1..13; the module echoes it when done or
+        /// answers an exception code.
+        /// </summary>
+        public const int SERVICE_COMMAND_ADDRESS = 0x3FE0;
+        public const int CMD_ALARM_RESET = 1;
+        public const int CMD_FAULT_RECORDS_CLEAR = 2;
+        public const int CMD_PARAMETER_RESET = 3;
+        public const int CMD_SAFETY_POSITION_CLEAR = 4;
+        public const int CMD_LOGIN = 0x10;
+        /// <summary>Exception code of a login whose password does not match.</summary>
+        public const short EXC_PASSWORD_MISMATCH = 80;
+
+        /// <summary>
+        /// Whether the module holds passwords: item 0 of the hidden group PASSWORD_1 is NOT_SET
+        /// when none is stored, otherwise the level the link is logged in at (SUCCESS before a
+        /// login). NULL when the status cannot be read.
+        /// </summary>
+        public bool ReadPasswordStatus(out PWD_STATE state)
+        {
+            state = PWD_STATE.NULL;
+            try
+            {
+                SM_ParaGroup group = ReadHiddenGroup(HIDE_GROUP_NAME.PASSWORD_1, false);
+                state = (PWD_STATE)group._paraModelList[0].RawVal;
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::ReadPasswordStatus() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Stores the passwords of levels 1..3 in the module: each one as ASCII text in slots 0..1
+        /// of its PASSWORD group (high byte first), downloaded and saved. The passwords never enter
+        /// the workspace.
+        /// </summary>
+        public bool WritePassword(string[] passwords)
+        {
+            try
+            {
+                HIDE_GROUP_NAME[] groups = { HIDE_GROUP_NAME.PASSWORD_1, HIDE_GROUP_NAME.PASSWORD_2, HIDE_GROUP_NAME.PASSWORD_3 };
+                for (int i = 0; i < groups.Length; i++)
+                {
+                    long[] image = new long[16];
+                    PackText(passwords[i], image, 0, 2);
+                    int address = HiddenGroup(groups[i]).ModbusAddressOfGroup;
+                    if (!ParaWorker.DownloadParaGroupArray(address, image)) throw new Exception(ParaWorker.GetDebugMsg());
+                    if (!ParaWorker.SavingGroupRequest(address, true)) throw new Exception(ParaWorker.GetDebugMsg());
+                }
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::WritePassword() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// The module checks the password of the level (login command: slot 1 level, slots 2..3
+        /// the password as in WritePassword). A mismatch returns true with authEqual false.
+        /// </summary>
+        public bool Login(string password, int level, out bool authEqual)
+        {
+            authEqual = false;
+            long[] args = new long[16];
+            args[1] = level;
+            PackText(password, args, 2, 2);
+            if (SendServiceCommand(CMD_LOGIN, args))
+            {
+                authEqual = true;
+                return true;
+            }
+            if (ParaWorker.packageHandler.MCU_A_ExceptionCode == EXC_PASSWORD_MISMATCH || ParaWorker.packageHandler.MCU_B_ExceptionCode == EXC_PASSWORD_MISMATCH)
+                return true;
+            return false;
+        }
+
+        /// <summary>Restores the default parameters; the module then raises alarm 0x5C10. Refused (98) while servo on.</summary>
+        public bool ParameterReset()
+        {
+            return SendServiceCommand(CMD_PARAMETER_RESET, new long[16]);
+        }
+
+        /// <summary>Clears the stored safety positions. Refused (98) while servo on.</summary>
+        public bool SafetyPositionClear()
+        {
+            return SendServiceCommand(CMD_SAFETY_POSITION_CLEAR, new long[16]);
+        }
+
+        /// <summary>Clears the current alarm of both MCUs.</summary>
+        public bool AlarmReset()
+        {
+            return SendServiceCommand(CMD_ALARM_RESET, new long[16]);
+        }
+
+        /// <summary>Clears the alarm history of both MCUs.</summary>
+        public bool FaultRecordsClear()
+        {
+            return SendServiceCommand(CMD_FAULT_RECORDS_CLEAR, new long[16]);
+        }
+
+        private bool SendServiceCommand(int command, long[] image)
+        {
+            image[0] = command;
+            if (ParaWorker.DownloadParaGroupArray(SERVICE_COMMAND_ADDRESS, image)) return true;
+            debugMsg = "::SendServiceCommand(" + command.ToString() + ") : " + ParaWorker.GetDebugMsg();
+            return false;
+        }
+
+        /// <summary>Reads a hidden group, optionally taking the values read as setting values; throws on failure.</summary>
+        private SM_ParaGroup ReadHiddenGroup(HIDE_GROUP_NAME name, bool sync)
+        {
+            SM_ParaGroup group = HiddenGroup(name);
+            if (!ParaWorker.ReadParaGroupImage(group)) throw new Exception(ParaWorker.GetDebugMsg());
+            if (sync && !ParaWorker.SyncGroupSettingVal_wtih_OnlineVal(group)) throw new Exception(ParaWorker.GetDebugMsg());
+            return group;
+        }
+
+        /// <summary>Text as ASCII, 4 characters per slot from slot first on, first character in the high byte.</summary>
+        private static void PackText(string text, long[] image, int first, int count)
+        {
+            for (int i = 0; i < count * 4; i++)
+            {
+                image[first + i / 4] = (image[first + i / 4] << 8) + (i < text.Length ? (byte)text[i] : 0);
+            }
         }
         #endregion
 

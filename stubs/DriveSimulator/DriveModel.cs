@@ -1,6 +1,7 @@
 // Part of the drive simulator, which stands in for the servo drive with its safety module (a device).
-// This file holds the simulator's whole state: the drive registers and, per safety MCU, the parameter
-// images. Every access goes through DriveServer, which holds Sync.
+// This file holds the simulator's whole state: the drive registers and servo-on, the module's firmware
+// version, model name, serial number, passwords and login level, and per safety MCU the parameter images
+// and the alarms. Every access goes through DriveServer, which holds Sync.
 using System.Collections.Generic;
 
 namespace DriveSimulator
@@ -35,6 +36,21 @@ namespace DriveSimulator
         /// <summary>Downloaded images waiting for a saving request (accept commits, cancel drops).</summary>
         public readonly Dictionary<int, uint[]> Pending = new Dictionary<int, uint[]>();
 
+        /// <summary>Factory images a parameter reset restores (groups without one become zeros).</summary>
+        public readonly Dictionary<int, uint[]> Defaults = new Dictionary<int, uint[]>();
+
+        /// <summary>Current alarm code (0 = none) and the five last alarms, newest first.</summary>
+        public uint AlarmCurrent;
+        public readonly uint[] AlarmHistory = new uint[5];
+
+        /// <summary>Makes code the current alarm and enters it at the top of the history.</summary>
+        public void RaiseAlarm(uint code)
+        {
+            AlarmCurrent = code;
+            System.Array.Copy(AlarmHistory, 0, AlarmHistory, 1, AlarmHistory.Length - 1);
+            AlarmHistory[0] = code;
+        }
+
         public uint[] GetSaved(int groupAddress)
         {
             uint[] image;
@@ -57,8 +73,14 @@ namespace DriveSimulator
         public int P1_100 = 0x0001;                     // X digit 1: IO type safety module
         public int DriveAlarm = 0;
 
+        public bool ServoOn;                            // downloads answer exception 9, resets exception 98
+
         // Safety module
         public uint FirmwareVersion = 0x1000;           // names the model data folder V1000
+        public string ModelName = "ACS3-SF0301";        // hidden group GENERAL
+        public string SerialNumber = "SF03010000001";   // hidden group SERIAL_NO
+        public readonly string[] Passwords = new string[3];   // levels 1..3, null = not set
+        public int AuthorityLevel;                      // level of the last login, 0 = none
         public readonly McuState[] Mcu = { new McuState(), new McuState() };   // [0] MCU A, [1] MCU B
 
         /// <summary>Value of a drive holding register; false for an address the drive does not have.</summary>

@@ -1,7 +1,11 @@
 // Part of the drive simulator, which stands in for the servo drive with its safety module (a device).
 // This file is the safety module: it answers the 151-byte frames the drive forwards to it
-// (0x5D download image, 0x55 saving request, 0x5A read group), one 73-byte frame per MCU, from DriveModel.
+// (0x5D download image, 0x55 saving request, 0x5A read group), one 73-byte frame per MCU, from DriveModel,
+// and the service commands downloaded to SERVICE_COMMAND (alarm reset, fault records clear, parameter
+// reset, safety position clear, login).
 using System;
+using System.Collections.Generic;
+using System.Text;
 
 namespace DriveSimulator
 {
@@ -34,6 +38,24 @@ namespace DriveSimulator
         public const int GROUP_LAST = 0x3FE0;
         public const int FIRST_HIDDEN_GROUP = GROUP_BASE + 61 * 0x20;      // hidden groups apply on download
         public const int GROUP_FW_VERSION = GROUP_BASE + (61 + 15) * 0x20; // hidden group FW_VERSION, slot 0
+        public const int GROUP_GENERAL = GROUP_BASE + 61 * 0x20;            // model name, slots 0..3
+        public const int GROUP_PASSWORD_1 = GROUP_BASE + (61 + 3) * 0x20;   // PASSWORD_1..3 follow
+        public const int GROUP_ENC_OTHER = GROUP_BASE + (61 + 10) * 0x20;   // safety positions, slots 0..1
+        public const int GROUP_SERIAL_NO = GROUP_BASE + (61 + 12) * 0x20;   // serial number, slots 0..3
+        public const int GROUP_ALARM = GROUP_BASE + (61 + 13) * 0x20;       // slot 0 current, 1..5 history
+
+        // Service commands: an image downloaded to SERVICE_COMMAND, slot 0 the command, 1..13 arguments.
+        public const int SERVICE_COMMAND = 0x3FE0;
+        public const uint CMD_ALARM_RESET = 1;
+        public const uint CMD_FAULT_RECORDS_CLEAR = 2;
+        public const uint CMD_PARAMETER_RESET = 3;          // alarm 0x5C10 afterwards
+        public const uint CMD_SAFETY_POSITION_CLEAR = 4;
+        public const uint CMD_LOGIN = 0x10;                 // slot 1 level, slots 2..3 password text
+        public const uint ALARM_PARAMETER_RESET = 0x5C10;
+        public const int EXC_SERVO_ON_PROTECTION = 9;       // download of a safety group while servo on
+        public const int EXC_PASSWORD_MISMATCH = 80;
+        public const int EXC_NOT_AVAILABLE_SERVO_ON = 98;   // parameter reset / position clear while servo on
+        public const uint PWD_NOT_SET = 0x99;               // password status when none is stored
 
         private readonly DriveModel model;
 
@@ -143,7 +165,9 @@ namespace DriveSimulator
                 }
                 image[14] = ((uint)payload[58] << 24) | ((uint)payload[59] << 16) | ((uint)payload[60] << 8) | payload[61];
                 image[15] = ((uint)payload[62] << 8) | payload[63];
-                if (group >= FIRST_HIDDEN_GROUP) state.Saved[group] = image;
+                if (group == SERVICE_COMMAND) ServiceCommand(state, image);
+                else if (group < FIRST_HIDDEN_GROUP && model.ServoOn) throw new ModuleException(EXC_SERVO_ON_PROTECTION, "servo on");
+                else if (group >= FIRST_HIDDEN_GROUP && PasswordLevel(group) < 0) state.Saved[group] = image;
                 else state.Pending[group] = image;
                 Buffer.BlockCopy(payload, 0, reply, 0, PAYLOAD_LEN);
             }
@@ -154,7 +178,11 @@ namespace DriveSimulator
                 if (!hasPending) image = state.GetSaved(group);
                 ushort crc = ImageChecksum(image);
                 bool ok = crc == (image[15] & 0xFFFF);
-                if (payload[2] == 1 && ok && hasPending) state.Saved[group] = image;
+                if (payload[2] == 1 && ok && hasPending)
+                {
+                    if (PasswordLevel(group) >= 0) model.Passwords[PasswordLevel(group)] = ImageText(image, 0, 2);
+                    else state.Saved[group] = image;
+                }
                 state.Pending.Remove(group);
                 reply[2] = (byte)(crc >> 8);
                 reply[3] = (byte)crc;
@@ -166,9 +194,92 @@ namespace DriveSimulator
         /// <summary>What a read of the group returns: the saved image, with the module's own values filled in.</summary>
         private uint[] ReadImage(int mcu, int group)
         {
-            uint[] image = (uint[])model.Mcu[mcu].GetSaved(group).Clone();
-            if (group == GROUP_FW_VERSION) image[0] = model.FirmwareVersion;
+            McuState state = model.Mcu[mcu];
+            uint[] image = (uint[])state.GetSaved(group).Clone();
+            switch (group)
+            {
+                case GROUP_FW_VERSION: image[0] = model.FirmwareVersion; break;
+                case GROUP_GENERAL: TextImage(model.ModelName, image, 0, 4); break;
+                case GROUP_SERIAL_NO: TextImage(model.SerialNumber, image, 0, 4); break;
+                case GROUP_ALARM:
+                    image[0] = state.AlarmCurrent;
+                    Array.Copy(state.AlarmHistory, 0, image, 1, state.AlarmHistory.Length);
+                    break;
+            }
+            if (PasswordLevel(group) >= 0)      // the password itself is never read back
+            {
+                image[0] = model.Passwords[PasswordLevel(group)] == null ? PWD_NOT_SET : (uint)model.AuthorityLevel;
+                image[1] = 0;
+            }
             return image;
+        }
+
+        /// <summary>Carries out a service command for one MCU, or throws its exception.</summary>
+        private void ServiceCommand(McuState state, uint[] image)
+        {
+            switch (image[0])
+            {
+                case CMD_ALARM_RESET:
+                    state.AlarmCurrent = 0;
+                    break;
+                case CMD_FAULT_RECORDS_CLEAR:
+                    Array.Clear(state.AlarmHistory, 0, state.AlarmHistory.Length);
+                    break;
+                case CMD_PARAMETER_RESET:
+                    if (model.ServoOn) throw new ModuleException(EXC_NOT_AVAILABLE_SERVO_ON, "servo on");
+                    state.Pending.Clear();
+                    foreach (int group in new List<int>(state.Saved.Keys))
+                    {
+                        if (group < FIRST_HIDDEN_GROUP) state.Saved.Remove(group);
+                    }
+                    foreach (KeyValuePair<int, uint[]> entry in state.Defaults) state.Saved[entry.Key] = (uint[])entry.Value.Clone();
+                    Array.Clear(model.Passwords, 0, model.Passwords.Length);
+                    model.AuthorityLevel = 0;
+                    state.RaiseAlarm(ALARM_PARAMETER_RESET);
+                    break;
+                case CMD_SAFETY_POSITION_CLEAR:
+                    if (model.ServoOn) throw new ModuleException(EXC_NOT_AVAILABLE_SERVO_ON, "servo on");
+                    uint[] positions = state.GetSaved(GROUP_ENC_OTHER);
+                    positions[0] = 0;
+                    positions[1] = 0;
+                    break;
+                case CMD_LOGIN:
+                    int level = (int)image[1];
+                    if (level < 1 || level > 3 || model.Passwords[level - 1] == null || model.Passwords[level - 1] != ImageText(image, 2, 2))
+                        throw new ModuleException(EXC_PASSWORD_MISMATCH, "password mismatch");
+                    model.AuthorityLevel = level;
+                    break;
+                default:
+                    throw new ModuleException(DriveMap.EXC_ILLEGAL_VALUE, "unknown service command");
+            }
+        }
+
+        /// <summary>0..2 for the groups PASSWORD_1..3, else -1.</summary>
+        private static int PasswordLevel(int group)
+        {
+            int k = (group - GROUP_PASSWORD_1) / 0x20;
+            return group >= GROUP_PASSWORD_1 && k < 3 ? k : -1;
+        }
+
+        /// <summary>ASCII text in count slots from first on, 4 characters per slot, first in the high byte, up to a 0.</summary>
+        private static string ImageText(uint[] image, int first, int count)
+        {
+            StringBuilder text = new StringBuilder();
+            for (int i = 0; i < count * 4; i++)
+            {
+                char c = (char)((image[first + i / 4] >> (24 - 8 * (i % 4))) & 0xFF);
+                if (c == '\0') break;
+                text.Append(c);
+            }
+            return text.ToString();
+        }
+
+        private static void TextImage(string text, uint[] image, int first, int count)
+        {
+            for (int i = 0; i < count * 4; i++)
+            {
+                image[first + i / 4] = (image[first + i / 4] << 8) | (i < text.Length ? (byte)text[i] : 0u);
+            }
         }
 
         /// <summary>Group checksum: CRC over slots 0..13, each packed little-endian.</summary>
