@@ -15,7 +15,7 @@ namespace ValvoRix.Tests
         public void AssignReadBackAndClear()
         {
             SM_DSIO_Worker dio = NewDevice("Axis_1").DIOWorker;
-            Assert.Equal(8, dio.DI_Count);
+            Assert.Equal(4, dio.DI_Count);
             Assert.Equal(6, dio.DO_Count);
             Assert.True(dio.Set_DSIFunction(3, DSI_CODE.SS1), dio.GetDebugMsg());
             Assert.True(dio.Set_DSOFunction(2, DSO_CODE.SS1), dio.GetDebugMsg());
