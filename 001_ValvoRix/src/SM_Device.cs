@@ -317,7 +317,8 @@ namespace ValvoRix
 
         /// <summary>
         /// Hook mode: the module holds a current alarm in MCU A or B (item 0 of the hidden group
-        /// ALARM, which is read fresh).
+        /// ALARM, which is read fresh) that an alarm reset cannot release (AlarmInf.ini ErrorRelease=0,
+        /// or an alarm the model data does not know).
         /// </summary>
         public bool IsSafetyModuleHookMode(out bool isHook)
         {
@@ -325,11 +326,16 @@ namespace ValvoRix
             try
             {
                 SM_ParaGroup group = ReadHiddenGroup(HIDE_GROUP_NAME.ALARM, false);
-                isHook = group._paraModelList[0].RawVal != 0 || group._paraModelList[0].RawVal_B != 0;
+                isHook = IsHookAlarm(group._paraModelList[0].RawVal) || IsHookAlarm(group._paraModelList[0].RawVal_B);
                 return true;
             }
             catch (Exception ex) { debugMsg = "::IsSafetyModuleHookMode() : " + ex.Message; }
             return false;
+        }
+
+        private static bool IsHookAlarm(long alarmCode)
+        {
+            return alarmCode != 0 && !GlobalDefine.AlarmInfoList.Exists(info => info.alarmCode == alarmCode && info.errorRelease);
         }
 
         /// <summary>

@@ -158,7 +158,7 @@ namespace ValvoRix.Tests
                 SM_Device dev = Online(sim);
                 bool isHook;
                 Assert.True(dev.IsSafetyModuleHookMode(out isHook), dev.GetDebugMsg());
-                Assert.True(isHook);
+                Assert.False(isHook);
                 List<SM_ParaModel> alarm = dev.ParaWorker.HiddenParaGroupList[13]._paraModelList;
                 Assert.Equal(0x5D01, alarm[0].RawVal);
                 Assert.Equal(0x5D02, alarm[0].RawVal_B);
@@ -173,6 +173,11 @@ namespace ValvoRix.Tests
                 Assert.True(dev.FaultRecordsClear(), dev.GetDebugMsg());
                 Assert.True(dev.ReadAlarmHistory(), dev.GetDebugMsg());
                 Assert.Equal(0, alarm[1].RawVal + alarm[2].RawVal + alarm[1].RawVal_B);
+
+                // An alarm that a reset cannot release puts the module in hook mode.
+                sim.Model.Mcu[1].RaiseAlarm(0x5C11);
+                Assert.True(dev.IsSafetyModuleHookMode(out isHook), dev.GetDebugMsg());
+                Assert.True(isHook);
                 dev.ReleaseDevice();
             }
         }
