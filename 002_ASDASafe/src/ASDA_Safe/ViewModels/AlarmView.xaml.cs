@@ -10,4 +10,16 @@ namespace ASDA_Safe.ViewModels
         CURRENT_ALARM = 0,
         ALARM_HISTORY
     }
+
+    /// <summary>
+    /// AlarmView.xaml 的互動邏輯
+    /// </summary>
+    public partial class AlarmView : Window
+    {
+        public AlarmView()
+        {
+            // Builds the controls from the XAML; Caliburn.Micro binds them by their x:Name values.
+            InitializeComponent();
+        }
+    }
 }
