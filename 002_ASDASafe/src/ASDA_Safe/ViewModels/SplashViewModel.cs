@@ -21,9 +21,12 @@ namespace ASDA_Safe.ViewModels
             closeTimer.Start();
         }
 
-        public string AppTitle
+        /// <summary>
+        /// Read from the assembly: the splash is shown before GlobalVar.AppTitle is set.
+        /// </summary>
+        public string Version
         {
-            get { return GlobalVar.AppTitle; }
+            get { return typeof(SplashViewModel).Assembly.GetName().Version.ToString(); }
         }
     }
 }
