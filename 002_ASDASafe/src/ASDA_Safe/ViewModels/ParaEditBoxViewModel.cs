@@ -377,8 +377,9 @@ namespace ASDA_Safe.ViewModels
                 // SettingVal and SettingVal_B are kept equal after a user edit.
                 par.SettingVal_B = outputVal;
 
-                // An edit to a read-only parameter never marks it as modified.
-                if (!par.IsReadOnly)
+                // An edit to a read-only parameter never marks it as modified, and neither does a
+                // programmatic change of the text, which happens while the box is not focused.
+                if (!par.IsReadOnly && textBox.IsFocused)
                     par.IsModified = true;
 
                 _paraVal = par.SettingValStr;
