@@ -118,20 +118,56 @@ namespace ValvoRix
             return false;
         }
 
+        /// <summary>
+        /// The function codes (T is DSI_CODE or DSO_CODE) of the channel on MCU A and B.
+        /// </summary>
+        private bool GetChannelAB<T>(ParaAppType type, ushort index, out T mcuA, out T mcuB, PAR_SURCE_TYPE sourceType)
+        {
+            mcuA = default(T);
+            mcuB = default(T);
+            try
+            {
+                SM_ParaModel channel = GetChannel(type, index);
+                mcuA = (T)Enum.ToObject(typeof(T), sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal : channel.SettingVal);
+                mcuB = (T)Enum.ToObject(typeof(T), sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal_B : channel.SettingVal_B);
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::GetChannelAB() : " + ex.Message; }
+            return false;
+        }
+
+        private bool SetChannel(ParaAppType type, ushort index, long code)
+        {
+            try
+            {
+                SM_ParaModel channel = GetChannel(type, index);
+                channel.SettingVal = code;
+                channel.SettingVal_B = code;
+                return true;
+            }
+            catch (Exception ex) { debugMsg = "::SetChannel() : " + ex.Message; }
+            return false;
+        }
+
+        /// <summary>
+        /// Frees (NON = 0) every channel that holds the function on either MCU.
+        /// </summary>
+        private void ClearChannels(ParaAppType type, long code)
+        {
+            foreach (SM_ParaModel channel in GetChannelList(type))
+            {
+                if (channel.SettingVal == code || channel.SettingVal_B == code)
+                {
+                    channel.SettingVal = 0;
+                    channel.SettingVal_B = 0;
+                }
+            }
+        }
+
         #region DSI
         public bool Get_DSI_AB(ushort index, out DSI_CODE mcuA, out DSI_CODE mcuB, PAR_SURCE_TYPE sourceType = PAR_SURCE_TYPE.SETTING)
         {
-            mcuA = DSI_CODE.NON;
-            mcuB = DSI_CODE.NON;
-            try
-            {
-                SM_ParaModel channel = GetChannel(ParaAppType.DI_Setting, index);
-                mcuA = (DSI_CODE)(sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal : channel.SettingVal);
-                mcuB = (DSI_CODE)(sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal_B : channel.SettingVal_B);
-                return true;
-            }
-            catch (Exception ex) { debugMsg = "::Get_DSI_AB() : " + ex.Message; }
-            return false;
+            return GetChannelAB(ParaAppType.DI_Setting, index, out mcuA, out mcuB, sourceType);
         }
 
         /// <summary>
@@ -147,30 +183,12 @@ namespace ValvoRix
 
         public bool Set_DSIFunction(ushort index, DSI_CODE code)
         {
-            try
-            {
-                SM_ParaModel channel = GetChannel(ParaAppType.DI_Setting, index);
-                channel.SettingVal = (long)code;
-                channel.SettingVal_B = (long)code;
-                return true;
-            }
-            catch (Exception ex) { debugMsg = "::Set_DSIFunction() : " + ex.Message; }
-            return false;
+            return SetChannel(ParaAppType.DI_Setting, index, (long)code);
         }
 
-        /// <summary>
-        /// Frees every input that holds the function on either MCU.
-        /// </summary>
         public void ClearSelectedDSIFunc(DSI_CODE code)
         {
-            foreach (SM_ParaModel channel in GetChannelList(ParaAppType.DI_Setting))
-            {
-                if (channel.SettingVal == (long)code || channel.SettingVal_B == (long)code)
-                {
-                    channel.SettingVal = (long)DSI_CODE.NON;
-                    channel.SettingVal_B = (long)DSI_CODE.NON;
-                }
-            }
+            ClearChannels(ParaAppType.DI_Setting, (long)code);
         }
 
         /// <summary>
@@ -199,17 +217,7 @@ namespace ValvoRix
         #region DSO
         public bool Get_DSO_AB(ushort index, out DSO_CODE mcuA, out DSO_CODE mcuB, PAR_SURCE_TYPE sourceType = PAR_SURCE_TYPE.SETTING)
         {
-            mcuA = DSO_CODE.NON;
-            mcuB = DSO_CODE.NON;
-            try
-            {
-                SM_ParaModel channel = GetChannel(ParaAppType.DO_Setting, index);
-                mcuA = (DSO_CODE)(sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal : channel.SettingVal);
-                mcuB = (DSO_CODE)(sourceType == PAR_SURCE_TYPE.ONLINE ? channel.RawVal_B : channel.SettingVal_B);
-                return true;
-            }
-            catch (Exception ex) { debugMsg = "::Get_DSO_AB() : " + ex.Message; }
-            return false;
+            return GetChannelAB(ParaAppType.DO_Setting, index, out mcuA, out mcuB, sourceType);
         }
 
         public bool Get_DSOFunction(ushort index, out DSO_CODE code, PAR_SURCE_TYPE sourceType, out bool hasError)
@@ -222,27 +230,12 @@ namespace ValvoRix
 
         public bool Set_DSOFunction(ushort index, DSO_CODE code)
         {
-            try
-            {
-                SM_ParaModel channel = GetChannel(ParaAppType.DO_Setting, index);
-                channel.SettingVal = (long)code;
-                channel.SettingVal_B = (long)code;
-                return true;
-            }
-            catch (Exception ex) { debugMsg = "::Set_DSOFunction() : " + ex.Message; }
-            return false;
+            return SetChannel(ParaAppType.DO_Setting, index, (long)code);
         }
 
         public void ClearSelectedDSOFunc(DSO_CODE code)
         {
-            foreach (SM_ParaModel channel in GetChannelList(ParaAppType.DO_Setting))
-            {
-                if (channel.SettingVal == (long)code || channel.SettingVal_B == (long)code)
-                {
-                    channel.SettingVal = (long)DSO_CODE.NON;
-                    channel.SettingVal_B = (long)DSO_CODE.NON;
-                }
-            }
+            ClearChannels(ParaAppType.DO_Setting, (long)code);
         }
 
         public List<string> Get_DSO_ItemList()

@@ -33,7 +33,7 @@ namespace ValvoRix
         #endregion
 
         #region Device information
-        public string SelectedModelName { get; private set; }
+        public string SelectedModelName { get; }
         public string ConfigVerStr { get; set; }
         public string ProductDescript { get; set; }
 
@@ -186,7 +186,6 @@ namespace ValvoRix
                     throw new Exception("Model " + modelName + " is not supported.");
                 if (modelName != SelectedModelName)
                     throw new Exception("The parameters of this device belong to model " + SelectedModelName + ".");
-                SelectedModelName = modelName;
                 return true;
             }
             catch (Exception ex) { debugMsg = "::SetSelectedModelName() : " + ex.Message; }
@@ -369,14 +368,14 @@ namespace ValvoRix
         /// command in slot 0 and its arguments in slots 1..13; the module echoes it when done or
         /// answers an exception code.
         /// </summary>
-        public const int SERVICE_COMMAND_ADDRESS = 0x3FE0;
-        public const int CMD_ALARM_RESET = 1;
-        public const int CMD_FAULT_RECORDS_CLEAR = 2;
-        public const int CMD_PARAMETER_RESET = 3;
-        public const int CMD_SAFETY_POSITION_CLEAR = 4;
-        public const int CMD_LOGIN = 0x10;
+        private const int SERVICE_COMMAND_ADDRESS = 0x3FE0;
+        private const int CMD_ALARM_RESET = 1;
+        private const int CMD_FAULT_RECORDS_CLEAR = 2;
+        private const int CMD_PARAMETER_RESET = 3;
+        private const int CMD_SAFETY_POSITION_CLEAR = 4;
+        private const int CMD_LOGIN = 0x10;
         /// <summary>Exception code of a login whose password does not match.</summary>
-        public const short EXC_PASSWORD_MISMATCH = 80;
+        private const short EXC_PASSWORD_MISMATCH = 80;
 
         /// <summary>
         /// Whether the module holds passwords: item 0 of the hidden group PASSWORD_1 is NOT_SET
@@ -422,7 +421,8 @@ namespace ValvoRix
 
         /// <summary>
         /// The module checks the password of the level (login command: slot 1 level, slots 2..3
-        /// the password as in WritePassword). A mismatch returns true with authEqual false.
+        /// the password as in WritePassword). A mismatch, exception 80 in a reply that came through,
+        /// returns true with authEqual false.
         /// </summary>
         public bool Login(string password, int level, out bool authEqual)
         {
@@ -435,9 +435,8 @@ namespace ValvoRix
                 authEqual = true;
                 return true;
             }
-            if (ParaWorker.packageHandler.MCU_A_ExceptionCode == EXC_PASSWORD_MISMATCH || ParaWorker.packageHandler.MCU_B_ExceptionCode == EXC_PASSWORD_MISMATCH)
-                return true;
-            return false;
+            return Comm.ForwordErrorCode == FORWARD_ERROR.NONE &&
+                (ParaWorker.packageHandler.MCU_A_ExceptionCode == EXC_PASSWORD_MISMATCH || ParaWorker.packageHandler.MCU_B_ExceptionCode == EXC_PASSWORD_MISMATCH);
         }
 
         /// <summary>Restores the default parameters; the module then raises alarm 0x5C10. Refused (98) while servo on.</summary>
@@ -529,15 +528,12 @@ namespace ValvoRix
 
         private void EncodeText(List<SM_ParaModel> items, string text)
         {
+            long[] values = new long[items.Count];
+            PackText(text, values, 0, items.Count);
             for (int i = 0; i < items.Count; i++)
             {
-                long val = 0;
-                for (int j = i * 4; j < i * 4 + 4; j++)
-                {
-                    val = (val << 8) + (j < text.Length ? (byte)text[j] : 0);
-                }
-                items[i].SettingVal = val;
-                items[i].SettingVal_B = val;
+                items[i].SettingVal = values[i];
+                items[i].SettingVal_B = values[i];
             }
         }
         #endregion

@@ -32,11 +32,11 @@ namespace ASD_SCOPE
         public const int ASD_ERR_ADDR = 10;            // forward reply names another address
         #endregion
 
-        public const byte FC_READ_HOLDING_REGISTERS = 0x03;
-        public const byte FWD_FUNCTION_CODE = 0x64;
-        public const int DEFAULT_RECV_TIMEOUT_MS = 1000;
-        public const int CONNECT_TIMEOUT_MS = 2000;
-        public const byte DEFAULT_STATION = 0xFF;
+        private const byte FC_READ_HOLDING_REGISTERS = 0x03;
+        private const byte FWD_FUNCTION_CODE = 0x64;
+        private const int DEFAULT_RECV_TIMEOUT_MS = 1000;
+        private const int CONNECT_TIMEOUT_MS = 2000;
+        private const byte DEFAULT_STATION = 0xFF;
 
         private class PortEntry
         {
