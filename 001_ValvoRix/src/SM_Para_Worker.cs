@@ -499,6 +499,7 @@ namespace ValvoRix
         {
             try
             {
+                System.Threading.Monitor.Enter(ComLock);
                 #region ---------- Get Update Date / Tool Version and Check Sum ----------
                 SM_ParaGroup tempParaGroup = new SM_ParaGroup(); // used for calculate CRC
 
@@ -543,9 +544,11 @@ namespace ValvoRix
                 if (!packageHandler.Decode_DownloadRegister_Rx(Local_Network_Data, rData))
                     throw new Exception(packageHandler.GetDebugMsg());
 
+                System.Threading.Monitor.Exit(ComLock);
                 return true;
             }
             catch (Exception ex) { debugMsg = "::DownloadParaGroupArray(" + groupAddrese.ToString() + ") : " + ex.Message; }
+            System.Threading.Monitor.Exit(ComLock);
             return false;
         }
 
@@ -618,6 +621,7 @@ namespace ValvoRix
             SAVING_CMD cmd = saving ? SAVING_CMD.ACCEPT : SAVING_CMD.REVERT;
             try
             {
+                System.Threading.Monitor.Enter(ComLock);
                 infoList.Clear();
                 byte[] Local_Network_Data = packageHandler.Get_SavingRequest_NetworkData(groupAddress, cmd); // Send Request
                 infoList.Add("Saving Request Tx");
@@ -651,9 +655,11 @@ namespace ValvoRix
                     if (strMsg != "") throw new Exception(strMsg);
                 }
 
+                System.Threading.Monitor.Exit(ComLock);
                 return true; // Boths MCUs had the same CRC
             }
             catch (Exception ex) { debugMsg = "::SavingGroupRequest( Address:" + groupAddress.ToString() + ") : " + ex.Message; }
+            System.Threading.Monitor.Exit(ComLock);
 
             return false;
         }
