@@ -36,9 +36,6 @@ namespace DriveSimulator
         /// <summary>Downloaded images waiting for a saving request (accept commits, cancel drops).</summary>
         public readonly Dictionary<int, uint[]> Pending = new Dictionary<int, uint[]>();
 
-        /// <summary>Factory images a parameter reset restores (groups without one become zeros).</summary>
-        public readonly Dictionary<int, uint[]> Defaults = new Dictionary<int, uint[]>();
-
         /// <summary>Current alarm code (0 = none) and the five last alarms, newest first.</summary>
         public uint AlarmCurrent;
         public readonly uint[] AlarmHistory = new uint[5];

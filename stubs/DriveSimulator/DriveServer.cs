@@ -18,6 +18,7 @@ namespace DriveSimulator
         private readonly SafetyModule module;
         private readonly List<Socket> clients = new List<Socket>();
         private TcpListener listener;
+        private bool stopped;
 
         public DriveServer(DriveModel model = null)
         {
@@ -37,9 +38,10 @@ namespace DriveSimulator
         /// <summary>Stops listening and drops every connection.</summary>
         public void Stop()
         {
-            if (listener != null) listener.Stop();
             lock (clients)
             {
+                stopped = true;
+                if (listener != null) listener.Stop();
                 foreach (Socket c in clients) c.Close();
                 clients.Clear();
             }
@@ -57,7 +59,15 @@ namespace DriveSimulator
                 while (true)
                 {
                     Socket client = listener.AcceptSocket();
-                    lock (clients) clients.Add(client);
+                    lock (clients)
+                    {
+                        if (stopped)    // accepted while Stop ran: drop it as well
+                        {
+                            client.Close();
+                            return;
+                        }
+                        clients.Add(client);
+                    }
                     new Thread(() => ClientLoop(client)) { IsBackground = true, Name = "DriveSimulator client" }.Start();
                 }
             }
@@ -106,7 +116,7 @@ namespace DriveSimulator
         }
 
         /// <summary>The reply PDU to a request PDU for unit id unit, or null when the drive does not answer.</summary>
-        public byte[] HandleRequest(byte unit, byte[] pdu)
+        private byte[] HandleRequest(byte unit, byte[] pdu)
         {
             lock (Model.Sync)
             {

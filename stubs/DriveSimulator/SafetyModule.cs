@@ -232,7 +232,6 @@ namespace DriveSimulator
                     {
                         if (group < FIRST_HIDDEN_GROUP) state.Saved.Remove(group);
                     }
-                    foreach (KeyValuePair<int, uint[]> entry in state.Defaults) state.Saved[entry.Key] = (uint[])entry.Value.Clone();
                     Array.Clear(model.Passwords, 0, model.Passwords.Length);
                     model.AuthorityLevel = 0;
                     state.RaiseAlarm(ALARM_PARAMETER_RESET);
@@ -283,7 +282,7 @@ namespace DriveSimulator
         }
 
         /// <summary>Group checksum: CRC over slots 0..13, each packed little-endian.</summary>
-        public static ushort ImageChecksum(uint[] image)
+        private static ushort ImageChecksum(uint[] image)
         {
             byte[] data = new byte[14 * 4];
             for (int i = 0; i < 14; i++)

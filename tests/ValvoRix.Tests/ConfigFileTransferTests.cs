@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Reflection;
@@ -11,20 +10,8 @@ using Xunit;
 namespace ValvoRix.Tests
 {
     [Collection("GlobalDefine")]
-    public class ConfigFileTransferTests : IDisposable
+    public class ConfigFileTransferTests : TempFolderTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "cfg_" + Guid.NewGuid().ToString("N"));
-
-        public ConfigFileTransferTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         private static ICell Cell(ISheet sheet, int row, int col)
         {
             IRow r = sheet.GetRow(row) ?? sheet.CreateRow(row);
@@ -38,7 +25,7 @@ namespace ValvoRix.Tests
 
         private string Save(IWorkbook workbook, string name)
         {
-            string path = Path.Combine(dir, name);
+            string path = TempFile(name);
             using (FileStream stream = new FileStream(path, FileMode.Create))
             {
                 workbook.Write(stream);
@@ -143,7 +130,7 @@ namespace ValvoRix.Tests
         public void WorkbooksBecomeModelDataFiles()
         {
             WriteErrorHandle();
-            ConfigFileTransfer transfer = new ConfigFileTransfer() { fileFolder = dir };
+            ConfigFileTransfer transfer = new ConfigFileTransfer() { fileFolder = TempFolder };
             string paraList = WriteParameterList();
             Assert.True(transfer.LoadItemInfoFromExcel(paraList), transfer.GetDebugMsg());
             Assert.True(transfer.LoadAlarmInfoFromParaListFile(paraList), transfer.GetDebugMsg());
@@ -158,7 +145,7 @@ namespace ValvoRix.Tests
                 Assert.True(Step(transfer, step), step + ": " + transfer.GetDebugMsg());
             }
 
-            IniWorker pcf = new IniWorker(Path.Combine(dir, "ACS3-SF0301-V1000.pcf"));
+            IniWorker pcf = new IniWorker(TempFile("ACS3-SF0301-V1000.pcf"));
             Assert.Equal(1, pcf.ReadInteger("Head", "OKFLAG", 0));
             Assert.Equal(4, pcf.ReadInteger("Capacity", "P0", 0));
             Assert.False(pcf.SectionExist("Config_P1"));
@@ -169,28 +156,28 @@ namespace ValvoRix.Tests
             Assert.Equal("(1)(2)(3)(4)(5)0(6)0(7)(8)255(9)0(10)1(11)33664(12)0(13)0(14) (15) (16) (end)", pcf.ReadString("Config_P0", "P0 - 00", ""));
             Assert.StartsWith("(1)(2)(3)(4)(5)0(6)15(7)", pcf.ReadString("Config_P0", "P0 - 15", ""));
 
-            Assert.Equal("N/A", new IniWorker(Path.Combine(dir, "Unit.ini")).ReadString("SM-UNIT", "P0 - 00", null));
-            IniWorker sys = new IniWorker(Path.Combine(dir, "SysMessage.ini"));
+            Assert.Equal("N/A", new IniWorker(TempFile("Unit.ini")).ReadString("SM-UNIT", "P0 - 00", null));
+            IniWorker sys = new IniWorker(TempFile("SysMessage.ini"));
             Assert.Equal("Function of DSI1", sys.ReadString("SM_PARA", "P0 - 00.0", null));
             Assert.Equal("DSIO_reserved", sys.ReadString("FUN_PARA_NAME", "H0 - 01", null));
             Assert.Equal("Illegal data address", sys.ReadString("MODBUS_EXCPTION", "2.0", null));
-            Assert.True(File.Exists(Path.Combine(dir, "Alarm Language.xlsx")) && File.Exists(Path.Combine(dir, "Parameter Language.xlsx")));
-            using (FileStream stream = File.OpenRead(Path.Combine(dir, "Alarm Language.xlsx")))
+            Assert.True(File.Exists(TempFile("Alarm Language.xlsx")) && File.Exists(TempFile("Parameter Language.xlsx")));
+            using (FileStream stream = File.OpenRead(TempFile("Alarm Language.xlsx")))
             {
                 IRow row = new XSSFWorkbook(stream).GetSheet("Alarm").GetRow(1);
                 Assert.Equal(new[] { "AL5C10-Name", "Name en", "Name cht" }, new[] { row.GetCell(0).ToString(), row.GetCell(1).ToString(), row.GetCell(2).ToString() });
             }
 
             // The files as a model folder: the library's loader fills the alarm and exception lists.
-            string model = Path.Combine(dir, "Data", "Model", "ACS3-SF0301", "V1000");
+            string model = Path.Combine(TempFolder, "Data", "Model", "ACS3-SF0301", "V1000");
             Directory.CreateDirectory(model);
-            File.Copy(Path.Combine(dir, "ACS3-SF0301-V1000.pcf"), Path.Combine(model, "Config.pcf"));
+            File.Copy(TempFile("ACS3-SF0301-V1000.pcf"), Path.Combine(model, "Config.pcf"));
             foreach (string file in new[] { "Unit.ini", "SysMessage.ini", "AlarmInf.ini" })
             {
-                File.Copy(Path.Combine(dir, file), Path.Combine(model, file));
+                File.Copy(TempFile(file), Path.Combine(model, file));
             }
             File.WriteAllText(Path.Combine(model, "ParaType.ini"), "[ParaAppType]\n");
-            GlobalDefine.iniManager.SetDataFolderPath(Path.Combine(dir, "Data"));
+            GlobalDefine.iniManager.SetDataFolderPath(TempFile("Data"));
             Assert.False(GlobalDefine.iniManager.LoadModelData("ACS3-SF0301", "V0000"));
             Assert.Contains("LoadModelData", GlobalDefine.iniManager.GetDebugMsg());
             Assert.True(GlobalDefine.iniManager.LoadModelData("ACS3-SF0301", "V1000"), GlobalDefine.iniManager.GetDebugMsg());
@@ -206,7 +193,7 @@ namespace ValvoRix.Tests
         {
             XSSFWorkbook workbook = new XSSFWorkbook();
             workbook.CreateSheet("group");
-            ConfigFileTransfer transfer = new ConfigFileTransfer() { fileFolder = dir };
+            ConfigFileTransfer transfer = new ConfigFileTransfer() { fileFolder = TempFolder };
             Assert.False(transfer.LoadItemInfoFromExcel(Save(workbook, "no function sheet.xlsx")));
             Assert.Contains("Safety_Function tab not found!", transfer.GetDebugMsg());
             Assert.False(transfer.LoadAlarmInfoFromErrorHandleFile());

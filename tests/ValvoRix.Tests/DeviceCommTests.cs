@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using ValvoRix;
 using Xunit;
@@ -18,7 +17,7 @@ namespace ValvoRix.Tests
             using (SimulatorFixture sim = new SimulatorFixture())
             {
                 sim.Model.Station = 7;
-                DeviceCOMM comm = sim.NewComm();
+                DeviceCOMM comm = sim.Link(new DeviceCOMM());
 
                 Assert.True(comm.Connect(), comm.GetDllErrMsg());
                 Assert.True(comm.CheckOnline(), comm.GetDllErrMsg());
@@ -63,89 +62,8 @@ namespace ValvoRix.Tests
                 Assert.True(comm.DisConnect());
 
                 string fwVerStr = "V" + string.Format("{0:X4}", ver).ToUpper();
-                string root = AppDomain.CurrentDomain.BaseDirectory;
-                while (!File.Exists(Path.Combine(root, "AlteVex.sln"))) root = Path.GetDirectoryName(root);
-                Assert.True(Directory.Exists(Path.Combine(root, "002_ASDASafe", "Data", "Model", "ACS3-SF0301", fwVerStr)), fwVerStr);
+                Assert.True(Directory.Exists(Path.Combine(ShippedModel.DataFolder(), "Model", ShippedModel.Model, fwVerStr)), fwVerStr);
             }
-        }
-
-        /// <summary>
-        /// Safety frames built and decoded by SafetyData_Worker as SM_Para_Worker does: a read
-        /// decodes; a download followed by a cancelled saving request leaves the group as it was,
-        /// one followed by an accepted request (the module's CRCs matching the image's) is what a
-        /// later read returns, in both MCUs.
-        /// </summary>
-        [Fact]
-        public void DownloadAndSavingRequestChangeWhatIsRead()
-        {
-            using (SimulatorFixture sim = new SimulatorFixture())
-            {
-                DeviceCOMM comm = sim.NewComm();
-                Assert.True(comm.Connect(), comm.GetDllErrMsg());
-                SafetyData_Worker frames = new SafetyData_Worker { getNewSequenceID_Func = comm.GetSequenceID };
-                int group = 0x3000 + 0x20 * (int)SAFE_GROUP_NAME.STO;
-                long[] before = ReadGroup(comm, frames, group);
-
-                SM_ParaGroup tempParaGroup = new SM_ParaGroup();
-                long[] image = new long[16];
-                image[0] = 1234;
-                image[3] = -5;
-                image[14] = (tempParaGroup.GetDateInfo() << 16) + tempParaGroup.GetToolVerInfo();
-                Assert.True(tempParaGroup.CalculateAndAppendCheckSum(image));
-
-                DownloadImage(comm, frames, group, image);
-                Forward(comm, frames.Get_SavingRequest_NetworkData(group, SAVING_CMD.CANCEL));
-                Assert.Equal(before, ReadGroup(comm, frames, group));
-
-                DownloadImage(comm, frames, group, image);
-                byte[] rx = Forward(comm, frames.Get_SavingRequest_NetworkData(group, SAVING_CMD.ACCEPT));
-                short crc_A, crc_B;
-                bool ok_A, ok_B;
-                Assert.True(frames.Decode_SavingRequestRx((ushort)group, rx, out crc_A, out crc_B, out ok_A, out ok_B), frames.GetDebugMsg());
-                Assert.True(ok_A && ok_B);
-                Assert.Equal((short)image[15], crc_A);
-                Assert.Equal((short)image[15], crc_B);
-                Assert.Equal(image, ReadGroup(comm, frames, group));
-                comm.DisConnect();
-            }
-        }
-
-        private static byte[] Forward(DeviceCOMM comm, byte[] tx)
-        {
-            byte[] rx;
-            Assert.True(comm.CMD_Fordward_To_SM(tx.Length, tx, out rx), comm.GetDllErrMsg());
-            return rx;
-        }
-
-        private static long[] ReadGroup(DeviceCOMM comm, SafetyData_Worker frames, int group)
-        {
-            long[] mcu_A, mcu_B;
-            Assert.True(frames.Decode_ReadRegister_Rx(group, Forward(comm, frames.Get_ReadGroup_NetworkData(group)), out mcu_A, out mcu_B), frames.GetDebugMsg());
-            Assert.Equal(mcu_A, mcu_B);
-            return mcu_A;
-        }
-
-        /// <summary>The image laid out as SM_Para_Worker.BuildParameterImageData does, sent and its echo checked.</summary>
-        private static void DownloadImage(DeviceCOMM comm, SafetyData_Worker frames, int group, long[] image)
-        {
-            byte[] payload = new byte[SafetyData_Worker.PAYLOAD_LEN];
-            payload[0] = (byte)(group >> 8);
-            payload[1] = (byte)group;
-            for (int i = 0; i < 14; i++)
-            {
-                payload[2 + i * 4] = (byte)(image[i] >> 8);
-                payload[3 + i * 4] = (byte)image[i];
-                payload[4 + i * 4] = (byte)(image[i] >> 24);
-                payload[5 + i * 4] = (byte)(image[i] >> 16);
-            }
-            for (int i = 0; i < 4; i++) payload[58 + i] = (byte)(image[14] >> (24 - 8 * i));
-            payload[62] = (byte)(image[15] >> 8);
-            payload[63] = (byte)image[15];
-
-            byte[] parameterImage = new byte[64];
-            Buffer.BlockCopy(payload, 2, parameterImage, 0, 64);
-            byte[] rx = Forward(comm, frames.Get_DownloadImage_NetworkData(group, parameterImage));
-            Assert.True(frames.Decode_DownloadRegister_Rx(payload, rx), frames.GetDebugMsg());
         }
 
         /// <summary>
@@ -158,7 +76,7 @@ namespace ValvoRix.Tests
             DeviceCOMM comm;
             using (SimulatorFixture sim = new SimulatorFixture())
             {
-                comm = sim.NewComm();
+                comm = sim.Link(new DeviceCOMM());
                 Assert.True(comm.Connect(), comm.GetDllErrMsg());
             }
 
@@ -176,14 +94,14 @@ namespace ValvoRix.Tests
 
         /// <summary>
         /// A frame the drive refuses gives a Modbus exception with its code; the next forward starts
-        /// with the error cleared.
+        /// with the error cleared, and its reply decodes.
         /// </summary>
         [Fact]
         public void DriveExceptionIsReportedAndClearedByTheNextForward()
         {
             using (SimulatorFixture sim = new SimulatorFixture())
             {
-                DeviceCOMM comm = sim.NewComm();
+                DeviceCOMM comm = sim.Link(new DeviceCOMM());
                 Assert.True(comm.Connect(), comm.GetDllErrMsg());
                 SafetyData_Worker frames = new SafetyData_Worker { getNewSequenceID_Func = comm.GetSequenceID };
                 byte[] tx = frames.Get_ReadGroup_NetworkData(0x3000);

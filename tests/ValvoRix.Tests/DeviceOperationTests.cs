@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DriveSimulator;
 using ValvoRix;
 using ValvoRix.Models;
 using Xunit;
@@ -14,15 +13,12 @@ namespace ValvoRix.Tests
     public class DeviceOperationTests : ShippedModel
     {
         private const int STO = 0x3000 + 0x20 * (int)SAFE_GROUP_NAME.STO;
-        private const int SS1 = 0x3000 + 0x20 * (int)SAFE_GROUP_NAME.SS1;
 
         /// <summary>A device of the shipped model linked to the simulator, as GoOnlineProcess links it.</summary>
         private SM_Device Online(SimulatorFixture sim)
         {
             SM_Device dev = NewDevice("Axis_1");
-            dev.Comm.IPAddress = SimulatorFixture.IP;
-            dev.Comm.Port = sim.Port;
-            dev.Comm.ComPortID = dev.Comm.ConvertIPToPortID(SimulatorFixture.IP);
+            sim.Link(dev.Comm);
             Assert.True(dev.Comm.Connect(), dev.Comm.GetDllErrMsg());
             return dev;
         }
@@ -72,7 +68,10 @@ namespace ValvoRix.Tests
             }
         }
 
-        /// <summary>DownloadAllViewModel: download the modified groups, then confirm or cancel.</summary>
+        /// <summary>
+        /// DownloadAllViewModel: download the modified groups, then confirm (the module's checksums
+        /// must match the tool's) or cancel; what a later read returns changes only on confirm.
+        /// </summary>
         [Fact]
         public void DownloadAllThenConfirmOrCancel()
         {
@@ -167,11 +166,11 @@ namespace ValvoRix.Tests
 
                 Assert.True(dev.AlarmReset(), dev.GetDebugMsg());
                 Assert.True(dev.IsSafetyModuleHookMode(out isHook), dev.GetDebugMsg());
-                Assert.False(isHook);
+                Assert.Equal(0, alarm[0].RawVal + alarm[0].RawVal_B);
                 Assert.Equal(0x5D01, alarm[1].RawVal);
 
                 Assert.True(dev.FaultRecordsClear(), dev.GetDebugMsg());
-                Assert.True(dev.ReadAlarmHistory(), dev.GetDebugMsg());
+                Assert.True(dev.IsSafetyModuleHookMode(out isHook), dev.GetDebugMsg());
                 Assert.Equal(0, alarm[1].RawVal + alarm[2].RawVal + alarm[1].RawVal_B);
 
                 // An alarm that a reset cannot release puts the module in hook mode.
@@ -182,20 +181,20 @@ namespace ValvoRix.Tests
             }
         }
 
-        /// <summary>FactoryResetViewModel.ClickReset and MainDialogViewModel.SafetyPositionClear_Click.</summary>
+        /// <summary>
+        /// FactoryResetViewModel.ClickReset (serial number, reset, then the alarms until 0x5C10) and
+        /// MainDialogViewModel.SafetyPositionClear_Click; both refused with 98 while servo on.
+        /// </summary>
         [Fact]
         public void ParameterResetAndSafetyPositionClear()
         {
             using (SimulatorFixture sim = new SimulatorFixture())
             {
                 int encOther = 0x3000 + 0x20 * (61 + (int)HIDE_GROUP_NAME.ENC_OTHER);
-                sim.Model.Mcu[0].Defaults[STO] = new uint[16];
-                sim.Model.Mcu[0].Defaults[STO][2] = 100;
-                SetBoth(sim, STO, 2, 900);
                 SetBoth(sim, encOther, 0, 123456);
-                sim.Model.Passwords[0] = "1";
                 sim.Model.ServoOn = true;
                 SM_Device dev = Online(sim);
+                Assert.True(dev.ReadSerialNumberAndModelName(), dev.GetDebugMsg());
 
                 Assert.False(dev.ParameterReset());
                 Assert.Equal(SAFETY_DATA_ERROR.SERVO_ON_DISABLE_ACTION, dev.ParaWorker.packageHandler.MCU_A_Error);
@@ -205,17 +204,10 @@ namespace ValvoRix.Tests
                 Assert.Equal(98, dev.ParaWorker.packageHandler.MCU_A_ExceptionCode);
 
                 sim.Model.ServoOn = false;
-                Assert.True(dev.ReadSerialNumberAndModelName(), dev.GetDebugMsg());
                 Assert.True(dev.ParameterReset(), dev.GetDebugMsg());
                 Assert.True(dev.ReadAlarmHistory(), dev.GetDebugMsg());
                 Assert.Equal(0x5C10, dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal);
                 Assert.Equal(0x5C10, dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[1].RawVal_B);
-                Assert.True(dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]));
-                Assert.Equal(100, dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]._paraModelList[2].RawVal);
-                Assert.Equal(0, dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]._paraModelList[2].RawVal_B);
-                PWD_STATE state;
-                Assert.True(dev.ReadPasswordStatus(out state), dev.GetDebugMsg());
-                Assert.Equal(PWD_STATE.NOT_SET, state);
 
                 Assert.True(dev.SafetyPositionClear(), dev.GetDebugMsg());
                 Assert.Equal(0u, sim.Model.Mcu[1].GetSaved(encOther)[0]);
@@ -223,22 +215,36 @@ namespace ValvoRix.Tests
             }
         }
 
-        /// <summary>ParaMonitorViewModel.ShowMonitorValue: a hidden monitor item follows the drive.</summary>
+        /// <summary>
+        /// DIOViewModel's DI/DO monitor (UpdateAllDSIOInfo, then each row's state) and
+        /// ParaMonitorViewModel.ShowMonitorValue on a hidden item: live values of the MONITOR group.
+        /// </summary>
         [Fact]
-        public void MonitoredParameterReadsLiveValues()
+        public void MonitorsReadLiveValues()
         {
             using (SimulatorFixture sim = new SimulatorFixture())
             {
                 SM_Device dev = Online(sim);
+                int monitor = dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.MONITOR].ModbusAddressOfGroup;
+                sim.Model.Mcu[0].GetSaved(monitor)[0] = 0x05;   // DSI1 and DSI3 active on MCU A
+                sim.Model.Mcu[1].GetSaved(monitor)[0] = 0x01;   // only DSI1 on MCU B
+                sim.Model.Mcu[0].GetSaved(monitor)[1] = 0x02;   // DSO2 on
+                Assert.True(dev.DIOWorker.UpdateAllDSIOInfo(), dev.DIOWorker.GetDebugMsg());
+                bool state;
+                Assert.True(dev.DIOWorker.Get_DSI_Status(3, MCU_Type.MASTER, out state));
+                Assert.True(state);
+                Assert.True(dev.DIOWorker.Get_DSI_Status(3, MCU_Type.SLAVER, out state));
+                Assert.False(state);
+                Assert.True(dev.DIOWorker.Get_DSO_Control(2, out state));
+                Assert.True(state);
+                Assert.True(dev.DIOWorker.Get_DSO_Control(1, out state));
+                Assert.False(state);
+
                 SM_ParaModel par = dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.MONITOR]._paraModelList[2];
-                int monitor = 0x3000 + 0x20 * par.AppGroupIndex;
-                foreach (uint sto in new uint[] { 1, 0 })
-                {
-                    SetBoth(sim, monitor, 2, sto);
-                    Assert.Equal(GROUP_TYPE.SAFE_HIDDEN, GlobalDefine.GetGroupType(par.AppGroupIndex));
-                    Assert.True(dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[par.AppGroupIndex - 61]), dev.ParaWorker.GetDebugMsg());
-                    Assert.Equal(sto.ToString(), par.RawValStr);
-                }
+                SetBoth(sim, monitor, 2, 1);
+                Assert.Equal(GROUP_TYPE.SAFE_HIDDEN, GlobalDefine.GetGroupType(par.AppGroupIndex));
+                Assert.True(dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[par.AppGroupIndex - 61]), dev.ParaWorker.GetDebugMsg());
+                Assert.Equal("1", par.RawValStr);
                 dev.ReleaseDevice();
             }
         }

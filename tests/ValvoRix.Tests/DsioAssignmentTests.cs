@@ -56,38 +56,4 @@ namespace ValvoRix.Tests
             Assert.True(hasError);
         }
     }
-
-    /// <summary>DIOViewModel's monitor: live input and output states from the MONITOR group of the drive.</summary>
-    [Collection(SimulatorFixture.Collection)]
-    public class DsioMonitorTests : ShippedModel
-    {
-        [Fact]
-        public void MonitorReadsInputAndOutputStates()
-        {
-            using (SimulatorFixture sim = new SimulatorFixture())
-            {
-                SM_Device dev = NewDevice("Axis_1");
-                int monitor = dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.MONITOR].ModbusAddressOfGroup;
-                sim.Model.Mcu[0].GetSaved(monitor)[0] = 0x05;   // DSI1 and DSI3 active on MCU A
-                sim.Model.Mcu[1].GetSaved(monitor)[0] = 0x01;   // only DSI1 on MCU B
-                sim.Model.Mcu[0].GetSaved(monitor)[1] = 0x02;   // DSO2 on
-                dev.Comm.IPAddress = SimulatorFixture.IP;
-                dev.Comm.Port = sim.Port;
-                dev.Comm.ComPortID = dev.Comm.ConvertIPToPortID(SimulatorFixture.IP);
-                Assert.True(dev.Comm.Connect(), dev.Comm.GetDllErrMsg());
-
-                Assert.True(dev.DIOWorker.UpdateAllDSIOInfo(), dev.DIOWorker.GetDebugMsg());
-                bool state;
-                Assert.True(dev.DIOWorker.Get_DSI_Status(3, MCU_Type.MASTER, out state));
-                Assert.True(state);
-                Assert.True(dev.DIOWorker.Get_DSI_Status(3, MCU_Type.SLAVER, out state));
-                Assert.False(state);
-                Assert.True(dev.DIOWorker.Get_DSO_Control(2, out state));
-                Assert.True(state);
-                Assert.True(dev.DIOWorker.Get_DSO_Control(1, out state));
-                Assert.False(state);
-                dev.ReleaseDevice();
-            }
-        }
-    }
 }

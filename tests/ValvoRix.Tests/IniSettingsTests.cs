@@ -6,20 +6,8 @@ using Xunit;
 
 namespace ValvoRix.Tests
 {
-    public class IniSettingsTests : IDisposable
+    public class IniSettingsTests : TempFolderTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "ini_" + Guid.NewGuid().ToString("N"));
-
-        public IniSettingsTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         /// <summary>
         /// As MainDialogViewModel does: write LangSW without UpdateFile, read it back with a new
         /// loader; the other keys and sections stay, in their order, for IniWorker.
@@ -27,7 +15,7 @@ namespace ValvoRix.Tests
         [Fact]
         public void LanguageSettingIsWrittenAndReadBack()
         {
-            string path = Path.Combine(dir, "Setting.ini");
+            string path = TempFile("Setting.ini");
             File.WriteAllText(path, "; settings\n[Global]\nLangSW=0\nTheme = dark \n[Other]\nA=1\n");
 
             new IniLoader(path).WriteInteger("Global", "LangSW", 3);
@@ -45,7 +33,7 @@ namespace ValvoRix.Tests
         [Fact]
         public void EraseSectionRemovesOnlyThatSection()
         {
-            string path = Path.Combine(dir, "SysMessage.ini");
+            string path = TempFile("SysMessage.ini");
             IniLoader ini = new IniLoader(path);
             ini.WriteString("SM_PARA", "P0 - 00.0", "x");
             ini.WriteString("ASD_EXCPTION", "9.0", "y");
@@ -59,11 +47,11 @@ namespace ValvoRix.Tests
         [Fact]
         public void MissingFileAndNonNumericValueTakeTheirPaths()
         {
-            string missing = Path.Combine(dir, "none.ini");
+            string missing = TempFile("none.ini");
             Assert.Throws<ApplicationException>(() => new IniWorker(missing));
             Assert.Equal(5, new IniLoader(missing).ReadInteger("Global", "LangSW", 5));
 
-            string path = Path.Combine(dir, "bad.ini");
+            string path = TempFile("bad.ini");
             File.WriteAllText(path, "[Global]\nLangSW=12a\n");
             Assert.Equal(7, new IniWorker(path).ReadInteger("Global", "LangSW", 7));
             Assert.Equal(7, new IniLoader(path).ReadInteger("Global", "LangSW", 7));

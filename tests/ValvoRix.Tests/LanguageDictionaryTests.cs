@@ -20,15 +20,8 @@ namespace ValvoRix.Tests
         [Fact]
         public void EveryLanguageHoldsTheKeysWithoutFallback()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (root != null && !File.Exists(Path.Combine(root, "AlteVex.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            Assert.NotNull(root);
-
-            GlobalDefine.iniManager.SetDataFolderPath(Path.Combine(root, "002_ASDASafe", "Data"));
-            Assert.True(GlobalDefine.iniManager.LoadModelData("ACS3-SF0301", "V1000"), GlobalDefine.iniManager.GetDebugMsg());
+            GlobalDefine.iniManager.SetDataFolderPath(ShippedModel.DataFolder());
+            Assert.True(GlobalDefine.iniManager.LoadModelData(ShippedModel.Model, ShippedModel.Config), GlobalDefine.iniManager.GetDebugMsg());
             List<AlarmInfo> alarms = new List<AlarmInfo>(GlobalDefine.AlarmInfoList);
             Assert.NotEmpty(alarms);
 
@@ -43,7 +36,7 @@ namespace ValvoRix.Tests
             HashSet<string> firstKeys = null;
             foreach (string lang in new[] { "en", "cht", "chs", "ja" })
             {
-                string path = Path.Combine(root, "002_ASDASafe", "src", "ASDA_Safe", "Views", "Language", "StringDictionary." + lang + ".xaml");
+                string path = Path.Combine(ShippedModel.RepoFolder(), "002_ASDASafe", "src", "ASDA_Safe", "Views", "Language", "StringDictionary." + lang + ".xaml");
                 Dictionary<string, string> entries = XDocument.Load(path).Root.Elements()
                     .ToDictionary(e => (string)e.Attribute(Xaml + "Key"), e => e.Value);
 

@@ -9,20 +9,8 @@ using Xunit;
 
 namespace ValvoRix.Tests
 {
-    public class LanguageFileTransferTests : IDisposable
+    public class LanguageFileTransferTests : TempFolderTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "lang_" + Guid.NewGuid().ToString("N"));
-
-        public LanguageFileTransferTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         /// <summary>
         /// A translation workbook: key column, one column per language ("Name:tag"), one sheet per
         /// group of keys.
@@ -44,7 +32,7 @@ namespace ValvoRix.Tests
                     (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
                 }
             }
-            string path = Path.Combine(dir, "Language List.xlsx");
+            string path = TempFile("Language List.xlsx");
             using (FileStream stream = new FileStream(path, FileMode.Create))
             {
                 workbook.Write(stream);
@@ -56,12 +44,12 @@ namespace ValvoRix.Tests
         public void WorkbookBecomesXamlDictionariesAndIni()
         {
             string path = WriteWorkbook();
-            SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer() { folderPath = dir };
+            SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer() { folderPath = TempFolder };
             Assert.True(transfer.LoadLanguageToCollection_XamlFormat(path), transfer.GetDebugMsg());
             Assert.True(transfer.ExportLangCollectionToXamlFiles(), transfer.GetDebugMsg());
 
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-            Func<string, string, string> lookup = (lang, key) => XDocument.Load(Path.Combine(dir, "Stringdictionary." + lang + ".xaml"))
+            Func<string, string, string> lookup = (lang, key) => XDocument.Load(TempFile("Stringdictionary." + lang + ".xaml"))
                 .Root.Elements().First(e => (string)e.Attribute(x + "Key") == key).Value;
             Assert.Equal("OK", lookup("en", "btnOK"));
             Assert.Equal("Empty", lookup("en", "msgSave"));
@@ -69,8 +57,8 @@ namespace ValvoRix.Tests
             Assert.Equal("A＆B", lookup("cht", "msgSave"));
 
             Assert.True(transfer.LoadLanguageToCollection(path), transfer.GetDebugMsg());
-            Assert.True(transfer.ExportLangCollectionToIniFiles(dir, "Lang.ini"), transfer.GetDebugMsg());
-            IniWorker ini = new IniWorker(Path.Combine(dir, "Lang.ini"));
+            Assert.True(transfer.ExportLangCollectionToIniFiles(TempFolder, "Lang.ini"), transfer.GetDebugMsg());
+            IniWorker ini = new IniWorker(TempFile("Lang.ini"));
             Assert.Equal("OK", ini.ReadString("Main", "btnOK.0.Cap", null));
             Assert.Equal("確定", ini.ReadString("Main", "btnOK.1.Cap", null));
             Assert.Equal("", ini.ReadString("Main", "msgSave.0.Cap", null));
@@ -80,7 +68,7 @@ namespace ValvoRix.Tests
         public void MissingWorkbookIsReported()
         {
             SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer();
-            Assert.False(transfer.LoadLanguageToCollection_XamlFormat(Path.Combine(dir, "none.xlsx")));
+            Assert.False(transfer.LoadLanguageToCollection_XamlFormat(TempFile("none.xlsx")));
             Assert.Contains("LoadLanguageToCollection_XamlFormat", transfer.GetDebugMsg());
         }
     }

@@ -104,25 +104,20 @@ namespace ValvoRix.Tests
             Assert.Equal(NETWORK_DATA_ERROR.ID_Error, worker.Network_Error);
         }
 
+        /// <summary>
+        /// A reply naming another group is refused for that MCU; an exception function code (code +
+        /// 0x80) carries the module's exception code, here 98 (refused while servo on), and is
+        /// reported as MCU_REG_ERROR.
+        /// </summary>
         [Fact]
-        public void WrongGroupIsRefused()
+        public void WrongGroupAndExceptionRepliesAreRefused()
         {
             worker.Get_ReadGroup_NetworkData(Group);
             long[] a, b;
             Assert.False(worker.Decode_ReadRegister_Rx(Group, Reply(7, 0x5A, Payload(0x30, 0x40), 0x5A, Payload(0x30, 0x20)), out a, out b));
             Assert.Equal(SAFETY_DATA_ERROR.Group_NotMatch, worker.MCU_A_Error);
             Assert.Equal(SAFETY_DATA_ERROR.NO_ERROR, worker.MCU_B_Error);
-        }
 
-        /// <summary>
-        /// An exception function code (code + 0x80) carries the module's exception code, here 98
-        /// (refused while servo on), and is reported as MCU_REG_ERROR.
-        /// </summary>
-        [Fact]
-        public void ExceptionReplySetsErrorAndCode()
-        {
-            worker.Get_ReadGroup_NetworkData(Group);
-            long[] a, b;
             Assert.False(worker.Decode_ReadRegister_Rx(Group, Reply(7, 0x5A, Payload(0x30, 0x20), 0xDA, Payload(0x00, 98)), out a, out b));
             Assert.Equal(SAFETY_DATA_ERROR.MCU_REG_ERROR, worker.MCU_B_Error);
             Assert.Equal(98, worker.MCU_B_ExceptionCode);

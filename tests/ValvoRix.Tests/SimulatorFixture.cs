@@ -7,7 +7,8 @@ namespace ValvoRix.Tests
     /// <summary>
     /// Tests that talk to a drive share the communication library's port table (ports are numbered
     /// by IP address, and every simulator is at 127.0.0.1), so they run one at a time, in this
-    /// collection.
+    /// collection. xunit runs a collection without parallelization after all the others, so its
+    /// tests may also use GlobalDefine (ShippedModel).
     /// </summary>
     [CollectionDefinition(SimulatorFixture.Collection, DisableParallelization = true)]
     public class SimulatorCollection
@@ -30,9 +31,8 @@ namespace ValvoRix.Tests
         }
 
         /// <summary>A link to the simulator, set up as CommViewModel.GoOnlineProcess does before Connect.</summary>
-        public DeviceCOMM NewComm()
+        public DeviceCOMM Link(DeviceCOMM comm)
         {
-            DeviceCOMM comm = new DeviceCOMM();
             comm.IPAddress = IP;
             comm.Port = Port;
             comm.ComPortID = comm.ConvertIPToPortID(IP);
