@@ -44,11 +44,6 @@ namespace Caliburn.Micro
             UIThread.Run(() => base.RemoveItem(index));
         }
 
-        protected override void MoveItem(int oldIndex, int newIndex)
-        {
-            UIThread.Run(() => base.MoveItem(oldIndex, newIndex));
-        }
-
         protected override void ClearItems()
         {
             UIThread.Run(() => base.ClearItems());

@@ -19,11 +19,6 @@ namespace Caliburn.Micro
         public static readonly DependencyProperty ModelProperty =
             DependencyProperty.RegisterAttached("Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
 
-        public static object GetModel(DependencyObject d)
-        {
-            return d.GetValue(ModelProperty);
-        }
-
         public static void SetModel(DependencyObject d, object value)
         {
             d.SetValue(ModelProperty, value);

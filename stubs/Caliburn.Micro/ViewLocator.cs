@@ -54,8 +54,8 @@ namespace Caliburn.Micro
     /// <summary>
     /// Binds a view to its model: DataContext = model, after the x:Name conventions have been
     /// applied to the view's named elements (child views and nested UserControls keep theirs):
-    /// - Button or MenuItem named like a parameterless method: Click calls it; a bool property
-    ///   Can&lt;Method&gt; drives IsEnabled. (Methods with parameters need Message.Attach.)
+    /// - Button or MenuItem named like a parameterless method: Click calls it. (Methods with
+    ///   parameters need Message.Attach.)
     /// - named like a property: TextBox -> Text (two-way, updated while typing), TextBlock -> Text,
     ///   CheckBox/RadioButton -> IsChecked, ComboBox/ListBox/DataGrid/TabControl/ItemsControl ->
     ///   ItemsSource (a plain ItemsControl without item template shows each item with its own
@@ -114,11 +114,6 @@ namespace Caliburn.Micro
                     && Members.FindMethod(modelType, name, 0) != null)
                 {
                     MessageHandler.Hook(element, "Click", name, new string[0]);
-                    PropertyInfo guard = Members.FindProperty(modelType, "Can" + name);
-                    if (guard != null && guard.PropertyType == typeof(bool))
-                    {
-                        SetBinding(element, UIElement.IsEnabledProperty, guard, BindingMode.OneWay);
-                    }
                 }
                 return;
             }

@@ -8,11 +8,12 @@ using System.Windows;
 
 namespace Caliburn.Micro
 {
+    /// <summary>
+    /// The application only registers the WindowManager under this interface in its container and
+    /// calls the WindowManager itself, so it carries no members.
+    /// </summary>
     public interface IWindowManager
     {
-        bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null);
-
-        void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null);
     }
 
     /// <summary>

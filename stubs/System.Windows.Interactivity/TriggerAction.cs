@@ -14,11 +14,6 @@ namespace System.Windows.Interactivity
         {
         }
 
-        protected DependencyObject AssociatedObject
-        {
-            get { return associatedObject; }
-        }
-
         internal virtual Type AssociatedType
         {
             get { return typeof(DependencyObject); }
@@ -63,11 +58,6 @@ namespace System.Windows.Interactivity
     {
         protected TriggerAction()
         {
-        }
-
-        protected new T AssociatedObject
-        {
-            get { return (T)base.AssociatedObject; }
         }
 
         internal override Type AssociatedType

@@ -1,11 +1,13 @@
 using System;
+using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
 
 namespace ASDA_Safe.ViewModels
 {
     /// <summary>
-    /// Splash window shown while the main window starts; it closes itself after a short time.
+    /// Splash window shown while the main window starts; it closes itself a short time after the main
+    /// window is shown.
     /// </summary>
     public class SplashViewModel : Screen
     {
@@ -13,10 +15,15 @@ namespace ASDA_Safe.ViewModels
 
         public SplashViewModel()
         {
+            // Closing the splash while it is the only window (the main window not shown yet, e.g.
+            // behind a start-up message box) would end the application.
             closeTimer.Tick += (sender, e) =>
             {
-                closeTimer.Stop();
-                TryClose();
+                if (Application.Current.Windows.Count > 1)
+                {
+                    closeTimer.Stop();
+                    TryClose();
+                }
             };
             closeTimer.Start();
         }
