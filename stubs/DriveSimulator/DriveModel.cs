@@ -73,7 +73,7 @@ namespace DriveSimulator
         public bool ServoOn;                            // downloads answer exception 9, resets exception 98
 
         // Safety module
-        public uint FirmwareVersion = 0x1000;           // names the model data folder V1000
+        public uint FirmwareVersion = 0x1001;           // names the model data folder V1001
         public string ModelName = "ACS3-SF0301";        // hidden group GENERAL
         public string SerialNumber = "SF03010000001";   // hidden group SERIAL_NO
         public readonly string[] Passwords = new string[3];   // levels 1..3, null = not set

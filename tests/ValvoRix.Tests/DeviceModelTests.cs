@@ -22,7 +22,7 @@ namespace ValvoRix.Tests
             Assert.Equal(Enum.GetNames(typeof(SAFE_GROUP_NAME)).Length, para.SafeParaGroupList.Count);
             Assert.Equal(Enum.GetNames(typeof(HIDE_GROUP_NAME)).Length, para.HiddenParaGroupList.Count);
             Assert.Equal("Axis_1", dev.GetDeviceName());
-            Assert.Equal("V1000", dev.FirmwareVersionStr);
+            Assert.Equal("V1001", dev.FirmwareVersionStr);
             Assert.Equal(2, dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1]);
             Assert.Equal(OPERATION_MODE.IO_INPUT, dev.OperationMode);
 

@@ -55,7 +55,7 @@ namespace ValvoRix.Tests
         {
             string file = ExportWithStoDelay(500);
             byte[] data = File.ReadAllBytes(file);
-            Encoding.ASCII.GetBytes("V1001").CopyTo(data, 64);   // configuration name in the main header
+            Encoding.ASCII.GetBytes("V1002").CopyTo(data, 64);   // configuration name in the main header
             File.WriteAllBytes(file, data);
 
             string modelName, cfgVer;
@@ -63,7 +63,7 @@ namespace ValvoRix.Tests
             Assert.Equal(Model, modelName);
             Assert.NotEqual(Config, cfgVer);
             Exception ex = Assert.ThrowsAny<Exception>(() => new SM_Device(modelName, cfgVer));
-            Assert.Contains("V1001", ex.Message);
+            Assert.Contains("V1002", ex.Message);
         }
 
         /// <summary>CompareParameterWithFile_Click: the file's settings against the workspace settings.</summary>

@@ -35,7 +35,7 @@ namespace ValvoRix.Tests
     public class ShippedModel : TempFolderTest
     {
         public const string Model = "ACS3-SF0301";
-        public const string Config = "V1000";
+        public const string Config = "V1001";
 
         /// <summary>The repository folder, the one holding AlteVex.sln, above the test assembly.</summary>
         public static string RepoFolder()
