@@ -201,19 +201,20 @@ namespace ValvoRix
         public int GetDeviceCRC(OPERATION_MODE mode)
         {
             List<byte> checksums = new List<byte>();
-            foreach (SM_ParaGroup group in ParaWorker.SafeParaGroupList)
+            void AddChecksum(long pcs)
             {
-                long pcs = group._paraModelList[group.Count - 1].RawVal;
                 checksums.Add((byte)(pcs & 0xFF));
                 checksums.Add((byte)((pcs >> 8) & 0xFF));
+            }
+            foreach (SM_ParaGroup group in ParaWorker.SafeParaGroupList)
+            {
+                AddChecksum(group._paraModelList[group.Count - 1].RawVal);
             }
             if (mode == OPERATION_MODE.FSOE_INPUT)
             {
                 foreach (SM_FSoEObjGroup group in ParaWorker.FSoEobjList)
                 {
-                    long pcs = group._objList[group.Count - 1].RawVal;
-                    checksums.Add((byte)(pcs & 0xFF));
-                    checksums.Add((byte)((pcs >> 8) & 0xFF));
+                    AddChecksum(group._objList[group.Count - 1].RawVal);
                 }
             }
             return CRC.ComputeChecksum(checksums.ToArray());
