@@ -2,7 +2,9 @@
 // This file holds the simulator's whole state: the drive registers and servo-on, the module's firmware
 // version, model name, serial number, passwords and login level, and per safety MCU the parameter images
 // and the alarms. Every access goes through DriveServer, which holds Sync.
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace DriveSimulator
 {
@@ -30,8 +32,9 @@ namespace DriveSimulator
     /// <summary>Images of one safety MCU, keyed by group address (0x3000 + 0x20 * g).</summary>
     public class McuState
     {
-        /// <summary>Committed images, what a read returns. Created as zeros on first use.</summary>
+        /// <summary>Committed images, what a read returns. Created from the factory images (else zeros) on first use.</summary>
         public readonly Dictionary<int, uint[]> Saved = new Dictionary<int, uint[]>();
+        private readonly Dictionary<int, uint[]> defaults;
 
         /// <summary>Downloaded images waiting for a saving request (accept commits, cancel drops).</summary>
         public readonly Dictionary<int, uint[]> Pending = new Dictionary<int, uint[]>();
@@ -48,12 +51,18 @@ namespace DriveSimulator
             AlarmHistory[0] = code;
         }
 
+        public McuState(Dictionary<int, uint[]> defaults)
+        {
+            this.defaults = defaults;
+        }
+
         public uint[] GetSaved(int groupAddress)
         {
             uint[] image;
             if (!Saved.TryGetValue(groupAddress, out image))
             {
-                image = new uint[16];
+                uint[] factory;
+                image = defaults.TryGetValue(groupAddress, out factory) ? (uint[])factory.Clone() : new uint[16];
                 Saved[groupAddress] = image;
             }
             return image;
@@ -78,7 +87,45 @@ namespace DriveSimulator
         public string SerialNumber = "SF03010000001";   // hidden group SERIAL_NO
         public readonly string[] Passwords = new string[3];   // levels 1..3, null = not set
         public int AuthorityLevel;                      // level of the last login, 0 = none
-        public readonly McuState[] Mcu = { new McuState(), new McuState() };   // [0] MCU A, [1] MCU B
+        public readonly McuState[] Mcu;                 // [0] MCU A, [1] MCU B
+
+        /// <summary>Factory images of the safety and FSoE groups: the model's default values and their group checksum.</summary>
+        public readonly Dictionary<int, uint[]> Defaults = new Dictionary<int, uint[]>();
+
+        /// <summary>A module as it leaves the factory, with the defaults of the Config.pcf beside the program.</summary>
+        public DriveModel()
+        {
+            Mcu = new McuState[] { new McuState(Defaults), new McuState(Defaults) };
+            LoadDefaults(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config.pcf"));
+        }
+
+        /// <summary>
+        /// Reads a model's Config.pcf: in its sections [Config_P..] (safety groups) and [Config_O..] (FSoE
+        /// groups) each item gives its group "(5)", slot "(6)" and default value "(10)".
+        /// </summary>
+        private void LoadDefaults(string configFile)
+        {
+            string section = "";
+            foreach (string line in File.ReadAllLines(configFile))
+            {
+                if (line.StartsWith("[")) section = line;
+                else if ((section.StartsWith("[Config_P") || section.StartsWith("[Config_O")) && line.Contains("(10)"))
+                {
+                    int group = SafetyModule.GROUP_BASE + 0x20 * (int)Field(line, 5);
+                    uint[] image;
+                    if (!Defaults.TryGetValue(group, out image)) Defaults[group] = image = new uint[16];
+                    image[Field(line, 6)] = (uint)Field(line, 10);
+                }
+            }
+            foreach (uint[] image in Defaults.Values) image[15] = SafetyModule.ImageChecksum(image);
+        }
+
+        /// <summary>The number between the markers "(n)" and "(n+1)" of a Config.pcf item.</summary>
+        private static long Field(string line, int n)
+        {
+            int start = line.IndexOf("(" + n + ")") + n.ToString().Length + 2;
+            return long.Parse(line.Substring(start, line.IndexOf("(" + (n + 1) + ")") - start));
+        }
 
         /// <summary>Value of a drive holding register; false for an address the drive does not have.</summary>
         public bool ReadRegister(int address, out ushort value)

@@ -3,7 +3,8 @@
 // [--servo-on] (tcp-port defaults to 502, the port DeviceCOMM uses by default; numbers in decimal or 0x
 // hex; --servo-on: downloads of safety groups answer exception 9, parameter reset and safety position
 // clear exception 98).
-// It stops when Enter is pressed.
+// The safety and FSoE groups start with the default values of the model's Config.pcf, which the project copies
+// beside the program, and return to them on a parameter reset. It stops when Enter is pressed.
 using System;
 using System.Globalization;
 

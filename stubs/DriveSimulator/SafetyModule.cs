@@ -48,7 +48,7 @@ namespace DriveSimulator
         public const int SERVICE_COMMAND = 0x3FE0;
         public const uint CMD_ALARM_RESET = 1;
         public const uint CMD_FAULT_RECORDS_CLEAR = 2;
-        public const uint CMD_PARAMETER_RESET = 3;          // alarm 0x5C10 afterwards
+        public const uint CMD_PARAMETER_RESET = 3;          // factory images back, alarm 0x5C10 afterwards
         public const uint CMD_SAFETY_POSITION_CLEAR = 4;
         public const uint CMD_LOGIN = 0x10;                 // slot 1 level, slots 2..3 password text
         public const uint ALARM_PARAMETER_RESET = 0x5C10;
@@ -282,7 +282,7 @@ namespace DriveSimulator
         }
 
         /// <summary>Group checksum: CRC over slots 0..13, each packed little-endian.</summary>
-        private static ushort ImageChecksum(uint[] image)
+        public static ushort ImageChecksum(uint[] image)
         {
             byte[] data = new byte[14 * 4];
             for (int i = 0; i < 14; i++)

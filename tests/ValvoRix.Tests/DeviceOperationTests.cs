@@ -81,9 +81,18 @@ namespace ValvoRix.Tests
                 SM_Para_Worker worker = dev.ParaWorker;
                 worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]._paraModelList[2].SettingVal = 700;
                 worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0].SettingVal = 3000;
+                worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SLS1]._paraModelList[0].SettingVal = 1200;
                 Assert.True(DownloadAndSave(worker, SAVING_CMD.CONFIRM), worker.GetDebugMsg());
                 Assert.Equal(700u, sim.Model.Mcu[1].GetSaved(STO)[2]);
                 Assert.Equal(3000, worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0].SettingVal_B);
+
+                // Upload again, by a device that took nothing from this one: the factory scaling applies.
+                dev.ReleaseDevice();
+                dev = Online(sim);
+                worker = dev.ParaWorker;
+                Assert.True(dev.ReadAllGroup(), dev.GetDebugMsg());
+                Assert.Equal(700, worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]._paraModelList[2].SettingVal);
+                Assert.Equal(7200m, worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SLS1]._paraModelList[0].ScaledVal);
 
                 worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0].SettingVal = 10;
                 Assert.True(DownloadAndSave(worker, SAVING_CMD.CANCEL), worker.GetDebugMsg());
@@ -192,6 +201,7 @@ namespace ValvoRix.Tests
             {
                 int encOther = 0x3000 + 0x20 * (61 + (int)HIDE_GROUP_NAME.ENC_OTHER);
                 SetBoth(sim, encOther, 0, 123456);
+                SetBoth(sim, 0x3000 + 0x20 * (int)SAFE_GROUP_NAME.RATIO, 0, 10000);
                 sim.Model.ServoOn = true;
                 SM_Device dev = Online(sim);
                 Assert.True(dev.ReadSerialNumberAndModelName(), dev.GetDebugMsg());
@@ -208,6 +218,11 @@ namespace ValvoRix.Tests
                 Assert.True(dev.ReadAlarmHistory(), dev.GetDebugMsg());
                 Assert.Equal(0x5C10, dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal);
                 Assert.Equal(0x5C10, dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[1].RawVal_B);
+
+                Assert.True(dev.ReadAllGroup(), dev.GetDebugMsg());
+                SM_ParaModel ratio = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0];
+                Assert.Equal(ratio.RawDefVal, ratio.SettingVal);
+                Assert.Equal(ratio.RawDefVal, ratio.SettingVal_B);
 
                 Assert.True(dev.SafetyPositionClear(), dev.GetDebugMsg());
                 Assert.Equal(0u, sim.Model.Mcu[1].GetSaved(encOther)[0]);

@@ -850,22 +850,27 @@ namespace ASDA_Safe.ViewModels
                 {
                     System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 }));
+            bool bRetVal = false;
             Application.Current.Dispatcher.Invoke(new Action(delegate
             {
-                projectDisplayer.CurrentDevice.ReadAllGroup();
+                bRetVal = projectDisplayer.CurrentDevice.ReadAllGroup();
             }), System.Windows.Threading.DispatcherPriority.ContextIdle, null);
 
             RefreshProject();
 
-            // The arrow cursor is queued the same way and takes effect once the success message
+            // The arrow cursor is queued the same way and takes effect once the result's message
             // box pumps messages.
             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                 new Action(delegate
                 {
                     System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                 }));
-            // Success is reported regardless of the result of ReadAllGroup, which is not checked
-            // here.
+            if (bRetVal == false)
+            {
+                GlobalVar.LogAndPopupError(GlobalVar.LoadMessage("msgUploadParaNG", "Upload parameters from device failed."), ErrorMsgHandle.GetDevErrMessage(projectDisplayer.CurrentDevice), "");
+                GlobalVar.LogDebug(projectDisplayer.CurrentDevice.GetDebugMsg());
+                return;
+            }
             MessageBox.Show(GlobalVar.LoadMessage("msgUploadParaOK", "Upload parameters from device successfully"), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
 
         }
