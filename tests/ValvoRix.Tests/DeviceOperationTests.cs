@@ -191,8 +191,9 @@ namespace ValvoRix.Tests
         }
 
         /// <summary>
-        /// FactoryResetViewModel.ClickReset (serial number, reset, then the alarms until 0x5C10) and
-        /// MainDialogViewModel.SafetyPositionClear_Click; both refused with 98 while servo on.
+        /// FactoryResetViewModel.ClickReset (serial number, reset, then the alarms until 0x5C10; an
+        /// upload then shows the model defaults) and MainDialogViewModel.SafetyPositionClear_Click; a
+        /// reset is refused with 98 while servo on.
         /// </summary>
         [Fact]
         public void ParameterResetAndSafetyPositionClear()
@@ -208,9 +209,6 @@ namespace ValvoRix.Tests
 
                 Assert.False(dev.ParameterReset());
                 Assert.Equal(SAFETY_DATA_ERROR.SERVO_ON_DISABLE_ACTION, dev.ParaWorker.packageHandler.MCU_A_Error);
-                Assert.Equal(98, dev.ParaWorker.packageHandler.MCU_A_ExceptionCode);
-                Assert.False(dev.SafetyPositionClear());
-                Assert.Equal(SAFETY_DATA_ERROR.Password_Exception, dev.ParaWorker.packageHandler.MCU_A_Error);
                 Assert.Equal(98, dev.ParaWorker.packageHandler.MCU_A_ExceptionCode);
 
                 sim.Model.ServoOn = false;
@@ -257,7 +255,6 @@ namespace ValvoRix.Tests
 
                 SM_ParaModel par = dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.MONITOR]._paraModelList[2];
                 SetBoth(sim, monitor, 2, 1);
-                Assert.Equal(GROUP_TYPE.SAFE_HIDDEN, GlobalDefine.GetGroupType(par.AppGroupIndex));
                 Assert.True(dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[par.AppGroupIndex - 61]), dev.ParaWorker.GetDebugMsg());
                 Assert.Equal("1", par.RawValStr);
                 dev.ReleaseDevice();

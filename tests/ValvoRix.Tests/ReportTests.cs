@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ValvoRix;
@@ -17,6 +18,13 @@ namespace ValvoRix.Tests
         public void ReportAsCsvInIoAndFsoeMode()
         {
             SM_Device dev = NewDevice("Axis_1");
+            List<byte> checksums = new List<byte>();       // the groups' checksums as read, low byte first
+            for (int i = 0; i < dev.ParaWorker.SafeParaGroupList.Count; i++)
+            {
+                SM_ParaGroup group = dev.ParaWorker.SafeParaGroupList[i];
+                group._paraModelList[group.Count - 1].RawVal = 0x1F00 + i;
+                checksums.AddRange(new byte[] { (byte)i, 0x1F });
+            }
             SM_Repot reporter = new SM_Repot();
             reporter.HeaderInfo.Add("Device Name :," + dev.GetDeviceName());
             reporter.HeaderInfo.Add("CRC :,0x" + dev.GetDeviceCRC(dev.OperationMode).ToString("X"));
@@ -25,6 +33,7 @@ namespace ValvoRix.Tests
             Assert.True(reporter.ExportReport_As_Csv(file, dev), reporter.GetDebugMsg());
             string[] lines = File.ReadAllLines(file);
             Assert.Equal("Device Name :,Axis_1", lines[0]);
+            Assert.Equal("CRC :,0x" + CRC.ComputeChecksum(checksums.ToArray()).ToString("X"), lines[1]);
             Assert.Equal("", lines[2]);
             Assert.Equal("Name,MCU A Value,MCU B Value,Unit,Acronyms,Description", lines[3]);
             Assert.Equal(dev.ParaWorker.SafeParaGroupList.Sum(g => g.Count - 2) - 6, lines.Length - 4);

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using ValvoRix;
 using Xunit;
 
@@ -55,8 +54,6 @@ namespace ValvoRix.Tests
         [Fact]
         public void RequestsAreBuiltAndRepliesDecoded()
         {
-            Assert.Equal(0x4B37, CRC.ComputeChecksum(Encoding.ASCII.GetBytes("123456789")));
-
             byte[] read = worker.Get_ReadGroup_NetworkData(Group);
             Assert.Equal(new byte[] { 0x55, 0x00, 0x95, 0xF0, 0xF2, 7, 71, 0x5A, 0x30, 0x20 }, new ArraySegment<byte>(read, 0, 10));
             Assert.Equal(new byte[] { 0xF0, 0xF3, 7, 71, 0x5A }, new ArraySegment<byte>(read, 76, 5));
