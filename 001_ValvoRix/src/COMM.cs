@@ -71,8 +71,14 @@ namespace ValvoRix
         public short StationID { get; set; } = STATION_WILDCARD;
         public int ComPortID { get; set; }
 
-        public FORWARD_ERROR ForwordErrorCode => _forwordErrorCode;
-        public int ModbusErrorCode => _modbusErrorCode;
+        public FORWARD_ERROR ForwordErrorCode
+        {
+            get { return _forwordErrorCode; }
+        }
+        public int ModbusErrorCode
+        {
+            get { return _modbusErrorCode; }
+        }
 
         #endregion ------------------- Get Method --------------------
 

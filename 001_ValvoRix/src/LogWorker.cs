@@ -10,6 +10,7 @@ namespace ValvoRix
     public class LogWorker : IDisposable
     {
         private StreamWriter writer;
+        private readonly object LogLock = new object();
 
         public LogWorker()
         {
@@ -19,7 +20,7 @@ namespace ValvoRix
 
         public void Log(string message)
         {
-            lock (this)
+            lock (LogLock)
             {
                 if (writer != null)
                 {
@@ -30,7 +31,7 @@ namespace ValvoRix
 
         public void Dispose()
         {
-            lock (this)
+            lock (LogLock)
             {
                 if (writer != null)
                 {

@@ -201,23 +201,27 @@ namespace ValvoRix
         public int GetDeviceCRC(OPERATION_MODE mode)
         {
             List<byte> checksums = new List<byte>();
-            void AddChecksum(long pcs)
-            {
-                checksums.Add((byte)(pcs & 0xFF));
-                checksums.Add((byte)((pcs >> 8) & 0xFF));
-            }
             foreach (SM_ParaGroup group in ParaWorker.SafeParaGroupList)
             {
-                AddChecksum(group._paraModelList[group.Count - 1].RawVal);
+                AddChecksum(checksums, group._paraModelList[group.Count - 1].RawVal);
             }
             if (mode == OPERATION_MODE.FSOE_INPUT)
             {
                 foreach (SM_FSoEObjGroup group in ParaWorker.FSoEobjList)
                 {
-                    AddChecksum(group._objList[group.Count - 1].RawVal);
+                    AddChecksum(checksums, group._objList[group.Count - 1].RawVal);
                 }
             }
             return CRC.ComputeChecksum(checksums.ToArray());
+        }
+
+        /// <summary>
+        /// A group checksum (16 bits) added to the list, low byte first.
+        /// </summary>
+        private void AddChecksum(List<byte> checksums, long pcs)
+        {
+            checksums.Add((byte)(pcs & 0xFF));
+            checksums.Add((byte)((pcs >> 8) & 0xFF));
         }
 
         /// <summary>

@@ -20,13 +20,13 @@ namespace ASD_SCOPE
     {
         #region Return codes
         public const int ASD_OK = 0;
-        public const int ASD_ERR_PARAM = 1;            // bad argument (IP address, station, buffer)
-        public const int ASD_ERR_NOT_OPEN = 2;         // port not open
-        public const int ASD_ERR_CONNECT = 3;          // TCP connection could not be made
-        public const int ASD_ERR_SOCKET = 4;           // connection broken while sending or receiving
+        private const int ASD_ERR_PARAM = 1;           // bad argument (IP address, station, buffer)
+        private const int ASD_ERR_NOT_OPEN = 2;        // port not open
+        private const int ASD_ERR_CONNECT = 3;         // TCP connection could not be made
+        private const int ASD_ERR_SOCKET = 4;          // connection broken while sending or receiving
         public const int ASD_ERR_TIMEOUT = 5;          // no reply within the receive timeout
         public const int ASD_ERR_EXCEPTION = 6;        // the drive answered with a Modbus exception
-        public const int ASD_ERR_REPLY = 7;            // reply with another function code or malformed
+        private const int ASD_ERR_REPLY = 7;           // reply with another function code or malformed
         public const int ASD_ERR_RECV_SIZE = 8;        // reply data length differs from its length field
         public const int ASD_ERR_ADDR_TYPE = 9;        // forward reply names another address type
         public const int ASD_ERR_ADDR = 10;            // forward reply names another address

@@ -75,11 +75,11 @@ namespace Caliburn.Micro
         /// Resolves TViewModel and the IWindowManager through GetInstance and shows the model's
         /// view as the application's main window.
         /// </summary>
-        protected void DisplayRootViewFor<TViewModel>(IDictionary<string, object> settings = null)
+        protected void DisplayRootViewFor<TViewModel>()
         {
             object rootModel = GetInstance(typeof(TViewModel), null);
             WindowManager windowManager = GetInstance(typeof(IWindowManager), null) as WindowManager ?? new WindowManager();
-            windowManager.ShowMainWindow(rootModel, settings);
+            windowManager.ShowMainWindow(rootModel);
         }
     }
 }

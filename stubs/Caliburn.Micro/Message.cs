@@ -4,7 +4,6 @@
 // Written from the application's views and handler methods.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -21,9 +20,8 @@ namespace Caliburn.Micro
     /// Message.Attach holds one or more messages separated by ';':
     ///   [Event E] = [Action M(arg, ...)]   when the element raises E, call M
     ///   M(arg, ...) or M                   the same for the element's Click event
-    /// Arguments: $source (this element), $eventArgs (the event's arguments), $dataContext (this
-    /// element's DataContext), or a literal ('text' or a number/true/false, converted to the
-    /// parameter type). The method is a public method with that many parameters on the DataContext
+    /// Arguments: $source (this element), $eventArgs (the event's arguments) or $dataContext (this
+    /// element's DataContext). The method is a public method with that many parameters on the DataContext
     /// of this element or, failing that, of the nearest element above it (through a ContextMenu to
     /// the element it opened on). An argument that does not fit the parameter type is passed as
     /// null (or the type's default).
@@ -79,24 +77,15 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// The trimmed, non-empty parts of text between separators outside quotes and parentheses.
+        /// The trimmed, non-empty parts of text between separators outside brackets and parentheses.
         /// </summary>
         private static IEnumerable<string> Split(string text, char separator)
         {
             StringBuilder part = new StringBuilder();
             int depth = 0;
-            char quote = '\0';
             foreach (char c in text + separator)
             {
-                if (quote != '\0')
-                {
-                    quote = c == quote ? '\0' : quote;
-                }
-                else if (c == '\'' || c == '"')
-                {
-                    quote = c;
-                }
-                else if (c == '(' || c == '[')
+                if (c == '(' || c == '[')
                 {
                     depth++;
                 }
@@ -202,11 +191,7 @@ namespace Caliburn.Micro
             {
                 return DataContextOf(source);
             }
-            if (arg.Length >= 2 && (arg[0] == '\'' || arg[0] == '"') && arg[arg.Length - 1] == arg[0])
-            {
-                return arg.Substring(1, arg.Length - 2);
-            }
-            return arg;
+            throw new FormatException("Message.Attach: unknown argument " + arg + " for " + methodName + ".");
         }
 
         private static object Coerce(object value, Type type)
@@ -214,15 +199,6 @@ namespace Caliburn.Micro
             if (value != null && type.IsInstanceOfType(value))
             {
                 return value;
-            }
-            string text = value as string;
-            if (text != null)
-            {
-                TypeConverter converter = TypeDescriptor.GetConverter(type);
-                if (converter.CanConvertFrom(typeof(string)))
-                {
-                    return converter.ConvertFromInvariantString(text);
-                }
             }
             return type.IsValueType ? Activator.CreateInstance(type) : null;
         }

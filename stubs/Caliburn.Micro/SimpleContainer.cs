@@ -47,7 +47,7 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Every request for service (or key) creates a new implementation.
+        /// Every request for service (and key) creates a new implementation.
         /// </summary>
         public SimpleContainer RegisterPerRequest(Type service, string key, Type implementation)
         {
@@ -57,21 +57,16 @@ namespace Caliburn.Micro
 
         /// <summary>
         /// The instance registered for the service and key; a null key matches any key of the
-        /// service, a null service any service of the key. A concrete class that is not
-        /// registered is built directly; otherwise null.
+        /// service. A concrete class that is not registered is built directly; otherwise null.
         /// </summary>
         public object GetInstance(Type service, string key)
         {
-            if (service == null && key == null)
-            {
-                return null;
-            }
-            Entry entry = entries.FirstOrDefault(e => (service == null || e.Service == service) && (key == null || e.Key == key));
+            Entry entry = entries.FirstOrDefault(e => e.Service == service && (key == null || e.Key == key));
             if (entry != null)
             {
                 return entry.Create();
             }
-            if (service != null && service.IsClass && !service.IsAbstract)
+            if (service.IsClass && !service.IsAbstract)
             {
                 return BuildInstance(service);
             }
@@ -79,25 +74,19 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// One instance of every registration of the service.
+        /// Called only from the bootstrapper's override, which the stand-in's BootstrapperBase never calls.
         /// </summary>
         public IEnumerable<object> GetAllInstances(Type service)
         {
-            return entries.Where(e => e.Service == service).Select(e => e.Create()).ToList();
+            throw new NotSupportedException("SimpleContainer.GetAllInstances is not used by this application.");
         }
 
         /// <summary>
-        /// Sets every public writable property of an interface type that has a registration.
+        /// Called only from the bootstrapper's override, which the stand-in's BootstrapperBase never calls.
         /// </summary>
         public void BuildUp(object instance)
         {
-            foreach (PropertyInfo property in instance.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (property.CanWrite && property.GetSetMethod() != null && property.PropertyType.IsInterface && IsRegistered(property.PropertyType))
-                {
-                    property.SetValue(instance, GetInstance(property.PropertyType, null), null);
-                }
-            }
+            throw new NotSupportedException("SimpleContainer.BuildUp is not used by this application.");
         }
 
         private bool IsRegistered(Type service)

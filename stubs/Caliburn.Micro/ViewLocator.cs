@@ -13,8 +13,8 @@ using System.Windows.Data;
 namespace Caliburn.Micro
 {
     /// <summary>
-    /// X.ViewModels.FooViewModel is shown by X.ViewModels.FooView or X.Views.FooView, looked up in
-    /// the view model's assembly and created with its default constructor.
+    /// X.ViewModels.FooViewModel is shown by X.ViewModels.FooView beside it, looked up in the view
+    /// model's assembly and created with its default constructor.
     /// </summary>
     internal static class ViewLocator
     {
@@ -37,17 +37,8 @@ namespace Caliburn.Micro
                 return null;
             }
             string viewName = modelType.Name.Substring(0, modelType.Name.Length - "Model".Length);
-            string ns = modelType.Namespace ?? "";
-            string viewsNs = string.Join(".", ns.Split('.').Select(part => part == "ViewModels" ? "Views" : part));
-            foreach (string candidate in new[] { ns + "." + viewName, viewsNs + "." + viewName })
-            {
-                Type type = modelType.Assembly.GetType(candidate);
-                if (type != null && typeof(UIElement).IsAssignableFrom(type))
-                {
-                    return type;
-                }
-            }
-            return null;
+            Type type = modelType.Assembly.GetType(modelType.Namespace + "." + viewName);
+            return type != null && typeof(UIElement).IsAssignableFrom(type) ? type : null;
         }
     }
 

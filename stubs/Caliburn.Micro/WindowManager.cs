@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows;
 
 namespace Caliburn.Micro
@@ -25,12 +24,11 @@ namespace Caliburn.Micro
     {
         /// <summary>
         /// Shows the model's view as a modal dialog owned by the active window and returns the
-        /// dialog result. context must be null (views have no variants); each settings entry
-        /// sets the Window property of that name.
+        /// dialog result. context must be null (views have no variants); settings are not applied.
         /// </summary>
         public virtual bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
-            Window window = CreateWindow(rootModel, true, context, settings);
+            Window window = CreateWindow(rootModel, true, context);
             ActivateModel(rootModel);
             return window.ShowDialog();
         }
@@ -40,7 +38,7 @@ namespace Caliburn.Micro
         /// </summary>
         public virtual void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null)
         {
-            Window window = CreateWindow(rootModel, false, context, settings);
+            Window window = CreateWindow(rootModel, false, context);
             ActivateModel(rootModel);
             window.Show();
         }
@@ -48,9 +46,9 @@ namespace Caliburn.Micro
         /// <summary>
         /// Shows the root view model as the application's main window.
         /// </summary>
-        internal void ShowMainWindow(object rootModel, IDictionary<string, object> settings)
+        internal void ShowMainWindow(object rootModel)
         {
-            Window window = CreateWindow(rootModel, false, null, settings);
+            Window window = CreateWindow(rootModel, false, null);
             if (Application.Current != null)
             {
                 Application.Current.MainWindow = window;
@@ -68,7 +66,7 @@ namespace Caliburn.Micro
             }
         }
 
-        private static Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
+        private static Window CreateWindow(object rootModel, bool isDialog, object context)
         {
             if (rootModel == null)
             {
@@ -106,18 +104,6 @@ namespace Caliburn.Micro
                     {
                         window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                     }
-                }
-            }
-            if (settings != null)
-            {
-                foreach (KeyValuePair<string, object> setting in settings)
-                {
-                    PropertyInfo property = window.GetType().GetProperty(setting.Key);
-                    if (property == null)
-                    {
-                        throw new ArgumentException("Window has no property " + setting.Key + ".", "settings");
-                    }
-                    property.SetValue(window, setting.Value, null);
                 }
             }
 
