@@ -19,6 +19,77 @@ namespace System.Windows.Interactivity
     }
 
     /// <summary>
+    /// The base of behaviours, triggers and actions: attached to one element at a time, of the type it
+    /// is written for. OnAttached runs when it is attached (AssociatedObject is set), OnDetaching before
+    /// it is removed (AssociatedObject still set). A Freezable, so that it takes the element's
+    /// DataContext for bindings on its dependency properties.
+    /// </summary>
+    public abstract class AttachedObject : Freezable, IAttachable
+    {
+        private DependencyObject associatedObject;
+
+        internal AttachedObject()
+        {
+        }
+
+        protected DependencyObject AssociatedObject
+        {
+            get { return associatedObject; }
+        }
+
+        internal virtual Type AssociatedType
+        {
+            get { return typeof(DependencyObject); }
+        }
+
+        void IAttachable.Attach(DependencyObject obj)
+        {
+            if (associatedObject != null && !ReferenceEquals(associatedObject, obj))
+            {
+                throw new InvalidOperationException(GetType().Name + " is already attached to another element.");
+            }
+            if (!AssociatedType.IsInstanceOfType(obj))
+            {
+                throw new InvalidOperationException(GetType().Name + " can only be attached to a " + AssociatedType.Name + ".");
+            }
+            if (associatedObject != null)
+            {
+                return;
+            }
+            associatedObject = obj;
+            OnAttached();
+        }
+
+        void IAttachable.Detach()
+        {
+            if (associatedObject == null)
+            {
+                return;
+            }
+            OnDetaching();
+            associatedObject = null;
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+
+        protected override Freezable CreateInstanceCore()
+        {
+            return (Freezable)Activator.CreateInstance(GetType());
+        }
+
+        protected override bool FreezeCore(bool isChecking)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>
     /// A collection that attaches its items to the element it is attached to, also items added or
     /// removed later.
     /// </summary>

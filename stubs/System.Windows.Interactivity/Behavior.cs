@@ -4,64 +4,12 @@
 namespace System.Windows.Interactivity
 {
     /// <summary>
-    /// Added behaviour of one element: OnAttached runs when it is attached (AssociatedObject is
-    /// set), OnDetaching before it is removed (AssociatedObject still set).
+    /// Added behaviour of one element.
     /// </summary>
-    public abstract class Behavior : Freezable, IAttachable
+    public abstract class Behavior : AttachedObject
     {
-        private DependencyObject associatedObject;
-
         internal Behavior()
         {
-        }
-
-        protected DependencyObject AssociatedObject
-        {
-            get { return associatedObject; }
-        }
-
-        internal virtual Type AssociatedType
-        {
-            get { return typeof(DependencyObject); }
-        }
-
-        void IAttachable.Attach(DependencyObject obj)
-        {
-            Attachment.Check(this, associatedObject, obj, AssociatedType);
-            if (associatedObject != null)
-            {
-                return;
-            }
-            associatedObject = obj;
-            OnAttached();
-        }
-
-        void IAttachable.Detach()
-        {
-            if (associatedObject == null)
-            {
-                return;
-            }
-            OnDetaching();
-            associatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
-
-        protected override bool FreezeCore(bool isChecking)
-        {
-            return false;
         }
     }
 

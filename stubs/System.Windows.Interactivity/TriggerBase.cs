@@ -10,12 +10,10 @@ namespace System.Windows.Interactivity
     /// A trigger with its actions (the XAML content), attached to one element.
     /// </summary>
     [ContentProperty("Actions")]
-    public abstract class TriggerBase : Freezable, IAttachable
+    public abstract class TriggerBase : AttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey =
             DependencyProperty.RegisterReadOnly("Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
-
-        private DependencyObject associatedObject;
 
         internal TriggerBase()
         {
@@ -28,40 +26,20 @@ namespace System.Windows.Interactivity
             get { return (TriggerActionCollection)GetValue(ActionsPropertyKey.DependencyProperty); }
         }
 
-        protected DependencyObject AssociatedObject
+        /// <summary>
+        /// The actions are attached to the trigger's element before a derived trigger's OnAttached runs.
+        /// </summary>
+        protected override void OnAttached()
         {
-            get { return associatedObject; }
+            ((IAttachable)Actions).Attach(AssociatedObject);
         }
 
-        void IAttachable.Attach(DependencyObject obj)
+        /// <summary>
+        /// The actions are detached after a derived trigger's OnDetaching has run.
+        /// </summary>
+        protected override void OnDetaching()
         {
-            Attachment.Check(this, associatedObject, obj, typeof(DependencyObject));
-            if (associatedObject != null)
-            {
-                return;
-            }
-            associatedObject = obj;
-            ((IAttachable)Actions).Attach(obj);
-            OnAttached();
-        }
-
-        void IAttachable.Detach()
-        {
-            if (associatedObject == null)
-            {
-                return;
-            }
-            OnDetaching();
             ((IAttachable)Actions).Detach();
-            associatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
         }
 
         /// <summary>
@@ -73,16 +51,6 @@ namespace System.Windows.Interactivity
             {
                 action.CallInvoke(parameter);
             }
-        }
-
-        protected override Freezable CreateInstanceCore()
-        {
-            return (Freezable)Activator.CreateInstance(GetType());
-        }
-
-        protected override bool FreezeCore(bool isChecking)
-        {
-            return false;
         }
     }
 
@@ -107,12 +75,14 @@ namespace System.Windows.Interactivity
 
         protected override void OnAttached()
         {
+            base.OnAttached();
             Hook();
         }
 
         protected override void OnDetaching()
         {
             Unhook();
+            base.OnDetaching();
         }
 
         private static void OnEventNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
