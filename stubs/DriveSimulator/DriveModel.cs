@@ -90,12 +90,12 @@ namespace DriveSimulator
         public readonly McuState[] Mcu;                 // [0] MCU A, [1] MCU B
 
         /// <summary>Factory images of the safety and FSoE groups: the model's default values and their group checksum.</summary>
-        public readonly Dictionary<int, uint[]> Defaults = new Dictionary<int, uint[]>();
+        private readonly Dictionary<int, uint[]> defaults = new Dictionary<int, uint[]>();
 
         /// <summary>A module as it leaves the factory, with the defaults of the Config.pcf beside the program.</summary>
         public DriveModel()
         {
-            Mcu = new McuState[] { new McuState(Defaults), new McuState(Defaults) };
+            Mcu = new McuState[] { new McuState(defaults), new McuState(defaults) };
             LoadDefaults(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config.pcf"));
         }
 
@@ -113,11 +113,11 @@ namespace DriveSimulator
                 {
                     int group = SafetyModule.GROUP_BASE + 0x20 * (int)Field(line, 5);
                     uint[] image;
-                    if (!Defaults.TryGetValue(group, out image)) Defaults[group] = image = new uint[16];
+                    if (!defaults.TryGetValue(group, out image)) defaults[group] = image = new uint[16];
                     image[Field(line, 6)] = (uint)Field(line, 10);
                 }
             }
-            foreach (uint[] image in Defaults.Values) image[15] = SafetyModule.ImageChecksum(image);
+            foreach (uint[] image in defaults.Values) image[15] = SafetyModule.ImageChecksum(image);
         }
 
         /// <summary>The number between the markers "(n)" and "(n+1)" of a Config.pcf item.</summary>
