@@ -147,9 +147,7 @@ namespace ValvoRix
 
                 // The stream is closed right after the workbook is built, because NPOI has already
                 // read the whole package into memory.
-                FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite);
-                data_XlsxWorkbook = new XSSFWorkbook(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite)) { data_XlsxWorkbook = new XSSFWorkbook(fileStream); }
 
                 // This finds the sheet by name rather than by position. Each non-matching sheet
                 // resets dataSheet to null, so null after the loop means the sheet is absent.
@@ -399,7 +397,7 @@ namespace ValvoRix
                         ModbusAddress = Int16.Parse(Par_XlsxRow.GetCell(col + 1).RichStringCellValue.ToString().Substring(2), NumberStyles.HexNumber),
                         Symbol = "",
                         RotaryUnit = "N/A",
-                        RawUnit = "N/Z",
+                        RawUnit = "N/A",
                         RawMaxVal = 65535,
                         RawMinVal = 0,
                         RawDefVal = 0,
@@ -794,7 +792,7 @@ namespace ValvoRix
                 {  
                     if (_itemGroupList[i]._itemList.Count != 2)
                     {                        
-                        string key = GetParaTypeStr(i) + _itemGroupList[i]._itemList[0].AppGroupIndex.ToString();
+                        string key = GetParaTypeStr(_itemGroupList[i]._itemList[0].AppGroupIndex) + _itemGroupList[i]._itemList[0].AppGroupIndex.ToString();
                         // The size written includes the two generated entries.
                         pcf.WriteInteger(capacity,key, _itemGroupList[i]._itemList.Count);
                     }
@@ -807,7 +805,7 @@ namespace ValvoRix
                 {
                     if (_itemGroupList[i]._itemList.Count != 2)
                     {                        
-                        string paraType = GetParaTypeStr(i);
+                        string paraType = GetParaTypeStr(_itemGroupList[i]._itemList[0].AppGroupIndex);
                         config = "Config_" + paraType + _itemGroupList[i]._itemList[0].AppGroupIndex.ToString();
 
                         for (int j = 0; j < _itemGroupList[i]._itemList.Count; j++)
@@ -990,10 +988,14 @@ namespace ValvoRix
 
 
                 // On failure, the rows written so far are still saved, so the partial workbook can
-                // be inspected.
-                FileStream xlsxFile = new FileStream(fileFolder + "\\Alarm Language.xlsx", FileMode.Create);
-                data_XlsxWorkbook.Write(xlsxFile);
-                xlsxFile.Close();
+                // be inspected, unless the file itself cannot be written.
+                try
+                {
+                    FileStream xlsxFile = new FileStream(fileFolder + "\\Alarm Language.xlsx", FileMode.Create);
+                    data_XlsxWorkbook.Write(xlsxFile);
+                    xlsxFile.Close();
+                }
+                catch (Exception) { }
 
                 return false;
             }
@@ -1032,9 +1034,7 @@ namespace ValvoRix
                 XSSFWorkbook xlsxWorkbook = null;
                 XSSFSheet tmpSheet = null; 
 
-                FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite);
-                xlsxWorkbook = new XSSFWorkbook(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite)) { xlsxWorkbook = new XSSFWorkbook(fileStream); }
 
                 
                 tmpSheet = (XSSFSheet)xlsxWorkbook.GetSheet("Error");
@@ -1141,9 +1141,7 @@ namespace ValvoRix
                 XSSFWorkbook xlsxWorkbook = null;
 
 
-                FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite);
-                xlsxWorkbook = new XSSFWorkbook(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite)) { xlsxWorkbook = new XSSFWorkbook(fileStream); }
 
                 for (int sheetIdx = 0; sheetIdx < xlsxWorkbook.NumberOfSheets; sheetIdx++)
                 {
@@ -1447,9 +1445,7 @@ namespace ValvoRix
 
                 XSSFWorkbook xlsxWorkbook = null;
 
-                FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite);
-                xlsxWorkbook = new XSSFWorkbook(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite)) { xlsxWorkbook = new XSSFWorkbook(fileStream); }
 
 
                 XSSFSheet tmpSheet = (XSSFSheet)xlsxWorkbook.GetSheet("Modbus Exception Code");
@@ -1531,9 +1527,7 @@ namespace ValvoRix
 
                 XSSFWorkbook xlsxWorkbook = null;
 
-                FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite);
-                xlsxWorkbook = new XSSFWorkbook(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(tmpPath, FileMode.Open, FileAccess.ReadWrite)) { xlsxWorkbook = new XSSFWorkbook(fileStream); }
 
 
                 XSSFSheet tmpSheet = (XSSFSheet)xlsxWorkbook.GetSheet("ASD Exception Code");

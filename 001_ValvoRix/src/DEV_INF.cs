@@ -12,7 +12,7 @@ namespace ValvoRix
       get
       {
         // nDev0 gives the upper 16 bits: nDev0=1, nDev1=2 yields 65538.
-        return (int) (this.nDev0 << 16 & 4294901760L) + (int) this.nDev1;
+        return (int) (this.nDev0 << 16 & 4294901760L) + (int) (ushort) this.nDev1;
       }
     }
   }

@@ -37,11 +37,9 @@ namespace ValvoRix
 
             try
             {
-                FileStream fileStream1 = null;
                 XSSFWorkbook xssfWorkbook1 = null;
 
-                fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite);
-                xssfWorkbook1 = new XSSFWorkbook(fileStream1);
+                using (FileStream fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook1 = new XSSFWorkbook(fileStream1); }
 
                 LangCollection.Clear();
 
@@ -70,21 +68,14 @@ namespace ValvoRix
                         {
                             // Rows missing either the key or this language's cell are skipped, so
                             // that key is absent from this language's dictionary.
-                            if (tmpSheet.GetRow(r).GetCell(j) != null && tmpSheet.GetRow(r).GetCell(0) != null)
+                            if (tmpSheet.GetRow(r) != null && tmpSheet.GetRow(r).GetCell(j) != null && tmpSheet.GetRow(r).GetCell(0) != null)
                             {
                                 string tmpStr = BuildXamlLineStr(tmpSheet.GetRow(r).GetCell(0).ToString(), tmpSheet.GetRow(r).GetCell(j).ToString());
-                                if (tmpStr.Contains("&"))
-                                {
-                                    // Every "&" becomes a full-width ampersand, so a bare
-                                    // ampersand never ends up in the XAML output.
-                                    tmpStr = tmpStr.Replace("&", "＆");
-                                }
                                 LangCollection[j - 1].stringList.Add(tmpStr);
                             }
                         }
                     }
                 }
-                fileStream1.Close();
                 return true;
             }
             catch (Exception ex)
@@ -159,8 +150,9 @@ namespace ValvoRix
         public string BuildXamlLineStr(string keyStr, string description)
         {
             // An empty translation is written as the literal text "Empty", so the key still
-            // resolves.
-            return lineHeader + keyStr + "\">" + (description != string.Empty ? description : "Empty") + lineEnd;
+            // resolves. Every "&" becomes a full-width ampersand, and the rest is XML-escaped.
+            return lineHeader + System.Security.SecurityElement.Escape(keyStr.Replace("&", "＆")) + "\">"
+                + (description != string.Empty ? System.Security.SecurityElement.Escape(description.Replace("&", "＆")) : "Empty") + lineEnd;
         }
         #endregion Xaml File
 
@@ -179,11 +171,9 @@ namespace ValvoRix
 
             try
             {
-                fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite);
-                xssfWorkbook1 = new XSSFWorkbook(fileStream1);
+                using (fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook1 = new XSSFWorkbook(fileStream1); }
 
-                fileStream2 = new FileStream(targetFilePath, FileMode.Open, FileAccess.ReadWrite);
-                xssfWorkbook2 = new XSSFWorkbook(fileStream2);
+                using (fileStream2 = new FileStream(targetFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook2 = new XSSFWorkbook(fileStream2); }
 
                 for (int i = 0; i < xssfWorkbook1.NumberOfSheets; i++)
                 {
@@ -206,12 +196,13 @@ namespace ValvoRix
                     {
                         for (int r = 1; r <= sourceSheet.LastRowNum; r++)
                         {
+                            if (sourceSheet.GetRow(r) == null || sourceSheet.GetRow(r).GetCell(0) == null) continue;
                             string keyStr = sourceSheet.GetRow(r).GetCell(0).ToString();
                             for (int k = 1; k <= targetSheet.LastRowNum; k++)
                             {
                                 // Every target row with the same key is updated, not only the
                                 // first.
-                                if (keyStr == targetSheet.GetRow(k).GetCell(0).ToString())
+                                if (targetSheet.GetRow(k) != null && targetSheet.GetRow(k).GetCell(0) != null && keyStr == targetSheet.GetRow(k).GetCell(0).ToString())
                                 {
                                     for (int j = 1; j < sourceSheet.GetRow(r).LastCellNum; j++)
                                     {
@@ -261,11 +252,9 @@ namespace ValvoRix
 
             try
             {
-                FileStream fileStream1 = null;
                 XSSFWorkbook xssfWorkbook1 = null;
 
-                fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite);
-                xssfWorkbook1 = new XSSFWorkbook(fileStream1);
+                using (FileStream fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook1 = new XSSFWorkbook(fileStream1); }
 
                 SectionCollection.Clear();
 
@@ -284,7 +273,7 @@ namespace ValvoRix
                             string languageType = tmpSheet.GetRow(0).GetCell(l).ToString().Substring(tmpSheet.GetRow(0).GetCell(l).ToString().IndexOf(":") + 1).ToUpper();
                             int languageInt = GetASDALangValue(languageType);
 
-                            if (tmpSheet.GetRow(j).GetCell(l) != null && tmpSheet.GetRow(j).GetCell(0) != null)
+                            if (tmpSheet.GetRow(j) != null && tmpSheet.GetRow(j).GetCell(l) != null && tmpSheet.GetRow(j).GetCell(0) != null)
                             {
                                 // Keys take the form "key.<language number>.Cap", so each language
                                 // of a key sits in the same section under a different number.
@@ -294,7 +283,6 @@ namespace ValvoRix
                         }
                     }
                 }
-                fileStream1.Close();
                 return true;
             }
             catch (Exception ex)

@@ -32,11 +32,12 @@ namespace ValvoRix
         /// <returns></returns>
         public bool Export_File_As_Spar(string exportPath, SM_Device pDev, string toolVerInfo, PAR_SURCE_TYPE saveType = PAR_SURCE_TYPE.SETTING)
         {
+            FileStream fs = null;
             try
             {
                 this.parSourceType = saveType;
 
-                FileStream fs = new FileStream(exportPath, FileMode.Create);
+                fs = new FileStream(exportPath, FileMode.Create);
 
                 //Main Header Section
                 if (!Save_Block_Head_V1002(fs,pDev,toolVerInfo))
@@ -77,6 +78,7 @@ namespace ValvoRix
             catch (Exception ex)
             {
                 debugMsg = "::Export_File_As_Spar() : " + ex.Message;
+                if (fs != null) { fs.Close(); }
             }
 
             return false;
@@ -426,7 +428,7 @@ namespace ValvoRix
                 {
                     writer.Write((System.Int16)pDev.ParaWorker.HiddenParaGroupList[ii].Count);//Hidden data objects per parameter group
                 }
-                Write_Blank_To_File(file, 2);                           //RESERVED 
+                Write_Blank_To_File(file, (8 - ((pDev.ParaWorker.SafeParaGroupList.Count + pDev.ParaWorker.FSoEobjList.Count + pDev.ParaWorker.HiddenParaGroupList.Count) % 8)) * 2);//RESERVED 
 
                 for (int ii = 0; ii < pDev.ParaWorker.SafeParaGroupList.Count; ii++)
                 {
@@ -632,10 +634,11 @@ namespace ValvoRix
         {
             modelName = string.Empty;
             cfgVer = string.Empty;
+            FileStream file = null;
 
             try
             {
-                FileStream file = new FileStream(importPath, FileMode.Open);
+                file = new FileStream(importPath, FileMode.Open);
                 BinaryReader reader = new BinaryReader(file); 
 
                 //確認檔案檔頭
@@ -667,6 +670,7 @@ namespace ValvoRix
             catch (Exception ex)
             {
                 debugMsg = "::GetModelNameCfgVer() : " + ex.Message;
+                if (file != null) { file.Close(); }
             }
 
             return false;

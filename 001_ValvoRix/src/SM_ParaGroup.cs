@@ -159,9 +159,10 @@ namespace ValvoRix
         }
         public int GetDateInfo()
         {
-            int year = int.Parse(DateTime.Now.ToString("yyyy"));
-            int month = int.Parse(DateTime.Now.ToString("MM"));
-            int day = int.Parse(DateTime.Now.ToString("dd"));
+            DateTime now = DateTime.Now;
+            int year = int.Parse(now.ToString("yyyy"));
+            int month = int.Parse(now.ToString("MM"));
+            int day = int.Parse(now.ToString("dd"));
 
             // The layout is year modulo 1000 from bit 9, month from bit 5 and day in bits 0 to 4.
             return ((year % 1000) << 9) + (month << 5) + day;

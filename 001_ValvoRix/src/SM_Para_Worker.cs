@@ -881,10 +881,11 @@ namespace ValvoRix
                     throw new Exception("ReadRegister failed :" + GetDebugMsg());
                 }
 
-                // The index is offset by StartIndexOfGroup for every entry, including the last
-                // two.
-                pGroup._paraModelList[index].RawVal = mcu_A[index + pGroup.StartIndexOfGroup];
-                pGroup._paraModelList[index].RawVal_B = mcu_B[index + pGroup.StartIndexOfGroup];
+                // As in ReadParaGroupImage, the update date and checksum come from slots 14 and
+                // 15; the other entries are offset by StartIndexOfGroup.
+                int slot = index == pGroup.Count - 2 ? 14 : index == pGroup.Count - 1 ? 15 : index + pGroup.StartIndexOfGroup;
+                pGroup._paraModelList[index].RawVal = mcu_A[slot];
+                pGroup._paraModelList[index].RawVal_B = mcu_B[slot];
                 pGroup._paraModelList[index].isRawfromDevice = true;
 
                 return true;

@@ -351,6 +351,7 @@ namespace ValvoRix
                 fileHandler.WriteString(secName, "ModelName", pDev.SelectedModelName);
                 fileHandler.WriteString(secName, "FWver", pDev.FirmwareVersionStr);
                 fileHandler.WriteString(secName, "Configuration", pDev.ConfigVerStr);
+                fileHandler.WriteInteger(secName, "DecCalMethod", (int)pDev.DecCalculateMethod);
                 fileHandler.UpdateFile();
                 return true;
             }
@@ -377,12 +378,11 @@ namespace ValvoRix
                 secName = "FileInfo";
                 string deviceFilerVersion = fileHandler.ReadString(secName, "DeviceFileVersion", "");
                 if (deviceFilerVersion == "V0001")
-                    ImportDeviceInfoFile_V0001(fileHandler, ref pDev);
+                    return ImportDeviceInfoFile_V0001(fileHandler, ref pDev);
                 else if (deviceFilerVersion == "V0002")
-                    ImportDeviceInfoFile_V0002(fileHandler, ref pDev);
+                    return ImportDeviceInfoFile_V0002(fileHandler, ref pDev);
                 else
                     throw new Exception();
-                return true;
             }
             catch (Exception ex)
             {

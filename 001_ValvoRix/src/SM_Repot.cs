@@ -55,7 +55,7 @@ namespace ValvoRix
             try
             {
                 sourceDev = pDev;
-                BuildParameterData();
+                if (!BuildParameterData()) throw new Exception(GetDebugMsg());
                 FileStream reportFs = new FileStream(exportPath, FileMode.Create);
                 StreamWriter sw = new StreamWriter(reportFs, Encoding.Default);
                 string String = "";
@@ -159,9 +159,7 @@ namespace ValvoRix
             try
             {
                 sourceDev = pDev;
-                // The result of BuildParameterData is not checked; a failure still prints whatever
-                // rows were built.
-                BuildParameterData();
+                if (!BuildParameterData()) throw new Exception(GetDebugMsg());
                 paraCount = 0;
                 PrintDocument pd = new PrintDocument();
                 pd.PrinterSettings.PrinterName = "Microsoft Print to PDF";

@@ -262,9 +262,8 @@ namespace ValvoRix
                 }
                 else
                 {
-                    // With no data, this loop starts at index 0, so it writes 0xFF over the whole
-                    // payload, byte 0 included.
-                    for (int i = 0; i < PAYLOAD_LEN; i++)
+                    // With no data, every byte after the command flag is padding.
+                    for (int i = 1; i < PAYLOAD_LEN; i++)
                     {
                         safetyPayLoadData_A[i] = 0xFF;
                     }
@@ -280,7 +279,7 @@ namespace ValvoRix
                 }
                 else
                 {
-                    for (int i = 0; i < PAYLOAD_LEN; i++)
+                    for (int i = 1; i < PAYLOAD_LEN; i++)
                     {
                         safetyPayLoadData_B[i] = 0xFF;
                     }
@@ -666,12 +665,10 @@ namespace ValvoRix
                 System.Buffer.BlockCopy(mcuA_RxData, SAFETY_PAYLOAD_START_INDEX, mcuA_Data, 0, mcuA_Data.Length);
                 System.Buffer.BlockCopy(mcuB_RxData, SAFETY_PAYLOAD_START_INDEX, mcuB_Data, 0, mcuB_Data.Length);
 
-                // Bytes are swapped before BitConverter.ToInt16 on a little-endian host, so
+                // Bytes are swapped before BitConverter reads them on a little-endian host, so
                 // payload bytes 0..1 read as big-endian. For example, 0x01 0x02 gives 0x0102.
                 byte[] groupBytes = new byte[2] { mcuA_Data[1], mcuA_Data[0] };
-                // ToInt16 is signed, so a group address of 0x8000 or above comes out negative
-                // here.
-                int group_A = (int)System.BitConverter.ToInt16(groupBytes, 0);
+                int group_A = (int)System.BitConverter.ToUInt16(groupBytes, 0);
 
                 if (groupAddrese != group_A)
                 {
@@ -683,7 +680,7 @@ namespace ValvoRix
 
                 groupBytes[0] = mcuB_Data[1];
                 groupBytes[1] = mcuB_Data[0];
-                int group_B = (int)System.BitConverter.ToInt16(groupBytes, 0);
+                int group_B = (int)System.BitConverter.ToUInt16(groupBytes, 0);
 
                 if (groupAddrese != group_B)
                 {

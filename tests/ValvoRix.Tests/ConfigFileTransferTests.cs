@@ -35,7 +35,8 @@ namespace ValvoRix.Tests
 
         /// <summary>
         /// Parameter list: group 0 (DSIO) with one parameter taken from "Safety_Function" row 3
-        /// and one reserved placeholder, group 1 empty; the "Error" sheet holds alarm 5C10.
+        /// and one reserved placeholder, group 1 empty, hidden group 61 (GENERAL) with one
+        /// placeholder; the "Error" sheet holds alarm 5C10.
         /// </summary>
         private string WriteParameterList()
         {
@@ -47,10 +48,13 @@ namespace ValvoRix.Tests
             Set(group, 0, 3, "Group 1");
             Set(group, 1, 0, "DSIO");
             Set(group, 1, 3, "RATIO");
+            Set(group, 0, 6, "Group 61");
+            Set(group, 1, 6, "GENERAL");
             for (int row = 3; row < 30; row += 2)
             {
                 Cell(group, row, 0);
                 Cell(group, row, 3);
+                Cell(group, row, 6);
             }
             ICell para = Cell(group, 3, 0);
             para.SetCellFormula("Safety_Function!E3");
@@ -58,8 +62,10 @@ namespace ValvoRix.Tests
             Set(group, 3, 1, "0x3000");
             Set(group, 5, 0, "reserved");
             Set(group, 5, 1, "0x3002");
-            string[] generated = { "0x301C", "0x301E", "0x303C", "0x303E" };
-            for (int i = 0; i < 4; i++)
+            Set(group, 3, 6, "Model name");
+            Set(group, 3, 7, "0x37A0");
+            string[] generated = { "0x301C", "0x301E", "0x303C", "0x303E", "0x37BC", "0x37BE" };
+            for (int i = 0; i < 6; i++)
             {
                 Set(group, 31 + (i % 2) * 2, 1 + (i / 2) * 3, generated[i]);
             }
@@ -149,6 +155,9 @@ namespace ValvoRix.Tests
             Assert.Equal(1, pcf.ReadInteger("Head", "OKFLAG", 0));
             Assert.Equal(4, pcf.ReadInteger("Capacity", "P0", 0));
             Assert.False(pcf.SectionExist("Config_P1"));
+            // The type letter follows the group number, not the group's place in the list.
+            Assert.Equal(3, pcf.ReadInteger("Capacity", "H61", 0));
+            Assert.True(pcf.SectionExist("Config_H61"));
             StringCollection keys = new StringCollection();
             pcf.ReadSection("Config_P0", keys);
             Assert.Equal(new[] { "P0 - 00", "H0 - 01", "P0 - 14", "P0 - 15" }, new[] { keys[0], keys[1], keys[2], keys[3] });
@@ -198,6 +207,8 @@ namespace ValvoRix.Tests
             Assert.Contains("Safety_Function tab not found!", transfer.GetDebugMsg());
             Assert.False(transfer.LoadAlarmInfoFromErrorHandleFile());
             Assert.Contains("file not exist", transfer.GetDebugMsg());
+            // A folder that cannot be written fails the export step, also when the partial workbook is saved.
+            Assert.False(Step(new ConfigFileTransfer() { fileFolder = TempFile("missing") }, "ExportAlarmLanguageToLanguageList"));
         }
     }
 }

@@ -230,7 +230,8 @@ namespace ValvoRix.Tests
 
         /// <summary>
         /// DIOViewModel's DI/DO monitor (UpdateAllDSIOInfo, then each row's state) and
-        /// ParaMonitorViewModel.ShowMonitorValue on a hidden item: live values of the MONITOR group.
+        /// ParaMonitorViewModel.ShowMonitorValue on a hidden item: live values of the MONITOR group;
+        /// then one item read alone.
         /// </summary>
         [Fact]
         public void MonitorsReadLiveValues()
@@ -257,6 +258,12 @@ namespace ValvoRix.Tests
                 SetBoth(sim, monitor, 2, 1);
                 Assert.True(dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[par.AppGroupIndex - 61]), dev.ParaWorker.GetDebugMsg());
                 Assert.Equal("1", par.RawValStr);
+
+                // One item alone (ReadPara): the checksum comes from slot 15, as in a group read.
+                SM_ParaGroup sto = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO];
+                SetBoth(sim, STO, 15, 0x4321);
+                Assert.True(dev.ParaWorker.ReadPara(sto, sto.Count - 1), dev.ParaWorker.GetDebugMsg());
+                Assert.Equal(0x4321, sto._paraModelList[sto.Count - 1].RawVal);
                 dev.ReleaseDevice();
             }
         }

@@ -13,26 +13,20 @@ namespace ValvoRix.Tests
     {
         /// <summary>
         /// A translation workbook: key column, one column per language ("Name:tag"), one sheet per
-        /// group of keys.
+        /// group of keys; a null row stays blank.
         /// </summary>
-        private string WriteWorkbook()
+        private string WriteWorkbook(string name, params string[][] rows)
         {
             XSSFWorkbook workbook = new XSSFWorkbook();
             ISheet sheet = workbook.CreateSheet("Main");
-            string[][] rows =
-            {
-                new[] { "Key", "English:en", "Traditional Chinese:cht" },
-                new[] { "btnOK", "OK", "確定" },
-                new[] { "msgSave", "", "A&B" },
-            };
             for (int r = 0; r < rows.Length; r++)
             {
-                for (int c = 0; c < rows[r].Length; c++)
+                for (int c = 0; rows[r] != null && c < rows[r].Length; c++)
                 {
                     (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r][c]);
                 }
             }
-            string path = TempFile("Language List.xlsx");
+            string path = TempFile(name);
             using (FileStream stream = new FileStream(path, FileMode.Create))
             {
                 workbook.Write(stream);
@@ -43,7 +37,12 @@ namespace ValvoRix.Tests
         [Fact]
         public void WorkbookBecomesXamlDictionariesAndIni()
         {
-            string path = WriteWorkbook();
+            string path = WriteWorkbook("Language List.xlsx",
+                new[] { "Key", "English:en", "Traditional Chinese:cht" },
+                new[] { "btnOK", "OK", "確定" },
+                null,
+                new[] { "msgSave", "", "A&B" },
+                new[] { "msgLess", "1 < 2", "\"x\"" });
             SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer() { folderPath = TempFolder };
             Assert.True(transfer.LoadLanguageToCollection_XamlFormat(path), transfer.GetDebugMsg());
             Assert.True(transfer.ExportLangCollectionToXamlFiles(), transfer.GetDebugMsg());
@@ -55,6 +54,8 @@ namespace ValvoRix.Tests
             Assert.Equal("Empty", lookup("en", "msgSave"));
             Assert.Equal("確定", lookup("cht", "btnOK"));
             Assert.Equal("A＆B", lookup("cht", "msgSave"));
+            Assert.Equal("1 < 2", lookup("en", "msgLess"));
+            Assert.Equal("\"x\"", lookup("cht", "msgLess"));
 
             Assert.True(transfer.LoadLanguageToCollection(path), transfer.GetDebugMsg());
             Assert.True(transfer.ExportLangCollectionToIniFiles(TempFolder, "Lang.ini"), transfer.GetDebugMsg());
@@ -62,6 +63,21 @@ namespace ValvoRix.Tests
             Assert.Equal("OK", ini.ReadString("Main", "btnOK.0.Cap", null));
             Assert.Equal("確定", ini.ReadString("Main", "btnOK.1.Cap", null));
             Assert.Equal("", ini.ReadString("Main", "msgSave.0.Cap", null));
+        }
+
+        /// <summary>CopyLanguageFromSourceToTarget: translations of the source fill the target's rows with the same key.</summary>
+        [Fact]
+        public void TranslationsAreCopiedToTheTarget()
+        {
+            string source = WriteWorkbook("source.xlsx", new[] { "Key", "English:en", "Japanese:ja" }, null, new[] { "btnOK", "", "OK-ja" });
+            string target = WriteWorkbook("target.xlsx", new[] { "Key", "English:en", "Japanese:ja" }, new[] { "btnOK", "OK" }, null);
+            SM_LanguageFileTransfer transfer = new SM_LanguageFileTransfer();
+            Assert.True(transfer.CopyLanguageFromSourceToTarget(source, target), transfer.GetDebugMsg());
+            using (FileStream stream = File.OpenRead(target))
+            {
+                IRow row = new XSSFWorkbook(stream).GetSheet("Main").GetRow(1);
+                Assert.Equal(new[] { "btnOK", "OK", "OK-ja" }, new[] { row.GetCell(0).ToString(), row.GetCell(1).ToString(), row.GetCell(2).ToString() });
+            }
         }
 
         [Fact]

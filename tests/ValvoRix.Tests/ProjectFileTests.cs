@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Ionic.Zip;
 using ValvoRix;
 using Xunit;
 
@@ -49,6 +50,7 @@ namespace ValvoRix.Tests
             prj.projectPassword = "1234";
             prj.devList[0].ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.STO]._paraModelList[2].SettingVal = 500;
             prj.devList[1].DIOWorker.Set_DSIFunction(2, DSI_CODE.SS1);
+            prj.devList[1].DecCalculateMethod = DEC_CAL_METHOD.DEC_TIME;
             string file = TempFile("line.sprj");
             Export(prj, file);
 
@@ -60,6 +62,7 @@ namespace ValvoRix.Tests
 
             Assert.Equal("Line_A", opened.ProjectName);
             Assert.Equal(new[] { "Axis_1", "Axis_2" }, opened.devList.Select(d => d.GetDeviceName()));
+            Assert.Equal(DEC_CAL_METHOD.DEC_TIME, opened.devList[1].DecCalculateMethod);
             for (int i = 0; i < 2; i++)
             {
                 List<string> difference = new List<string>();
@@ -67,6 +70,21 @@ namespace ValvoRix.Tests
                 Assert.Equal(",No difference,No difference", Assert.Single(difference));
             }
             Assert.False(Directory.Exists(Path.Combine(TempFolder, "Project", "temp")));
+        }
+
+        /// <summary>A device whose information has a blank configuration is not added: the file is refused.</summary>
+        [Fact]
+        public void DeviceWithBlankConfigurationIsRefused()
+        {
+            string file = TempFile("blank.sprj");
+            Export(NewProject("Line_C", "Axis_1"), file);
+            using (ZipFile zip = ZipFile.Read(file))
+            {
+                string info = new StreamReader(zip["Dev1/DeviceInfo.ini"].OpenReader()).ReadToEnd();
+                zip.UpdateEntry("Dev1/DeviceInfo.ini", info.Replace("Configuration=" + Config, "Configuration="));
+                zip.Save();
+            }
+            Assert.Null(Import(file, string.Empty));
         }
 
         /// <summary>MainDialogViewModel.ProjectCompare_Click: open a file, list the device names side by side.</summary>

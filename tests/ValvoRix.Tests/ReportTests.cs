@@ -46,6 +46,10 @@ namespace ValvoRix.Tests
             lines = File.ReadAllLines(file);
             Assert.Equal("Name,CoE Address,MCU A Value,MCU B Value,Unit,Acronyms,Description", lines[3]);
             Assert.Equal(dev.ParaWorker.FSoEobjList.Sum(g => g.Count - 2), lines.Length - 4);
+
+            // Rows that cannot all be built (fewer FSoE groups than the report lists) fail the export.
+            dev.ParaWorker.FSoEobjList.RemoveAt(35);
+            Assert.False(reporter.ExportReport_As_Csv(TempFile("short.csv"), dev));
         }
     }
 }

@@ -84,6 +84,11 @@ namespace ValvoRix.Tests
             Assert.Equal(unchecked((short)0xABCD), crcB);
             Assert.True(resA);
             Assert.False(resB);
+
+            // A firmware update frame keeps its command flag when an MCU gets no data.
+            byte[] update = worker.Get_FW_Update_NetworkData(UPDATE_CMD_FLAG.EOF, new byte[] { 0xAB }, null);
+            Assert.Equal(new byte[] { 0x0E, 0xAB, 0xFF }, new ArraySegment<byte>(update, 8, 3));
+            Assert.Equal(new byte[] { 0x0E, 0xFF }, new ArraySegment<byte>(update, 81, 2));
         }
 
         [Fact]

@@ -46,15 +46,12 @@ namespace ValvoRix.Models
                 {
                     if (Is32Bit)
                     {
-                        // X8 pads to at least eight digits. A negative long value prints all
-                        // sixteen digits, for example -1 gives 0xFFFFFFFFFFFFFFFF.
-                        result = "0x" + $"{(fakeFSoEobj != null ? fakeFSoEobj.RawVal : RawVal):X8}".ToUpper();
+                        // Narrowed to 32 bits, so a negative value keeps eight digits: -1 gives 0xFFFFFFFF.
+                        result = "0x" + $"{(int)(fakeFSoEobj != null ? fakeFSoEobj.RawVal : RawVal):X8}".ToUpper();
                     }
                     else
                     {
-                        // X4 is only a minimum width. The value is not narrowed to 16 bits, so
-                        // 70000 still prints 0x11170.
-                        result = "0x" + $"{(fakeFSoEobj != null ? fakeFSoEobj.RawVal : RawVal):X4}".ToUpper();
+                        result = "0x" + $"{(short)(fakeFSoEobj != null ? fakeFSoEobj.RawVal : RawVal):X4}".ToUpper();
                     }
                 }
                 else

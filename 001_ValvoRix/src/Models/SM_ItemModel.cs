@@ -151,7 +151,7 @@ namespace ValvoRix.Models
         {
             if (IsHex)
             {
-                return "0x" + String.Format(Is32Bit ? "{0:X8}" : "{0:X4}", value).ToUpper();
+                return "0x" + (Is32Bit ? String.Format("{0:X8}", (Int32)value) : String.Format("{0:X4}", (Int16)value)).ToUpper();
             }
             return value.ToString();
         }

@@ -177,11 +177,11 @@ namespace ValvoRix.Models
                 {
                     if (this.Is32Bit)
                     {
-                        val_str = "0x" + String.Format("{0:X8}", this.SettingVal).ToUpper();
+                        val_str = "0x" + String.Format("{0:X8}", (Int32)this.SettingVal).ToUpper();
                     }
                     else
                     {
-                        val_str = "0x" + String.Format("{0:X4}", this.SettingVal).ToUpper();
+                        val_str = "0x" + String.Format("{0:X4}", (Int16)this.SettingVal).ToUpper();
                     }
                 }
                 else
@@ -245,11 +245,9 @@ namespace ValvoRix.Models
         {
             get
             {
-                // Above UInt32.MaxValue this returns the primary value _settingVar, not the
-                // feedback field.
                 if (_settingVar_B > UInt32.MaxValue) //value is int32.MaxValue
                 {
-                    return (Int64)_settingVar;
+                    return (Int64)_settingVar_B;
                 }
                 else
                 {
@@ -283,11 +281,11 @@ namespace ValvoRix.Models
                 {
                     if (this.Is32Bit)
                     {
-                        val_str = "0x" + String.Format("{0:X8}", this.SettingVal_B).ToUpper();
+                        val_str = "0x" + String.Format("{0:X8}", (Int32)this.SettingVal_B).ToUpper();
                     }
                     else
                     {
-                        val_str = "0x" + String.Format("{0:X4}", this.SettingVal_B).ToUpper();
+                        val_str = "0x" + String.Format("{0:X4}", (Int16)this.SettingVal_B).ToUpper();
                     }
                 }
                 else
