@@ -355,11 +355,12 @@ namespace ASDA_Safe.ViewModels
 
                 if (!COMM.ReadSafetyFwVer(out long intFWversion))
                 {
-                    throw new Exception("Read Firmware Version failed " + COMM.GetDllErrMsg());
+                    string errMsg = COMM.GetDllErrMsg();
+                    COMM.DisConnect();
+                    throw new Exception("Read Firmware Version failed " + errMsg);
                 }
 
-                // Reached only on success; when an exception is thrown after a successful connect,
-                // this disconnect is skipped.
+                // Reached only on success; a failed firmware read disconnects above.
                 COMM.DisConnect();
                 // Formats the value as at least four uppercase hex digits prefixed with "V", e.g.
                 // 0x1A2 becomes "V01A2", so it can be compared against configuration folder names.
@@ -406,12 +407,14 @@ namespace ASDA_Safe.ViewModels
             // The error is reset on each change and set again only if the new text fails
             // validation.
             HasDeviceNameError = false;
+            DeviceNameToolTip = null;
             string ss = (sender as TextBox).Text;
             if (!IsVaildDeviceName(ss))
             {
                 DeviceNameToolTip = GlobalVar.LoadMessage("msgInvalidDevieName", "Invalid device name");
                 HasDeviceNameError = true;
             }
+            NotifyOfPropertyChange(() => DeviceNameToolTip);
             DeviceName = ss;
           
         }
@@ -492,10 +495,10 @@ namespace ASDA_Safe.ViewModels
             bool isIP = false;
             try
             {
-                // The pattern is unanchored, so it only confirms that four dot-separated groups of
-                // digits appear somewhere; the Split and the range checks do the rest. A part that
+                // The pattern is anchored, so the whole text must be four dot-separated groups of
+                // one to three digits; the Split and the range checks do the rest. A part that
                 // fails to parse throws, is caught, and leaves the address invalid.
-                if (Regex.IsMatch(strIP, @"[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}"))
+                if (Regex.IsMatch(strIP, @"^[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}$"))
                 {
                     string[] ipArray = strIP.Split('.');
                     if (ipArray.Length == 4)

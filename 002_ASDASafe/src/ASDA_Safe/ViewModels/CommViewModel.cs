@@ -561,7 +561,7 @@ namespace ASDA_Safe.ViewModels
             try
             {
                 bool isMatchIPPattern;
-                isMatchIPPattern = System.Text.RegularExpressions.Regex.IsMatch(strIP, @"[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}");
+                isMatchIPPattern = System.Text.RegularExpressions.Regex.IsMatch(strIP, @"^[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}$");
                 if (isMatchIPPattern)
                 {
                     string[] ip_arr = strIP.Split('.');

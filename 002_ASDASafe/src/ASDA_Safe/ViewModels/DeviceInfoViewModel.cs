@@ -216,6 +216,8 @@ namespace ASDA_Safe.ViewModels
             // Clears the error first so a now-valid name removes the red colour even if the
             // previous attempt failed.
             HasError = false;
+            DeviceNameToolTip = null;
+            NotifyOfPropertyChange(() => DeviceNameToolTip);
 
             TextBox txb = sender as TextBox;
             string newName = txb.Text;
@@ -235,6 +237,7 @@ namespace ASDA_Safe.ViewModels
             catch (Exception ex)
             {
                 DeviceNameToolTip = GlobalVar.LoadMessage("msgInvalidDevieName", "Invalid device name");
+                NotifyOfPropertyChange(() => DeviceNameToolTip);
 
                 debugMsg = "::DeviceNameChanged()" + ex.Message;
                 GlobalVar.LogDebug(GetDebugMsg());

@@ -71,9 +71,9 @@ namespace ASDA_Safe.ViewModels
                     CheckScaledVal();
             }
 
-            // The HasError setter ignores the value it is given. This assignment only raises the
-            // error callback and the change notifications, and the getter recomputes the result.
-            HasError = HasError | IsMcuValueDifferent;
+            // The model's error flag is set afresh from the MCU comparison on every refresh; the
+            // getter adds the range errors of both boxes.
+            HasError = IsMcuValueDifferent;
 
             //若有附帶UnitSetting，則一併更新
             if (UnitSetting != null)
@@ -83,7 +83,7 @@ namespace ASDA_Safe.ViewModels
                 for (int i = 0; i < UnitSetting.Count; i++)
                 {
                     UnitSetting[i].UpdateParaDisplay();
-                    HasError = HasError | UnitSetting[i].HasError;
+                    HasError = par.IsSettingValError | UnitSetting[i].HasError;
                 }
             }
 
@@ -374,8 +374,10 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 par.SettingVal = outputVal;
-                // SettingVal and SettingVal_B are kept equal after a user edit.
+                // SettingVal and SettingVal_B are kept equal after a user edit, so the model's
+                // MCU difference error is cleared with it.
                 par.SettingVal_B = outputVal;
+                HasError = false;
 
                 // An edit to a read-only parameter never marks it as modified, and neither does a
                 // programmatic change of the text, which happens while the box is not focused.
@@ -561,6 +563,7 @@ namespace ASDA_Safe.ViewModels
             }
             set
             {
+                par.IsSettingValError = value;
                 if (ParItemErrorEventFunc != null)
                     ParItemErrorEventFunc();
                 NotifyOfPropertyChange(() => HasError);

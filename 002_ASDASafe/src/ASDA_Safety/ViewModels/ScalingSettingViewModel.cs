@@ -20,7 +20,8 @@ namespace ASDA_Safety.ViewModels
         public Result_ID SelectedResult { get { return _result; } }
         private Result_ID _result;
         private SM_Device dev;
-        long[] Backup = new long[3];
+        long[] Backup = new long[4];
+        bool[] BackupModified = new bool[4];
         private string _applicationScalingStr = string.Empty;
         private string _appScalingToolTipStr = string.Empty;
         private bool _appScalingHasError = false;
@@ -58,31 +59,39 @@ namespace ASDA_Safety.ViewModels
 
 
         /// <summary>
-        /// Saves entries 1, 4 and 5 of group 1 so that Cancel can put them back. Entry 0 is shown
-        /// for editing but is not saved here, so Cancel does not restore it.
+        /// Saves entries 1, 4, 5 and 0 of group 1, the four entries the dialog edits, with their
+        /// modified marks, so that Cancel can put them back.
         /// </summary>
         void BackupSetting()
         {
             Backup[0] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal;
             Backup[1] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal;
             Backup[2] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal;
+            Backup[3] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal;
+            BackupModified[0] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified;
+            BackupModified[1] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified;
+            BackupModified[2] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified;
+            BackupModified[3] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).IsModified;
         }
 
         /// <summary>
-        /// Writes each saved value back to both SettingVal and SettingVal_B and clears IsModified,
-        /// so the entries no longer appear edited.
+        /// Writes each saved value back to both SettingVal and SettingVal_B and puts back the
+        /// IsModified mark it had, so the entries no longer appear edited by the dialog.
         /// </summary>
         void RestoreSetting()
         {
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal = Backup[0];
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal_B = Backup[0];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified = false;
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified = BackupModified[0];
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal = Backup[1];
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal_B = Backup[1];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified = false;
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified = BackupModified[1];
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal = Backup[2];
             ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal_B = Backup[2];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified = false;
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified = BackupModified[2];
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal = Backup[3];
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal_B = Backup[3];
+            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).IsModified = BackupModified[3];
         }
 
         /// <summary>
@@ -145,6 +154,16 @@ namespace ASDA_Safety.ViewModels
             _result = Result_ID.ID_CANCEL;
             TryClose();
             return;
+        }
+
+        /// <summary>
+        /// A window closed without Apply counts as cancelled for the caller, so its edits are put
+        /// back as Cancel does.
+        /// </summary>
+        protected override void OnDeactivate(bool close)
+        {
+            if (close && _result != Result_ID.ID_OK) RestoreSetting();
+            base.OnDeactivate(close);
         }
 
         public void CheckError()
@@ -278,7 +297,7 @@ namespace ASDA_Safety.ViewModels
             System.Windows.Controls.TextBox parBox = sender as System.Windows.Controls.TextBox;
             decimal parVal = default(decimal);
             // The flag is cleared first so that a previous error does not stay after valid input.
-            // The range error below still lets the value be written.
+            // A range error below keeps the value out of the model.
             AppScalingHasError = false;
             if (!ConvertScaledStrToVal(parBox.Text, out parVal))
             {
@@ -295,6 +314,7 @@ namespace ASDA_Safety.ViewModels
                 AppScalingHasError = true;
                 AppScalingToolTipStr = GlobalVar.LoadMessage("msgRange", "Range")
                                                         + " : " + minVal.ToString("f3") + " ~ " + maxVal.ToString("f3");
+                return;
             }
 
             // write value once editing has finished

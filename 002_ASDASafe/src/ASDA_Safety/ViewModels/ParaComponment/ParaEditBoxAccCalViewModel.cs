@@ -193,8 +193,9 @@ namespace ASDA_Safety.ViewModels.ParaComponment
             }
 
             // A value that differs from the MCU marks the item as erroneous, on top of any range
-            // errors.
-            HasError |= IsMcuValueDifferent;
+            // errors. The model flag is set afresh, so a corrected time or speed error does not
+            // stay.
+            HasError = IsMcuValueDifferent;
 
             if (UnitSetting != null)
             {
@@ -202,7 +203,7 @@ namespace ASDA_Safety.ViewModels.ParaComponment
                 {
                     UnitSetting[i].UpdateParaDisplay();
                     // An error in the attached scaling selector is also reported on this item.
-                    HasError |= UnitSetting[i].HasError;
+                    HasError = par.IsSettingValError | UnitSetting[i].HasError;
                 }
             }
 
@@ -680,11 +681,13 @@ namespace ASDA_Safety.ViewModels.ParaComponment
         /// </summary>
         public void CalAccToPulseUseParSource()
         {
-            if (HasSpeedValError | HasTimeValError) return;
-            if (ConvertUserUnittoPulseEvent == null) return;
-
             SpeedValStr = par.JumpSpeedStr;
             TimeValStr = par.JumpTimeStr;
+            CheckTimeVal();
+            CheckSpeedVal();
+
+            if (HasSpeedValError | HasTimeValError) return;
+            if (ConvertUserUnittoPulseEvent == null) return;
 
 
             long TimeNum = 0;
@@ -840,6 +843,7 @@ namespace ASDA_Safety.ViewModels.ParaComponment
                 // while the item is hidden.
                 if (itemVis != Visibility.Visible && value == Visibility.Visible)
                 {
+                    itemVis = value;
                     UpdateParaDisplay();
                     RefreshParaDisplay();
                 }
