@@ -28,7 +28,7 @@ namespace ASDA_Safe
         /// <summary>
         /// Used by SetConfigurationValue to open this executable's own config file.
         /// </summary>
-        public static string FileName = Path.GetFileName(System.Windows.Forms.Application.ExecutablePath);
+        public static string FileName = System.Windows.Forms.Application.ExecutablePath;
 
         private static DisplayMessage displayFunc;
         private static DisplayMessage logFunc;
@@ -129,9 +129,7 @@ namespace ASDA_Safe
 
         public static string GetTimeInfo()
         {
-            // "hh" is the 12-hour clock with no AM/PM marker, so 01:00 and 13:00 both print as
-            // "01:00:00".
-            return "-" + DateTime.Now.ToShortDateString() + "-" + DateTime.Now.ToString("hh:mm:ss") + "-";
+            return "-" + DateTime.Now.ToShortDateString() + "-" + DateTime.Now.ToString("HH:mm:ss") + "-";
         }
 
         /// <summary>

@@ -33,8 +33,8 @@ namespace ASDA_Safe
                 // its next iteration.
                 _pauseEvent.WaitOne(Timeout.Infinite);
 
-                // Shutdown is checked only after the pause gate opens, so a paused loop cannot
-                // observe it.
+                // Shutdown is checked after the pause gate opens; StopThrd opens the gate, so a
+                // paused loop also sees it.
                 if (_shutdownEvent.WaitOne(0))
                 {
                     break;
@@ -60,9 +60,7 @@ namespace ASDA_Safe
 
             _pauseEvent = new ManualResetEvent(false);
 
-            // The thread runs the task directly rather than ThreadLoop, so the pause and shutdown
-            // events do not govern it, and StopThrd's Join waits for the task to return by itself.
-            thrd = new Thread(delegateTask.Invoke);
+            thrd = new Thread(ThreadLoop);
 
             thrd.IsBackground = true;
 
@@ -82,6 +80,7 @@ namespace ASDA_Safe
         public void StopThrd()
         {
             _shutdownEvent.Set();
+            _pauseEvent.Set();
 
             // Blocks the caller until the thread ends. Calling this again afterwards fails because
             // thrd is null.

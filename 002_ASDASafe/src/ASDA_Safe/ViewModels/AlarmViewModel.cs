@@ -67,7 +67,7 @@ namespace ASDA_Safe.ViewModels
                 string _aCode = Convert.ToString(this._alarmCode,16).ToUpper();
                 if (_aCode != "0")
                 {
-                    return "0x" + _aCode.Substring(0, 3) + "." + _aCode.Substring(3, 1);
+                    return "0x" + _aCode.Substring(0, _aCode.Length - 1) + "." + _aCode.Substring(_aCode.Length - 1, 1);
                 }
                 else
                 {
@@ -125,6 +125,7 @@ namespace ASDA_Safe.ViewModels
         private Visibility _alarmInfoVis;
         private const int refreshTime = 1000;//ms
         private BackgroundWorker AlarmMonitor;
+        private readonly object alarmLock = new object();
         private AlarmInfoViewModel alarmInfoFrame = new AlarmInfoViewModel();
 
         /// <summary>
@@ -197,14 +198,15 @@ namespace ASDA_Safe.ViewModels
             {
                 return (enablePolling);
             }
-            // RunWorkerAsync throws if the worker is still busy, so this can only be set true
-            // after an earlier loop has ended.
+            // While a cancelled loop is still ending, the worker is busy; RunWorkerCompleted
+            // starts it again then.
             set
             {
                 this.enablePolling = value;
                 if (enablePolling)
                 {
-                    this.AlarmMonitor.RunWorkerAsync();
+                    if (!this.AlarmMonitor.IsBusy)
+                        this.AlarmMonitor.RunWorkerAsync();
                 }
                 else
                 {
@@ -248,6 +250,7 @@ namespace ASDA_Safe.ViewModels
                 AlarmMonitor.WorkerReportsProgress = false;
                 AlarmMonitor.WorkerSupportsCancellation = true;
                 AlarmMonitor.DoWork += AlarmMonitor_DoWork;
+                AlarmMonitor.RunWorkerCompleted += (s, e) => { if (e.Cancelled && enablePolling) AlarmMonitor.RunWorkerAsync(); };
 
                 IsAutoRefresh = false;
                 AlarmRecordMCUA.Refresh();
@@ -368,6 +371,10 @@ namespace ASDA_Safe.ViewModels
         /// </summary>
         public void ShowCurrentAlarm()
         {
+            // The worker and the UI thread both come here; a caller that finds the other one
+            // reading skips, since with polling on the next pass reads again.
+            if (!Monitor.TryEnter(alarmLock))
+                return;
             try
             {
                 NotifyOfPropertyChange(() => IsDevOnline);
@@ -385,6 +392,7 @@ namespace ASDA_Safe.ViewModels
                     GlobalVar.LogAndPopupError(GlobalVar.LoadMessage("msgConnectNG", "connect failed"), GlobalVar.LoadMessage("msgReadAlarmFromSafetyNG", "Read alarm information from Safety Function Extension module failed.") + "\n" + ErrorMsgHandle.GetDevErrMessage(dev), "");
                     throw new Exception(dev.ParaWorker.GetDebugMsg());
                 }
+                NotifyOfPropertyChange(() => CanCommand);
 
 
                 // Entry 0 of group 13 is the current alarm; RawVal is MCU A and RawVal_B is MCU B.
@@ -422,6 +430,10 @@ namespace ASDA_Safe.ViewModels
                 debugMsg = "::ShowCurrentAlarm() : " + ex.Message;
                 GlobalVar.LogDebug(GetDebugMsg());
                 IsAutoRefresh = false;
+            }
+            finally
+            {
+                Monitor.Exit(alarmLock);
             }
         }
         #endregion

@@ -149,17 +149,17 @@ namespace ASDA_Safe.ViewModels
                 this.dev = pDev;
                 this.sm_DIO_worker = pDev.DIOWorker;
 
-                if (!Initial_DSIO_Items())
-                {
-                    // On failure the worker is never created, so a later IsAutoRefresh change
-                    // throws.
-                    throw new Exception(GetDebugMsg());
-                }
                 DSIO_Monitor = new BackgroundWorker();
                 DSIO_Monitor.WorkerReportsProgress = false;
                 DSIO_Monitor.WorkerSupportsCancellation = true;
                 DSIO_Monitor.DoWork +=
                     new DoWorkEventHandler(DSIO_Monitor_DoWork);
+                DSIO_Monitor.RunWorkerCompleted += (s, e) => { if (e.Cancelled && enablePolling) DSIO_Monitor.RunWorkerAsync(); };
+                if (!Initial_DSIO_Items())
+                {
+                    // The worker exists already, so IsAutoRefresh and the finalizer still work.
+                    throw new Exception(GetDebugMsg());
+                }
                 UpdateUIComponment();
             }
             catch (Exception ex)
@@ -258,14 +258,15 @@ namespace ASDA_Safe.ViewModels
         public void DSIO_Monitor_DoWork(object sender, DoWorkEventArgs e)
         {
             // The loop runs on the worker thread. It ends when the drive goes offline, on
-            // cancellation, on a failed read, or when any row reports an error; each exit turns
-            // polling off.
+            // cancellation, on a failed read, or when any row reports an error; each exit but
+            // cancellation turns polling off, so polling turned back on meanwhile restarts.
             while (true)
             {
                 if (!dev.OnlineMode || DSIO_Monitor.CancellationPending)
                 {
                     e.Cancel = true;
-                    IsAutoRefresh = false;
+                    if (!dev.OnlineMode)
+                        IsAutoRefresh = false;
                     return;
                 }
 
@@ -337,8 +338,8 @@ namespace ASDA_Safe.ViewModels
             get { return this.enablePolling; }
             set
             {
-                // The value is not compared with the current state: setting true twice calls
-                // RunWorkerAsync while it is busy, which BackgroundWorker rejects.
+                // The value is not compared with the current state; a busy worker is not started
+                // again, and one that is ending after a cancel restarts in RunWorkerCompleted.
                 SwitchAutoRefreshStatus(value);
                 NotifyOfPropertyChange(() => IsAutoRefresh);
             }
@@ -359,7 +360,8 @@ namespace ASDA_Safe.ViewModels
 
                 this.enablePolling = true;  //Set to TRUE
                 this.ShowStatus = Visibility.Visible;
-                this.DSIO_Monitor.RunWorkerAsync();
+                if (!this.DSIO_Monitor.IsBusy)
+                    this.DSIO_Monitor.RunWorkerAsync();
             }
             else
             {

@@ -66,12 +66,13 @@ namespace ASDA_Safe.ViewModels
         private bool CheckPassword()
         {
             string pw;
+            string prefix = GlobalVar.GetConfigurationValue("ResetPasswordPrefix");
 
             string SN = (pDev.SerialNumber);
             int n = SN.Length < 4 ? SN.Length : 4;
-            pw = "8269" + "8384" + SN.Substring(SN.Length - n, n);
+            pw = prefix + SN.Substring(SN.Length - n, n);
 
-            if (Password != pw)
+            if (prefix == null || Password != pw)
             {
                 MessageBox.Show(GlobalVar.LoadMessage("msgPasswordError", "Password error"), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;

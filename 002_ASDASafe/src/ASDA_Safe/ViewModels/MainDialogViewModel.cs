@@ -668,20 +668,24 @@ namespace ASDA_Safe.ViewModels
                     e.Cancel = true;
                     return;
                 }
-                if (CurrentProject != null)
+                // The project and its device list are taken once per pass, since the UI thread
+                // may close, replace or clear them meanwhile.
+                ValvoRix.SM_Project_Worker project = CurrentProject;
+                if (project != null)
                 {
-                    for (int i = 0; i < CurrentProject.devList.Count; i++)
+                    ValvoRix.SM_Device[] devList = project.devList.ToArray();
+                    for (int i = 0; i < devList.Length; i++)
                     {
-                        if (CurrentProject.devList[i] != null)
+                        if (devList[i] != null)
                         {
-                            if (CurrentProject.devList[i].OnlineMode && CurrentProject.devList[i].OnlineMode)
+                            if (devList[i].OnlineMode && devList[i].OnlineMode)
                             {
-                                if (CurrentProject.devList[i].Comm.CheckOnline() == false)
+                                if (devList[i].Comm.CheckOnline() == false)
                                 {
-                                    CurrentProject.devList[i].OnlineMode = false;
-                                    CurrentProject.devList[i].Comm.DisConnect();
+                                    devList[i].OnlineMode = false;
+                                    devList[i].Comm.DisConnect();
                                     RefreshProject();
-                                    MessageBox.Show(CurrentProject.devList[i].GetDeviceName() + " : " + GlobalVar.LoadMessage("msgDisconnect", "disconnected."), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                                    MessageBox.Show(devList[i].GetDeviceName() + " : " + GlobalVar.LoadMessage("msgDisconnect", "disconnected."), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                                 }
                             }
                         }
@@ -986,6 +990,8 @@ namespace ASDA_Safe.ViewModels
                     return;
                 }
 
+                CurrentProject.ReleaseProject();
+                projectDisplayer.CurrentDevice = null;
                 CurrentProject = null;
                 if (projectDisplayer.UpdateProject(CurrentProject) == false)
                 {
@@ -1083,8 +1089,9 @@ namespace ASDA_Safe.ViewModels
                 {
                     return;
                 }
+                CurrentProject.ReleaseProject();
+                projectDisplayer.CurrentDevice = null;
             }
-            // The previous project is replaced without ReleaseProject, unlike CloseProject_Click.
             CurrentProject = newProject;
             if (projectDisplayer.UpdateProject(CurrentProject) == false)
             {

@@ -45,6 +45,7 @@ namespace ASDA_Safe.ViewModels
                 WorkerReportsProgress = false, WorkerSupportsCancellation = true
             };
             ParaValMonitor.DoWork += ParaValMonitor_DoWork;
+            ParaValMonitor.RunWorkerCompleted += (s, e) => { if (e.Cancelled && enablePolling && !disposed) ParaValMonitor.RunWorkerAsync(); };
         }
 
         protected override void Dispose(bool disposing)
@@ -236,17 +237,20 @@ namespace ASDA_Safe.ViewModels
                     return;
                 }
                 // Refreshes the unit before the value polling starts, so value and unit come from
-                // the same drive state.
+                // the same drive state; a failed read turns polling off again.
+                enablePolling = true;
                 UpdateExponent();
+                if (!enablePolling)
+                    return;
 
                 // Unit editing is locked during polling and unlocked again when it stops.
                 if (this.UnitSetting != null)
                     UnitSetting[0].IsEnable = false;
 
-                enablePolling = true;
-                // Throws if the worker is still busy, for example when polling is turned back on
-                // before the previous loop has seen its cancellation.
-                ParaValMonitor.RunWorkerAsync();
+                // A worker still busy, when polling is turned back on before the previous loop
+                // has seen its cancellation, is started again by RunWorkerCompleted.
+                if (!ParaValMonitor.IsBusy)
+                    ParaValMonitor.RunWorkerAsync();
 
             }
             else
