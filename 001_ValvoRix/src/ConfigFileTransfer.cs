@@ -750,7 +750,7 @@ namespace ValvoRix
                 pcf.WriteString(head, "FWVer", "V1000");
                 // The date uses the current culture's short date format and a 12-hour clock
                 // without AM/PM.
-                pcf.WriteString(head, "Date", DateTime.Now.ToShortDateString() + "-" + System.DateTime.Now.ToString("hh:mm:ss"));
+                pcf.WriteString(head, "Date", DateTime.Now.ToShortDateString() + "-" + System.DateTime.Now.ToString("HH:mm:ss"));
                 pcf.WriteInteger(head, "OKFLAG", 0x0000);
 
 
