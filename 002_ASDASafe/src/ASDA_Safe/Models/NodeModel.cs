@@ -23,7 +23,7 @@ namespace ASDA_Safe.Models
         public NodeErrorEvent NodeErrorEventFunc;
         public delegate void NodeRefreshEvent();
         /// <summary>
-        /// AddDevice sets this on each device node it adds, bound to the adding node's
+        /// AddDevice sets this on each device node it adds, bound to that device node's
         /// InfoDeviceRefreshNodes.
         /// </summary>
         public NodeRefreshEvent NodeRefreshChildrenFunc;
@@ -319,7 +319,7 @@ namespace ASDA_Safe.Models
                 if(!AddChild(pChild))
                     throw new Exception(debugMsg);
                 
-                pChild.NodeRefreshChildrenFunc = new NodeRefreshEvent(InfoDeviceRefreshNodes);
+                pChild.NodeRefreshChildrenFunc = new NodeRefreshEvent(pChild.InfoDeviceRefreshNodes);
                 return (true);
             }
             catch (System.Exception ex)
@@ -424,16 +424,17 @@ namespace ASDA_Safe.Models
         }
 
         /// <summary>
-        /// When the parent is a device, this refreshes that device node and all of its children,
-        /// including this node. Otherwise it does nothing.
+        /// When this node or its parent is a device, this refreshes that device node and all of its
+        /// children, including this node. Otherwise it does nothing.
         /// </summary>
         public void InfoDeviceRefreshNodes()
         {
-            if (this.Parent != null && this.Parent.ItemType == NodeType.DEVICE)
+            NodeModel devNode = (this.ItemType == NodeType.DEVICE) ? this : this.Parent;
+            if (devNode != null && devNode.ItemType == NodeType.DEVICE)
             {
-                this.Parent.RefreshNode();
-                for (int i = 0; i < this.Parent.Children.Count; i++)
-                    this.Parent.Children[i].RefreshNode();
+                devNode.RefreshNode();
+                for (int i = 0; i < devNode.Children.Count; i++)
+                    devNode.Children[i].RefreshNode();
             }
         }
 

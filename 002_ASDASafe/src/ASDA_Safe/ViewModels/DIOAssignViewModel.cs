@@ -111,10 +111,9 @@ namespace ASDA_Safe.ViewModels
                 if (_isDSO_MCUAB_Differ)
                 {
                     ValvoRix.DSO_CODE iDSO_A, iDSO_B;
-                    pDSIO_worker.Get_DSO_AB((ushort)this.DOAssignment_idx, out iDSO_A, out iDSO_B, ValvoRix.PAR_SURCE_TYPE.CONFIG);
-                    // The index is passed as a channel number. For interlock rows the item index k
-                    // stands for channels 2k-1 and 2k, so the channel read here is not the pair's
-                    // first output.
+                    pDSIO_worker.Get_DSO_AB((ushort)(DSO_Code == ValvoRix.DSO_CODE.INTERLOCK ? this.DOAssignment_idx * 2 - 1 : this.DOAssignment_idx), out iDSO_A, out iDSO_B, ValvoRix.PAR_SURCE_TYPE.CONFIG);
+                    // For interlock rows the item index k stands for channels 2k-1 and 2k, so the
+                    // pair's first output is read.
                     this.DSO_ToolTipStr = GlobalVar.LoadMessage("msgMCUDifferent", "Parameter value out of sync detected:") + "\nMCU A = " + iDSO_A.ToString() + "\nMCU B = " + iDSO_B.ToString() + "\n\n" + GlobalVar.LoadMessage("msgDownloadAgain", "Please reassign the value and download parameter again. ");
                 }
                 NotifyOfPropertyChange(() => IsDSO_MCUAB_Differ);

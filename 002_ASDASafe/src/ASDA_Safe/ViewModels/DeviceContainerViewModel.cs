@@ -78,6 +78,7 @@ namespace ASDA_Safe.ViewModels
             try
             {
                 DeviceItems.Clear();
+                this._selectdevice = null;
                 if (pProjectNode != null)
                 {
                     for (int i = 0; i < pProjectNode.Children.Count; i++)

@@ -69,7 +69,7 @@ namespace ASDA_Safe.ViewModels
                 }
                 if (diagnosisPara != null)
                 {
-                    hasErr |= diagnosisPara.HasError;
+                    hasErr |= diagnosisPara.HasError && diagnosisPara.IsEnable;
                 }
                 if (unitSetting != null)
                 {

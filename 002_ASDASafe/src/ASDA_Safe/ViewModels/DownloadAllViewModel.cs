@@ -223,7 +223,7 @@ namespace ASDA_Safe.ViewModels
                         }
 
                         if (cmd == SAVING_CMD.CANCEL)
-                            return true;
+                            continue;
 
                         if (!dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.SafeParaGroupList[i]))
                         {

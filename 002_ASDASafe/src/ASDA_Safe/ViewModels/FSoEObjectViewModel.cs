@@ -215,7 +215,7 @@ namespace ASDA_Safe.ViewModels
 
         void AssociatedObject_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            TextBox textBox = sender as TextBox;
+            TextBox textBox = e.OriginalSource as TextBox;
             if (textBox != null && e.Key == System.Windows.Input.Key.Return && e.Key == System.Windows.Input.Key.Return)
             {
                 textBox.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));

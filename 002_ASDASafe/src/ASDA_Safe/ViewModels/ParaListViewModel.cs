@@ -554,12 +554,15 @@ namespace ASDA_Safe.ViewModels
             }
 
             List<string> compareResultList = new List<string>();
-            // Both sides come from the same worker: the device's online values against either its
-            // online or its setting values. The online-against-online choice compares a set with
-            // itself.
-            if (!this.dev.ParaWorker.CompareParaWorkerWith(this.dev.ParaWorker, PAR_SURCE_TYPE.ONLINE_VALUE, selOpt, ref compareResultList))
+            // The device's values are read afresh into a second worker over this device's link and
+            // compared with the workspace's online or setting values.
+            SM_Device tmpDev = new SM_Device(this.dev.SelectedModelName, this.dev.ConfigVerStr);
+            bool isRead = tmpDev.ParaWorker.SetDevCOMM(this.dev.Comm);
+            for (int i = 0; isRead && i < tmpDev.ParaWorker.SafeParaGroupList.Count; i++)
+                isRead = tmpDev.ParaWorker.ReadParaGroupImage(tmpDev.ParaWorker.SafeParaGroupList[i]);
+            if (!isRead || !this.dev.ParaWorker.CompareParaWorkerWith(tmpDev.ParaWorker, PAR_SURCE_TYPE.ONLINE_VALUE, selOpt, ref compareResultList))
             {
-                debugMsg = "::CompareParameterWithDevice_Click() : " + this.dev.ParaWorker.GetDebugMsg();
+                debugMsg = "::CompareParameterWithDevice_Click() : " + (isRead ? this.dev.ParaWorker : tmpDev.ParaWorker).GetDebugMsg();
                 GlobalVar.LogDebug(this.GetDebugMsg());
                 MessageBox.Show(GlobalVar.LoadMessage("msgCompareError", "Error occurred when comparing process.")
                     , GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -647,7 +650,7 @@ namespace ASDA_Safe.ViewModels
             }
 
             // Custeomr download for only once.
-            if (SelectedPara.AppGroupIndex > 61)
+            if (SelectedPara.AppGroupIndex >= 61)
             {
                 MessageBox.Show("download OK");
                 return;

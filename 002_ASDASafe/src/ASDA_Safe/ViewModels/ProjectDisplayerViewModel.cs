@@ -135,12 +135,16 @@ namespace ASDA_Safe.ViewModels
         }
 
         /// <summary>
-        /// The tree is built before deviceContainerDisplayer and NotifyChangeDeviceFunc are
-        /// assigned. Device changes raised while building are therefore not forwarded to
+        /// deviceContainerDisplayer is created before the tree is built, because selecting a page
+        /// while building focuses it there. The tree is built before NotifyChangeDeviceFunc is
+        /// assigned, so device changes raised while building are not forwarded to
         /// pChangeDeviceFunc.
         /// </summary>
         public ProjectDisplayerViewModel(SM_Project_Worker pPrj = null, RegisterChangeDeviceFunc pChangeDeviceFunc = null)
         {
+            deviceContainerDisplayer = new DeviceContainerViewModel(null, new RegisterChangeDeviceNodeFunc(NotifyChangeDevice));
+            this.ActivateItem(deviceContainerDisplayer);
+
             if (pPrj != null)
             {
                 pProjectWorker = pPrj;
@@ -152,9 +156,6 @@ namespace ASDA_Safe.ViewModels
                     GlobalVar.LogDebug(GetDebugMsg());
                 }
             }
-
-            deviceContainerDisplayer = new DeviceContainerViewModel(null, new RegisterChangeDeviceNodeFunc(NotifyChangeDevice));
-            this.ActivateItem(deviceContainerDisplayer);
 
             // Assigned last. Only device changes made after construction reach this callback.
             this.NotifyChangeDeviceFunc = pChangeDeviceFunc;
@@ -242,7 +243,8 @@ namespace ASDA_Safe.ViewModels
                 {
                     throw new Exception(this.debugMsg);
                 }
-                CurrentNode = null;
+                _currentNode = null;
+                CurrentDevice = null;
 
 
                 if (pProjectWorker != null)
@@ -634,7 +636,7 @@ namespace ASDA_Safe.ViewModels
 
                 if (!addNode.AddFunc(FSoEObjNode))
                 {
-                    throw new Exception(FSoEObjNode.GetDebugMsg());
+                    throw new Exception(addNode.GetDebugMsg());
                 }
 
                 // UnitCalculator
@@ -646,7 +648,7 @@ namespace ASDA_Safe.ViewModels
 
                 if (!addNode.AddFunc(UnitCalcuNode))
                 {
-                    throw new Exception(UnitCalcuNode.GetDebugMsg());
+                    throw new Exception(addNode.GetDebugMsg());
                 }
 
 

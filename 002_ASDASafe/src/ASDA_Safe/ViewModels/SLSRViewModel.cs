@@ -551,13 +551,13 @@ namespace ASDA_Safe.ViewModels
                 {
                     if (ItemList_2[j].UISetting is ParaEditBoxViewModel)
                     {
-                        if (sender == ItemList_2[j].UISetting && ItemList[j].UISetting.IsEnable == true)
+                        if (sender == ItemList_2[j].UISetting && ItemList_2[j].UISetting.IsEnable == true)
                         {
-                            ItemList[j].TabImgParaFocusList[0] = Visibility.Visible;
+                            ItemList_2[j].TabImgParaFocusList[0] = Visibility.Visible;
                         }
                         else
                         {
-                            ItemList[j].TabImgParaFocusList[0] = Visibility.Collapsed;
+                            ItemList_2[j].TabImgParaFocusList[0] = Visibility.Collapsed;
                         }
                     }
                 }

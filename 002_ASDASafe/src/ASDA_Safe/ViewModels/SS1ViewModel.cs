@@ -155,6 +155,14 @@ namespace ASDA_Safe.ViewModels
             {
                 StopSetting.UpdateParaDisplay();
             }
+            if (TypeSetting != null)
+            {
+                TypeSetting.UpdateParaDisplay();
+            }
+            if (BarkeTimeDelay != null)
+            {
+                BarkeTimeDelay.UpdateParaDisplay();
+            }
 
             for (int i = 0; i < ParaSettingList.Count; i++)
             {
