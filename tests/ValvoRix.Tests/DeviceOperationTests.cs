@@ -95,7 +95,9 @@ namespace ValvoRix.Tests
                 Assert.Equal(7200m, worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SLS1]._paraModelList[0].ScaledVal);
 
                 worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0].SettingVal = 10;
+                worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SLS1]._paraModelList[0].SettingVal = 1000;
                 Assert.True(DownloadAndSave(worker, SAVING_CMD.CANCEL), worker.GetDebugMsg());
+                Assert.Empty(sim.Model.Mcu[0].Pending);     // every downloaded group got its cancel
                 Assert.True(worker.ReadParaGroupImage(worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]), worker.GetDebugMsg());
                 Assert.Equal(3000, worker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0].RawVal);
 
@@ -121,7 +123,7 @@ namespace ValvoRix.Tests
             foreach (SM_ParaGroup group in downloaded)
             {
                 if (!worker.SavingGroupRequest(group, cmd)) return false;
-                if (cmd == SAVING_CMD.CANCEL) return true;
+                if (cmd == SAVING_CMD.CANCEL) continue;
                 if (!worker.ReadParaGroupImage(group) || !worker.SyncGroupSettingVal_wtih_OnlineVal(group)) return false;
             }
             return true;
