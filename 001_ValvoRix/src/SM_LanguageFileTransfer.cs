@@ -164,16 +164,14 @@ namespace ValvoRix
 
         public bool CopyLanguageFromSourceToTarget(string sourceFilePath, string targetFilePath)
         {
-            FileStream fileStream1 = null;
-            FileStream fileStream2 = null;
             XSSFWorkbook xssfWorkbook1 = null;
             XSSFWorkbook xssfWorkbook2 = null;
 
             try
             {
-                using (fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook1 = new XSSFWorkbook(fileStream1); }
+                using (FileStream fileStream1 = new FileStream(sourceFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook1 = new XSSFWorkbook(fileStream1); }
 
-                using (fileStream2 = new FileStream(targetFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook2 = new XSSFWorkbook(fileStream2); }
+                using (FileStream fileStream2 = new FileStream(targetFilePath, FileMode.Open, FileAccess.ReadWrite)) { xssfWorkbook2 = new XSSFWorkbook(fileStream2); }
 
                 for (int i = 0; i < xssfWorkbook1.NumberOfSheets; i++)
                 {
@@ -229,9 +227,6 @@ namespace ValvoRix
                 {
                     xssfWorkbook2.Write(tmpFileStream);
                 }
-
-                fileStream2.Close();
-                fileStream1.Close();
 
                 return true;
             }
