@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Drawing;
 using System.Drawing.Printing;
 
@@ -106,14 +107,14 @@ namespace ValvoRix
                             // In group 1, the first six parameters are left out of the report.
                             if (i == 1 && j < 6)
                                 continue;
-                            // Values are joined with commas but not quoted. A comma inside any
-                            // field shifts the columns in the CSV and in the PDF split.
-                            String = sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].ParaName + ",";
+                            // Values are joined with commas; a text holding a comma or a quote is
+                            // quoted, so the CSV and the PDF split keep their columns.
+                            String = CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].ParaName) + ",";
                             String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr + ",";
                             String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr_B + ",";
-                            String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RotaryUnit + ",";
-                            String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Symbol + ",";
-                            String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Description;
+                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RotaryUnit) + ",";
+                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Symbol) + ",";
+                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Description);
                             ParameterData.Add(String);
 
                         }
@@ -127,13 +128,13 @@ namespace ValvoRix
                     {
                         for (int j = 0; j < sourceDev.ParaWorker.FSoEobjList[i].Count - 2; j++)
                         {
-                            String = sourceDev.ParaWorker.FSoEobjList[i]._objList[j].ParaName + ",";
+                            String = CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].ParaName) + ",";
                             String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].CoEAddressStr + ",";
                             String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr + ",";
                             String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr_B + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RotaryUnit + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Symbol + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Description;
+                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RotaryUnit) + ",";
+                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Symbol) + ",";
+                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Description);
                             ParameterData.Add(String);
 
                         }
@@ -256,8 +257,8 @@ namespace ValvoRix
             {
                 for (int i = 0; i < HeaderInfo.Count; i++)
                 {
-                    // Commas are stripped because the header lines are stored in CSV form.
-                    e.Graphics.DrawString(HeaderInfo[i].Replace(",", ""), printFont, Brushes.Black, edge_x, edge_y + i * (row_h));
+                    // The separating commas are left out because the header lines are stored in CSV form.
+                    e.Graphics.DrawString(string.Join("", SplitCsvLine(HeaderInfo[i])), printFont, Brushes.Black, edge_x, edge_y + i * (row_h));
                     lineIndex++;
                 }
                 Pen blackPen = new Pen(Color.Black);
@@ -273,11 +274,34 @@ namespace ValvoRix
             return false;
         }
         private int paraCount;
+
+        /// <summary>
+        /// Quotes a CSV field that holds a comma, a quote or a line break; quotes inside are doubled.
+        /// </summary>
+        public static string CsvField(string text)
+        {
+            if (text == null || text.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0) return text;
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
+        }
+
+        /// <summary>
+        /// Splits a CSV line at the commas outside quotes and unquotes each field.
+        /// </summary>
+        private static string[] SplitCsvLine(string line)
+        {
+            string[] fields = Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+            for (int i = 0; i < fields.Length; i++)
+            {
+                if (fields[i].Length > 1 && fields[i].StartsWith("\"") && fields[i].EndsWith("\""))
+                    fields[i] = fields[i].Substring(1, fields[i].Length - 2).Replace("\"\"", "\"");
+            }
+            return fields;
+        }
         private bool PrintOneParaLine(ref PrintPageEventArgs e, string paraLine, int position_y)
         {
             try
             {
-                string[] spiltedString = paraLine.Split(',');
+                string[] spiltedString = SplitCsvLine(paraLine);
                 int curPrintXLimit = edge_x;
 
                 // A line with more fields than columns makes the width index go out of range; that

@@ -48,7 +48,8 @@ namespace ASDA_Safe.ViewModels
                         GlobalVar.LoadMessage("menuCommunicationSetting", "Communication setting") + GlobalVar.SysEnter + GlobalVar.LoadMessage("msgInitialNG", "Error occurred during initialization."),
                         "");
                     // This exception is caught by the handler below. Construction still completes,
-                    // with dev and pProject left null, and the failure is only logged.
+                    // with dev and pProject left null, and the form is marked in error, so its
+                    // callers show it instead of going online and its address is not saved.
                     throw new Exception(
                         (string.Empty +
                         (pSM_Dev == null ? "Device pointer is null": string.Empty)) +
@@ -87,16 +88,15 @@ namespace ASDA_Safe.ViewModels
             {
                 debugMsg = "::CommViewModel() :" + e.Message;
                 GlobalVar.LogDebug(GetDebugMsg());
+                HasError = true;
             }
         }
         /// <summary>
-        /// Saves the address only when it passed validation. Dispose calls GC.SuppressFinalize, so
-        /// after Dispose this never runs and the address is not saved.
+        /// Saves nothing: the address is saved by Dispose, on the caller's thread.
         /// </summary>
         ~CommViewModel()
         {
-            if (!this.HasError)
-                GlobalVar.SetConfigurationValue("IP", this.IPAddress);
+            Dispose(false);
         }
         #region Member & Property for Connect
 
@@ -115,6 +115,9 @@ namespace ASDA_Safe.ViewModels
             {
                 if (disposing)
                 {
+                    // Saves the address only when it passed validation.
+                    if (!this.HasError)
+                        GlobalVar.SetConfigurationValue("IP", this.IPAddress);
                     // After this, every member that reads dev throws a NullReferenceException,
                     // including the bound properties IsOnline, LightColor and DeviceName.
                     dev = null;
@@ -327,6 +330,7 @@ namespace ASDA_Safe.ViewModels
                         // The same warning text is shown in a message box and also logged.
                         MessageBox.Show(strMsg, GlobalVar.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                         GlobalVar.LogAndShowInfo(strMsg);
+                        dev.Comm.Set_RecvTimeOut(0, 500000);
                         return false;
                     }
                     else
@@ -498,10 +502,11 @@ namespace ASDA_Safe.ViewModels
             {
                 debugMsg = "::GoOnlineProcess() :" + e.Message;
                 GlobalVar.LogDebug(GetDebugMsg());
+                if (dev != null) dev.Comm.Set_RecvTimeOut(0, 500000);
             }
 
-            // Any exception above ends here. isCancel and isHook keep whatever values were set
-            // before the throw.
+            // Any exception above ends here, the receive timeout restored. isCancel and isHook
+            // keep whatever values were set before the throw.
             return false;
             
         }

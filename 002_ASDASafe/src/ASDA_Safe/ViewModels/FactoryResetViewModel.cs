@@ -189,7 +189,7 @@ namespace ASDA_Safe.ViewModels
 
         public void PasswordBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            Regex r = new Regex("[0-9]");
+            Regex r = new Regex("^[0-9]+$");
             if (!r.IsMatch(e.Text))
             {
                 e.Handled = true;

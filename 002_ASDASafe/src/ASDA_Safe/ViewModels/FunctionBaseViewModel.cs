@@ -463,12 +463,16 @@ namespace ASDA_Safe.ViewModels
                 {
                     if (ItemList[i].UISetting.ItemVisibilty == Visibility.Visible)
                     {
-                        // An exception stops the pass for the remaining items.
+                        // An exception stops the pass for the remaining items and is logged.
                         ParaItemAutoScaling(ItemList[i].UISetting);
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                debugMsg = "::UpdateScaling() : " + e.Message;
+                GlobalVar.LogDebug(GetDebugMsg());
+            }
         }
     }
 }

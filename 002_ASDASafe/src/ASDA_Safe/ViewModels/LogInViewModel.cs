@@ -295,9 +295,9 @@ namespace ASDA_Safe.ViewModels
         /// <param name="e">event hanlder argument</param>
         public void PasswordBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            Regex regex = new Regex("[0-9]");
+            Regex regex = new Regex("^[0-9]+$");
 
-            // The match is made on each composed text chunk. Input containing no digit is dropped
+            // The match is made on each composed text chunk. Input that is not all digits is dropped
             // before it reaches the textbox.
             if (!regex.IsMatch(e.Text))
             {

@@ -465,6 +465,7 @@ namespace ASDA_Safe.ViewModels
             CommViewModel CommForm = new CommViewModel(ref this.projectDisplayer._currentDevice, CurrentProject, RefreshProject);
             CommForm.Parent = this;
             _windowManager.ShowDialog(CommForm);
+            CommForm.Dispose();
         }
         /// <summary>
         /// Open login window
@@ -502,6 +503,7 @@ namespace ASDA_Safe.ViewModels
             {
                 _windowManager.ShowDialog(CommForm);
                 RefreshProject();
+                CommForm.Dispose();
                 return;
             }
             bool isGroupRead;
@@ -527,6 +529,7 @@ namespace ASDA_Safe.ViewModels
             // Runs on every path except the HasError one, which refreshes on its own, so the
             // online image and toolbar state match the outcome.
             RefreshProject();
+            CommForm.Dispose();
         }
         /// <summary>
         /// Disconnect current device
@@ -545,6 +548,7 @@ namespace ASDA_Safe.ViewModels
                 _windowManager.ShowDialog(CommForm);
             }
             RefreshProject();
+            CommForm.Dispose();
         }
         /// <summary>
         /// Reads the LangSW integer from the Global section of Setting.ini in the data folder. A
@@ -1531,6 +1535,7 @@ namespace ASDA_Safe.ViewModels
             {
                 _windowManager.ShowDialog(CommForm);
                 RefreshProject();
+                CommForm.Dispose();
                 return;
             }
             if (projectDisplayer.CurrentDevice.OnlineMode == false)
@@ -1563,6 +1568,7 @@ namespace ASDA_Safe.ViewModels
                 }
             }
             RefreshProject();
+            CommForm.Dispose();
         }
         #endregion
     }

@@ -192,7 +192,7 @@ namespace ASDA_Safe.ViewModels
 
         public void PasswordBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            Regex regex = new Regex("[0-9]");
+            Regex regex = new Regex("^[0-9]+$");
             if (!regex.IsMatch(e.Text))
             {
                 e.Handled = true;

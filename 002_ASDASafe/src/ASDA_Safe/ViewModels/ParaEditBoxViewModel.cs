@@ -319,9 +319,9 @@ namespace ASDA_Safe.ViewModels
                     return;
                 }
 
-                // As with the raw check, the range test uses the value stored in par.ScaledVal,
-                // not the parsed text.
-                if (par.ScaledVal > par.ScaledMaxVal || par.ScaledVal < par.ScaledMinVal)
+                // The range test uses the parsed text, which par.ScaledVal does not hold yet while
+                // the box is being edited.
+                if (outputScaledVal > par.ScaledMaxVal || outputScaledVal < par.ScaledMinVal)
                 {
                     HasScaledValError = true;
                     ScaledValToolTipStr = GlobalVar.LoadMessage("msgRange", "Range") + " : " + par.ScaledMinStr + " ~ " + par.ScaledMaxStr;

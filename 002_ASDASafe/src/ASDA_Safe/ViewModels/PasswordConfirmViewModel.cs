@@ -42,9 +42,9 @@ namespace ASDA_Safe.ViewModels
         }
         public void PasswordBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Matches a single digit per text input, so only digits reach the box; pasted text is
+            // Each text input must be digits only, so only digits reach the box; pasted text is
             // not checked here.
-            Regex regex = new Regex("[0-9]"); //regex that matches allowed text
+            Regex regex = new Regex("^[0-9]+$"); //regex that matches allowed text
             if (!regex.IsMatch(e.Text))
             {
                 e.Handled = true;

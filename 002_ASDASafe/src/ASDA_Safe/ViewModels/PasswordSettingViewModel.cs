@@ -200,10 +200,10 @@ namespace ASDA_Safe.ViewModels
         }
         public void PasswordBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Not anchored, so a chunk passes if it contains any digit anywhere. Spaces are
+            // A chunk passes only if it is all digits. Spaces are
             // blocked separately in the key handler, since a space does not always come through as
             // text input.
-            Regex regex = new Regex("[0-9]");//设置只能输入数字
+            Regex regex = new Regex("^[0-9]+$");//设置只能输入数字
             if (!regex.IsMatch(e.Text))//将输入的值进行匹配
             {
                 e.Handled = true;

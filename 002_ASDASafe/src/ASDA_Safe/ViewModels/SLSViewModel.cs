@@ -546,8 +546,10 @@ namespace ASDA_Safe.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                debugMsg = "::UpdateScaling() : " + e.Message;
+                GlobalVar.LogDebug(GetDebugMsg());
             }
         }
     }

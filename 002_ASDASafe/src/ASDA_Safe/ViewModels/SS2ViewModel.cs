@@ -704,6 +704,7 @@ namespace ASDA_Safe.ViewModels
                     ItemList_2[7].UISetting.ItemVisibilty = Visibility.Visible;
                 }
             }
+            ErrorHandle();
         }
         /// <summary>
         /// Finds the smallest exponent that lets every visible editor sharing this exponent
@@ -826,8 +827,10 @@ namespace ASDA_Safe.ViewModels
                         ParaItemAutoScaling(ItemList_2[i].UISetting);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                debugMsg = "::UpdateScaling() : " + e.Message;
+                GlobalVar.LogDebug(GetDebugMsg());
             }
         }
     }

@@ -566,9 +566,7 @@ namespace ASDA_Safe.ViewModels
 
         public void ParVal_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            // Only the first character of each input chunk is tested, so a chunk that starts with
-            // a digit is accepted as a whole.
-            Regex regex = new Regex("^[0-9]");
+            Regex regex = new Regex("^[0-9]+$");
 
             if (!regex.IsMatch(e.Text))//将输入的值进行匹配
             {

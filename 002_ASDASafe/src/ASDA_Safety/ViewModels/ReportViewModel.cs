@@ -109,8 +109,8 @@ namespace ASDA_Safety.ViewModels
             reporter.HeaderInfo.Clear();
 
             // Each header entry is a "label :,value" pair; the comma splits label and value into
-            // two CSV columns, so a comma inside the user, OEM or description text adds extra
-            // columns to that row.
+            // two CSV columns. The user, OEM and description texts are quoted as CSV fields, so a
+            // comma inside them stays in the value.
             reporter.HeaderInfo.Add("Tool Version :, V" + typeof(ASDA_Safe.ViewModels.MainDialogViewModel).Assembly.GetName().Version);
             reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxDeviceName", "Device Name") + " :," + DeviceName);
             reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxOperationMode", "Operation Mode") + " :," + this.OperationMode);
@@ -118,9 +118,9 @@ namespace ASDA_Safety.ViewModels
             reporter.HeaderInfo.Add(GlobalVar.LoadMessage("StrGNL-MainVersion", "Firmware Version") + " :," + FirmwareVersion);
             reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxDeviceCRC", "CRC") + " :," + DeviceCRC);
             reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxReportDate", "Date") + " :," + ReportDate);
-            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxUserName", "User Name") + " :," + UserName);
-            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxOEMName", "OEM Name") + " :," + OEMName);
-            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxDescription", "User Description") + " :," + UserDescription);
+            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxUserName", "User Name") + " :," + SM_Repot.CsvField(UserName));
+            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxOEMName", "OEM Name") + " :," + SM_Repot.CsvField(OEMName));
+            reporter.HeaderInfo.Add(GlobalVar.LoadMessage("tbxDescription", "User Description") + " :," + SM_Repot.CsvField(UserDescription));
 
             if (finfo.Extension.ToLower() == ".csv")
             {
