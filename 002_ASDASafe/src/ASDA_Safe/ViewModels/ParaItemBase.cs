@@ -228,12 +228,18 @@ namespace ASDA_Safe.ViewModels
             }
         }
 
+        /// <summary>
+        /// HasError reads the visibility, so a change of it is reported like an error change and
+        /// the page counts its errors again.
+        /// </summary>
         public virtual Visibility ItemVisibilty
         {
             get { return itemVis; }
             set {
+                bool changed = (itemVis != value);
                 itemVis = value;
                 NotifyOfPropertyChange(() => ItemVisibilty);
+                if (changed && this.ParItemErrorEventFunc != null) { ParItemErrorEventFunc(); }
             }
         }
         protected Visibility itemVis = Visibility.Visible;

@@ -813,8 +813,7 @@ namespace ASDA_Safe.ViewModels
         /// <summary>
         /// Index 0 is "Stop by Drive". It shows either the deceleration box or the acc/dec time
         /// calculator, depending on the device's method. "Stop by Controller" hides both, and only
-        /// the torque gradient or time entry remains. A hidden entry reports no error, so the
-        /// function's error is counted again.
+        /// the torque gradient or time entry remains.
         /// </summary>
         public void ChangeDeceleration(int index)
         {
@@ -867,7 +866,6 @@ namespace ASDA_Safe.ViewModels
                     ItemList_2[8].UISetting.ItemVisibilty = System.Windows.Visibility.Visible;//DecT
                 }
             }
-            ErrorHandle();
         }
 
         protected override void ParaItemAutoScaling(ParaItemBase parItemModel)

@@ -704,7 +704,6 @@ namespace ASDA_Safe.ViewModels
                     ItemList_2[7].UISetting.ItemVisibilty = Visibility.Visible;
                 }
             }
-            ErrorHandle();
         }
         /// <summary>
         /// Finds the smallest exponent that lets every visible editor sharing this exponent

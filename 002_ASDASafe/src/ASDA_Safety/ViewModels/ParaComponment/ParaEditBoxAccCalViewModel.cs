@@ -840,7 +840,9 @@ namespace ASDA_Safety.ViewModels.ParaComponment
             set
             {
                 // Becoming visible refreshes the display, because UpdateParaDisplay returns early
-                // while the item is hidden.
+                // while the item is hidden. A change is reported like an error change, as in
+                // ParaItemBase.
+                bool changed = (itemVis != value);
                 if (itemVis != Visibility.Visible && value == Visibility.Visible)
                 {
                     itemVis = value;
@@ -849,6 +851,7 @@ namespace ASDA_Safety.ViewModels.ParaComponment
                 }
                 itemVis = value;
                 NotifyOfPropertyChange(() => ItemVisibilty);
+                if (changed && ParItemErrorEventFunc != null) ParItemErrorEventFunc();
             }
         }
 
