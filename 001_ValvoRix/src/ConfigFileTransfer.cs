@@ -231,7 +231,7 @@ namespace ValvoRix
                                 string paraName = data_XlsxRow.GetCell(col).RichStringCellValue.ToString(); // 參數名稱
                                 // Substring(2) drops the leading "0x" of the address text before
                                 // parsing the rest as hex. For example, "0x0104" gives 260.
-                                int poggyPeter = Int16.Parse(data_XlsxRow.GetCell(col + 1).RichStringCellValue.ToString().Substring(2),
+                                int modbusAddress = Int16.Parse(data_XlsxRow.GetCell(col + 1).RichStringCellValue.ToString().Substring(2),
                                                                                  NumberStyles.HexNumber); // Modbus address
 
                                 
@@ -272,7 +272,7 @@ namespace ValvoRix
                                 {
                                     AppIndexName = paraType + groupIndex.ToString() + " - " + string.Format("{0:00}", paraIndex),
                                     ParaName = paraName,
-                                    ModbusAddress = poggyPeter,
+                                    ModbusAddress = modbusAddress,
                                     Symbol = symStr,
                                     RotaryUnit = unitStr,
                                     RawUnit = unitStr,
