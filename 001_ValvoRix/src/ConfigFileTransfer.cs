@@ -1496,10 +1496,10 @@ namespace ValvoRix
                 {
                     // The "0x" prefix is dropped and the rest is read as hex, so "0x1A" becomes
                     // key "26.0". Duplicate codes write the same key, and the last one wins.
-                    Int16 iii = Int16.Parse(_modbunExceptionList[i].exceptionCode.Substring(2), NumberStyles.HexNumber);
-                    lang.WriteString(lang_ModbusExcptionSec, iii.ToString() + ".0", _modbunExceptionList[i].exceptionInfo);
-                    lang.WriteString(lang_ModbusExcptionSec, iii.ToString() + ".1", "");
-                    lang.WriteString(lang_ModbusExcptionSec, iii.ToString() + ".2", "");
+                    Int16 exceptionCodeValue = Int16.Parse(_modbunExceptionList[i].exceptionCode.Substring(2), NumberStyles.HexNumber);
+                    lang.WriteString(lang_ModbusExcptionSec, exceptionCodeValue.ToString() + ".0", _modbunExceptionList[i].exceptionInfo);
+                    lang.WriteString(lang_ModbusExcptionSec, exceptionCodeValue.ToString() + ".1", "");
+                    lang.WriteString(lang_ModbusExcptionSec, exceptionCodeValue.ToString() + ".2", "");
                 }
 
                 return true;
@@ -1575,10 +1575,10 @@ namespace ValvoRix
                 for (int i = 0; i < _asdExceptionList.Count; i++)
                 {
                     // Keys are the decimal value of the hex code, as in the Modbus section.
-                    Int16 iii = Int16.Parse(_asdExceptionList[i].exceptionCode.Substring(2), NumberStyles.HexNumber);
-                    lang.WriteString(lang_ASDExcptionSec, iii.ToString() + ".0", _asdExceptionList[i].exceptionInfo);
-                    lang.WriteString(lang_ASDExcptionSec, iii.ToString() + ".1", "");
-                    lang.WriteString(lang_ASDExcptionSec, iii.ToString() + ".2", "");
+                    Int16 exceptionCodeValue = Int16.Parse(_asdExceptionList[i].exceptionCode.Substring(2), NumberStyles.HexNumber);
+                    lang.WriteString(lang_ASDExcptionSec, exceptionCodeValue.ToString() + ".0", _asdExceptionList[i].exceptionInfo);
+                    lang.WriteString(lang_ASDExcptionSec, exceptionCodeValue.ToString() + ".1", "");
+                    lang.WriteString(lang_ASDExcptionSec, exceptionCodeValue.ToString() + ".2", "");
                 }
 
                 return true;
