@@ -449,10 +449,10 @@ namespace ValvoRix
             int quotient = cell / 26;
             int remainder = cell % 26;
 
-            if (quotient <= 0){ return Convert.ToChar((int)(((ushort)'A') + remainder)).ToString(); }
+            if (quotient <= 0){ return Convert.ToChar(((ushort)'A') + remainder).ToString(); }
 
-            return Convert.ToChar((int)(((ushort)'@') + quotient)).ToString()
-                + Convert.ToChar((int)(((ushort)'A') + remainder)).ToString();
+            return Convert.ToChar(((ushort)'@') + quotient).ToString()
+                + Convert.ToChar(((ushort)'A') + remainder).ToString();
         }
 
         /// <summary>
@@ -484,7 +484,7 @@ namespace ValvoRix
                         returnVal = (long)inputCell.NumericCellValue;
                         break;
                     case CellType.Boolean:
-                        returnVal = (bool)inputCell.BooleanCellValue ? (long)1 : (long)0;
+                        returnVal = inputCell.BooleanCellValue ? (long)1 : (long)0;
                         break;
                     case CellType.Formula:
                         returnVal = (long)inputCell.NumericCellValue;

@@ -1043,7 +1043,7 @@ namespace ValvoRix
             // checked with these roles reversed.
             safetyData[0] = AMIC_ID;
             safetyData[1] = destinationID;
-            safetyData[2] = (byte)this.sequenceID;
+            safetyData[2] = this.sequenceID;
             // 73 - 2 = 71, so the length field excludes the CRC, the same rule
             // Check_Safety_Data_Header_CRC checks.
             safetyData[3] = Convert.ToByte(SAFETY_DATA_LEN - CRC_LEN);
