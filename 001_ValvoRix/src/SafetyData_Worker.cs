@@ -492,8 +492,8 @@ namespace ValvoRix
 
                 byte[] mcuA_RxData = new byte[safetySize];
                 byte[] mcuB_RxData = new byte[safetySize];
-                System.Buffer.BlockCopy(downloadRequestRx, 3, mcuA_RxData, 0, safetySize);
-                System.Buffer.BlockCopy(downloadRequestRx, 3 + safetySize, mcuB_RxData, 0, safetySize);
+                System.Buffer.BlockCopy(downloadRequestRx, SAFETY_DATA_START_INDEX, mcuA_RxData, 0, safetySize);
+                System.Buffer.BlockCopy(downloadRequestRx, SAFETY_DATA_START_INDEX + safetySize, mcuB_RxData, 0, safetySize);
 
 
 
@@ -1052,7 +1052,7 @@ namespace ValvoRix
             System.Buffer.BlockCopy(dataPayload, 0, safetyData, SAFETY_DATA_HEADER_LEN, dataPayload.Length);
 
             // The CRC goes into the last two bytes, 71 and 72.
-            return Append_CRC(safetyData, safetyData.Length - 2);
+            return Append_CRC(safetyData, safetyData.Length - CRC_LEN);
         }
     }
 
