@@ -1326,8 +1326,7 @@ namespace ValvoRix
                         string alarmGroup = tmpStr.Substring(2, tmpStr.IndexOf('.') - 2);
                         for (int i = lowBound; i <= highBound; i++)
                         {
-                            string tmp = alarmGroup + i.ToString();
-                            alarmList.Add(tmp);
+                            alarmList.Add(alarmGroup + i.ToString());
                         }
                     }
                     else if (tmpStr.Contains("-"))
@@ -1337,8 +1336,7 @@ namespace ValvoRix
                         string alarmGroup = tmpStr.Substring(2, tmpStr.IndexOf('.') - 2);
                         for (int i = lowBound; i <= highBound; i++)
                         {
-                            string tmp = alarmGroup + i.ToString() ;
-                            alarmList.Add(tmp);
+                            alarmList.Add(alarmGroup + i.ToString());
                         }
 
                     }

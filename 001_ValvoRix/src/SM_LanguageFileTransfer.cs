@@ -70,8 +70,7 @@ namespace ValvoRix
                             // that key is absent from this language's dictionary.
                             if (tmpSheet.GetRow(r) != null && tmpSheet.GetRow(r).GetCell(j) != null && tmpSheet.GetRow(r).GetCell(0) != null)
                             {
-                                string tmpStr = BuildXamlLineStr(tmpSheet.GetRow(r).GetCell(0).ToString(), tmpSheet.GetRow(r).GetCell(j).ToString());
-                                LangCollection[j - 1].stringList.Add(tmpStr);
+                                LangCollection[j - 1].stringList.Add(BuildXamlLineStr(tmpSheet.GetRow(r).GetCell(0).ToString(), tmpSheet.GetRow(r).GetCell(j).ToString()));
                             }
                         }
                     }
@@ -272,8 +271,7 @@ namespace ValvoRix
                             {
                                 // Keys take the form "key.<language number>.Cap", so each language
                                 // of a key sits in the same section under a different number.
-                                string tmpStr = BuildIniLineStr(tmpSheet.GetRow(j).GetCell(0).ToString() + "." + languageInt.ToString() + ".Cap", tmpSheet.GetRow(j).GetCell(l).ToString());
-                                SectionCollection[i].stringList.Add(tmpStr);
+                                SectionCollection[i].stringList.Add(BuildIniLineStr(tmpSheet.GetRow(j).GetCell(0).ToString() + "." + languageInt.ToString() + ".Cap", tmpSheet.GetRow(j).GetCell(l).ToString()));
                             }
                         }
                     }
