@@ -748,7 +748,7 @@ namespace ValvoRix
                 pcf.WriteString(head, "DEV2", "0");
                 pcf.WriteString(head, "ModelName", "ACS3-SF0301");
                 pcf.WriteString(head, "FWVer", "V1000");
-                // The date uses the current culture's short date format and a 12-hour clock
+                // The date uses the current culture's short date format and a 24-hour clock
                 // without AM/PM.
                 pcf.WriteString(head, "Date", DateTime.Now.ToShortDateString() + "-" + System.DateTime.Now.ToString("HH:mm:ss"));
                 pcf.WriteInteger(head, "OKFLAG", 0x0000);
