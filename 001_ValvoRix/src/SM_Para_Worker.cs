@@ -188,7 +188,7 @@ namespace ValvoRix
                             // marker and the next one. A missing marker or a non-numeric field
                             // throws, so the whole load returns false.
                             int groupAddress = int.Parse(strVal.Substring(strVal.IndexOf("(5)") + "(5)".Length, strVal.IndexOf("(6)") - strVal.IndexOf("(5)") - "(5)".Length));
-                            int unsignedVal = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
+                            int paraAddress = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
 
                             long max_Val = long.Parse(strVal.Substring(strVal.IndexOf("(8)") + "(8)".Length, strVal.IndexOf("(9)") - strVal.IndexOf("(8)") - "(8)".Length));
                             long min_Val = long.Parse(strVal.Substring(strVal.IndexOf("(9)") + "(9)".Length, strVal.IndexOf("(10)") - strVal.IndexOf("(9)") - "(9)".Length));
@@ -212,7 +212,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""), // SM-UNIT C4=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (unsignedVal << 1)),
+                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
@@ -238,7 +238,7 @@ namespace ValvoRix
                             string strVal = GlobalDefine.iniManager.ConfigWorker.ReadString(curSectionName, curPara, "");
 
                             int groupAddress = int.Parse(strVal.Substring(strVal.IndexOf("(5)") + "(5)".Length, strVal.IndexOf("(6)") - strVal.IndexOf("(5)") - "(5)".Length));
-                            int unsignedVal = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
+                            int paraAddress = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
 
                             long max_Val = long.Parse(strVal.Substring(strVal.IndexOf("(8)") + "(8)".Length, strVal.IndexOf("(9)") - strVal.IndexOf("(8)") - "(8)".Length));
                             long min_Val = long.Parse(strVal.Substring(strVal.IndexOf("(9)") + "(9)".Length, strVal.IndexOf("(10)") - strVal.IndexOf("(9)") - "(9)".Length));
@@ -258,7 +258,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),// SM-UNIT H80=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (unsignedVal << 1)),
+                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
@@ -282,7 +282,7 @@ namespace ValvoRix
                             string strVal = GlobalDefine.iniManager.ConfigWorker.ReadString(curSectionName, curPara, "");
 
                             int groupAddress = int.Parse(strVal.Substring(strVal.IndexOf("(5)") + "(5)".Length, strVal.IndexOf("(6)") - strVal.IndexOf("(5)") - "(5)".Length));
-                            int unsignedVal = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
+                            int paraAddress = int.Parse(strVal.Substring(strVal.IndexOf("(6)") + "(6)".Length, strVal.IndexOf("(7)") - strVal.IndexOf("(6)") - "(6)".Length));
 
                             long max_Val = long.Parse(strVal.Substring(strVal.IndexOf("(8)") + "(8)".Length, strVal.IndexOf("(9)") - strVal.IndexOf("(8)") - "(8)".Length));
                             long min_Val = long.Parse(strVal.Substring(strVal.IndexOf("(9)") + "(9)".Length, strVal.IndexOf("(10)") - strVal.IndexOf("(9)") - "(9)".Length));
@@ -304,7 +304,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""), // SM-UNIT C4=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (unsignedVal << 1)),
+                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
