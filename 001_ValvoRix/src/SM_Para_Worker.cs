@@ -212,7 +212,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""), // SM-UNIT C4=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
+                                ModbusAddress = 0x3000 + (groupAddress << 5) + (paraAddress << 1),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
@@ -258,7 +258,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),// SM-UNIT H80=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
+                                ModbusAddress = 0x3000 + (groupAddress << 5) + (paraAddress << 1),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
@@ -304,7 +304,7 @@ namespace ValvoRix
                                 RotaryUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""), // SM-UNIT C4=N.M
                                 RawUnit = GlobalDefine.iniManager.UnitWorker.ReadString("SM-UNIT", curPara, ""),
                                 AppIndexName = curPara,
-                                ModbusAddress = (int)(0x3000 + (groupAddress << 5) + (paraAddress << 1)),
+                                ModbusAddress = 0x3000 + (groupAddress << 5) + (paraAddress << 1),
                                 RawMaxVal = max_Val,
                                 RawMinVal = min_Val,
                                 RawDefVal = def_Val,
@@ -357,7 +357,7 @@ namespace ValvoRix
                             RotaryUnit = "",
                             RawUnit = "",
                             AppIndexName = "H" + g.ToString() + " - " + string.Format("{0:00}", i),
-                            ModbusAddress = (int)(0x3000 + (g << 5) + (i << 1)),
+                            ModbusAddress = 0x3000 + (g << 5) + (i << 1),
                             RawMaxVal = 0xFFFFFFFF,
                             RawMinVal = 0x00000000,
                             RawDefVal = 0x00000000,
@@ -379,7 +379,7 @@ namespace ValvoRix
                         RotaryUnit = "",
                         RawUnit = "",
                         AppIndexName = "H" + g.ToString() + " - " + string.Format("{0:00}", i),
-                        ModbusAddress = (int)(0x3000 + (g << 5) + (i << 1)),
+                        ModbusAddress = 0x3000 + (g << 5) + (i << 1),
                         RawMaxVal = 0xFFFFFFFF,
                         RawMinVal = 0x00000000,
                         RawDefVal = 0x00000000,
@@ -395,7 +395,7 @@ namespace ValvoRix
                     {
                         AppIndexName = "H" + g.ToString() + " - " + string.Format("{0:00}", i),
                         ParaName = "Pcs",
-                        ModbusAddress = (int)(0x3000 + (g << 5) + (i << 1)),
+                        ModbusAddress = 0x3000 + (g << 5) + (i << 1),
                         Symbol = "",
                         RotaryUnit = "N/A",
                         RawUnit = "N/A",
