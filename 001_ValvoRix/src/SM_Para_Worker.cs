@@ -1041,7 +1041,7 @@ namespace ValvoRix
             try
             {
                 int tempMax = 0;
-                int tempMin = 0;
+                int tempParaMax = 0;
                 tempMax = Math.Max(this.SafeParaGroupList.Count, pTarget.SafeParaGroupList.Count);
                 for (int groupIdx = 0; groupIdx < tempMax; groupIdx++)
                 {
@@ -1059,8 +1059,8 @@ namespace ValvoRix
                     }
                     // The loop runs to the larger of the two counts, so entries present on only
                     // one side are reported as "Not Exist".
-                    tempMin = Math.Max(this.SafeParaGroupList[groupIdx].Count, pTarget.SafeParaGroupList[groupIdx].Count);
-                    for (int paraIdx = 0; paraIdx < tempMin; paraIdx++)
+                    tempParaMax = Math.Max(this.SafeParaGroupList[groupIdx].Count, pTarget.SafeParaGroupList[groupIdx].Count);
+                    for (int paraIdx = 0; paraIdx < tempParaMax; paraIdx++)
                     {
                         if (paraIdx >= this.SafeParaGroupList[groupIdx].Count)
                         {
