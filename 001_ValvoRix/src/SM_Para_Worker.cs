@@ -1113,25 +1113,25 @@ namespace ValvoRix
 
                 // A source type of 0 selects the value read from the device. Any other type
                 // selects the edited setting value.
-                long Val_1 = (int)Type_1 == 0 ? Para_1.RawVal : Para_1.SettingVal;
-                long Val_2 = (int)Type_2 == 0 ? Para_2.RawVal : Para_2.SettingVal;
+                long Val_1 = Type_1 == PAR_SURCE_TYPE.ONLINE ? Para_1.RawVal : Para_1.SettingVal;
+                long Val_2 = Type_2 == PAR_SURCE_TYPE.ONLINE ? Para_2.RawVal : Para_2.SettingVal;
 
                 if (Val_1 != Val_2)
                 {
                     // Each row is CSV: the parameter label, then the workspace value, then the
                     // target value.
                     differentInfo.Add("[" + Para_1.AppIndexName + "]" + Para_1.ParaName + " MCU A Value,"
-                    + ((int)Type_1 == 0 ? Para_1.RawValStr : Para_1.SettingValStr) + ","
-                    + ((int)Type_2 == 0 ? Para_2.RawValStr : Para_2.SettingValStr));
+                    + (Type_1 == PAR_SURCE_TYPE.ONLINE ? Para_1.RawValStr : Para_1.SettingValStr) + ","
+                    + (Type_2 == PAR_SURCE_TYPE.ONLINE ? Para_2.RawValStr : Para_2.SettingValStr));
                 }
-                Val_1 = (int)Type_1 == 0 ? Para_1.RawVal_B : Para_1.SettingVal_B;
-                Val_2 = (int)Type_2 == 0 ? Para_2.RawVal_B : Para_2.SettingVal_B;
+                Val_1 = Type_1 == PAR_SURCE_TYPE.ONLINE ? Para_1.RawVal_B : Para_1.SettingVal_B;
+                Val_2 = Type_2 == PAR_SURCE_TYPE.ONLINE ? Para_2.RawVal_B : Para_2.SettingVal_B;
 
                 if (Val_1 != Val_2)
                 {
                     differentInfo.Add("[" + Para_1.AppIndexName + "]" + Para_1.ParaName + " MCU B Value,"
-                    + ((int)Type_1 == 0 ? Para_1.RawValStr_B : Para_1.SettingValStr_B) + ","
-                    + ((int)Type_2 == 0 ? Para_2.RawValStr_B : Para_2.SettingValStr_B));
+                    + (Type_1 == PAR_SURCE_TYPE.ONLINE ? Para_1.RawValStr_B : Para_1.SettingValStr_B) + ","
+                    + (Type_2 == PAR_SURCE_TYPE.ONLINE ? Para_2.RawValStr_B : Para_2.SettingValStr_B));
                 }
                 return true;
             }
