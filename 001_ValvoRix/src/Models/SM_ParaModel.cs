@@ -108,7 +108,7 @@ namespace ValvoRix.Models
             {
                 if (_settingVar > UInt32.MaxValue) //value is int32.MaxValue
                 {
-                    return (Int64)_settingVar;
+                    return _settingVar;
                 }
                 else
                 {
@@ -247,7 +247,7 @@ namespace ValvoRix.Models
             {
                 if (_settingVar_B > UInt32.MaxValue) //value is int32.MaxValue
                 {
-                    return (Int64)_settingVar_B;
+                    return _settingVar_B;
                 }
                 else
                 {
