@@ -194,7 +194,7 @@ namespace ValvoRix
             {
                 BinaryWriter writer = new BinaryWriter(file);
 
-                writer.Write((System.Int16)0);                          //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.SECTION_INFO_SEC);    //SID
                 writer.Write(GetSectionSize(PAR_FILE_SECTION.SECTION_INFO_SEC, pDev));//Section Length
 
                 System.Int16 nSecNum = this.parSourceType == PAR_SURCE_TYPE.ONLINE ? (System.Int16)SPAR_SECTION_NUM : (System.Int16)(SPAR_SECTION_NUM - 1);
@@ -209,25 +209,25 @@ namespace ValvoRix
                 int nSettingParaByte = GetSectionSize(PAR_FILE_SECTION.PARA_SEC_TOOL, pDev);
 
                 //Sub Header Section
-                writer.Write((System.Int16)0x0001);                     //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.SUB_HEADER_SEC);    //SID
                 writer.Write(nMainHeaderByte + nSectionInfoByte);       //Section Offset
                 Write_Blank_To_File(file, 10);                           //RESERVED
 
                 //Online Parameter Section
                 if (this.parSourceType == PAR_SURCE_TYPE.ONLINE)
                 {
-                    writer.Write((System.Int16)0x03EC);                     //SID
+                    writer.Write((System.Int16)PAR_FILE_SECTION.PARA_SEC_DEVICE);    //SID
                     writer.Write(nMainHeaderByte + nSectionInfoByte + nSubHeaderByte);
                     Write_Blank_To_File(file, 10);                           //RESERVED
                 }
 
                 //Setting Parameter Section
-                writer.Write((System.Int16)0x03F6);                     //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.PARA_SEC_TOOL);    //SID
                 writer.Write(nMainHeaderByte + nSectionInfoByte + nSubHeaderByte + nOnlineParaByte);//Section Offset
                 Write_Blank_To_File(file, 10);                           //RESERVED
 
                 // Configuration Section
-                writer.Write((System.Int16)0x03EE);                     //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.CONFIG_SEC);    //SID
                 writer.Write(nMainHeaderByte + nSectionInfoByte + nSubHeaderByte + nOnlineParaByte + nSettingParaByte);//Section Offset
                 Write_Blank_To_File(file, 10);                           //RESERVED
 
@@ -247,7 +247,7 @@ namespace ValvoRix
             {
                 BinaryWriter writer = new BinaryWriter(file);
 
-                writer.Write((System.Int16)0x0001);                     //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.SUB_HEADER_SEC);    //SID
                 writer.Write(GetSectionSize(PAR_FILE_SECTION.SUB_HEADER_SEC, pDev));//Section Length
                 Write_Blank_To_File(file, 10);                           //RESERVED 
 
@@ -274,9 +274,9 @@ namespace ValvoRix
             {
                 BinaryWriter writer = new BinaryWriter(file);
 
-                writer.Write((System.Int16)(sourceType == PAR_SURCE_TYPE.ONLINE ? 0x03EC : 0x03F6));            //SID
+                writer.Write((System.Int16)(sourceType == PAR_SURCE_TYPE.ONLINE ? PAR_FILE_SECTION.PARA_SEC_DEVICE : PAR_FILE_SECTION.PARA_SEC_TOOL));    //SID
 
-                writer.Write(GetSectionSize((PAR_FILE_SECTION)(sourceType == PAR_SURCE_TYPE.ONLINE ? 0x03EC : 0x03F6), pDev));//Section Length
+                writer.Write(GetSectionSize(sourceType == PAR_SURCE_TYPE.ONLINE ? PAR_FILE_SECTION.PARA_SEC_DEVICE : PAR_FILE_SECTION.PARA_SEC_TOOL, pDev));//Section Length
 
                 Write_Blank_To_File(file, 10);                           //RESERVED
 
@@ -394,7 +394,7 @@ namespace ValvoRix
             {
                 BinaryWriter writer = new BinaryWriter(file);
 
-                writer.Write((System.Int16)0x03EE);                     //SID
+                writer.Write((System.Int16)PAR_FILE_SECTION.CONFIG_SEC);    //SID
                 writer.Write(GetSectionSize(PAR_FILE_SECTION.CONFIG_SEC, pDev));//Section Length
 
                 Write_Blank_To_File(file, 10);                           //RESERVED 
@@ -736,7 +736,7 @@ namespace ValvoRix
                 BinaryReader reader = new BinaryReader(file);
 
                 //Section 0
-                if (reader.ReadInt16() != 0x00)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.SECTION_INFO_SEC)
                     throw new Exception("Section 0 SID incorrected.");
 
                 reader.ReadInt32();
@@ -744,7 +744,7 @@ namespace ValvoRix
                 Jump_Blank(file, 8);
 
                 //Sub-Header
-                if (reader.ReadInt16() != 0x0001)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.SUB_HEADER_SEC)
                     throw new Exception("Sub Header Section SID incorrected.");
                 nSubHeader_INDEX = reader.ReadInt32();
                 Jump_Blank(file, 10);
@@ -752,20 +752,20 @@ namespace ValvoRix
                 //Online Parameter Section
                 if (nTotalSection == SPAR_SECTION_NUM)
                 {
-                    if (reader.ReadInt16() != 0x03EC)
+                    if (reader.ReadInt16() != (int)PAR_FILE_SECTION.PARA_SEC_DEVICE)
                         throw new Exception("Parameter Section SID incorrected.");
                     nOnlinePara_INDEX = reader.ReadInt32();
                     Jump_Blank(file, 10);
                 }
 
                 //Setting Parameter Section
-                if (reader.ReadInt16() != 0x03F6)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.PARA_SEC_TOOL)
                     throw new Exception("Parameter Section SID incorrected.");
                 nSettingPara_INDEX = reader.ReadInt32();
                 Jump_Blank(file, 10);
 
                 //Configuration Section
-                if (reader.ReadInt16() != 0x03EE)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.CONFIG_SEC)
                     throw new Exception("Configuration Section SID incorrected.");
                 nConfigAddress = reader.ReadInt32();
                 Jump_Blank(file, 10);
@@ -808,7 +808,7 @@ namespace ValvoRix
                 BinaryReader reader = new BinaryReader(file);
 
                 //Section 0
-                if (reader.ReadInt16() != 0x00)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.SECTION_INFO_SEC)
                     throw new Exception("Section 0 SID incorrected.");
 
                 reader.ReadInt32();
@@ -816,7 +816,7 @@ namespace ValvoRix
                 Jump_Blank(file, 8);
 
                 //Sub-Header
-                if (reader.ReadInt16() != 0x0001)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.SUB_HEADER_SEC)
                     throw new Exception("Sub Header Section SID incorrected.");
                 nSubHeader_INDEX = reader.ReadInt32();
                 Jump_Blank(file, 10);
@@ -824,20 +824,20 @@ namespace ValvoRix
                 //Online Parameter Section
                 if (nTotalSection == SPAR_SECTION_NUM)
                 {
-                    if (reader.ReadInt16() != 0x03EC)
+                    if (reader.ReadInt16() != (int)PAR_FILE_SECTION.PARA_SEC_DEVICE)
                         throw new Exception("Parameter Section SID incorrected.");
                     nOnlinePara_INDEX = reader.ReadInt32();
                     Jump_Blank(file, 10);
                 }
 
                 //Setting Parameter Section
-                if (reader.ReadInt16() != 0x03F6)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.PARA_SEC_TOOL)
                     throw new Exception("Parameter Section SID incorrected.");
                 nSettingPara_INDEX = reader.ReadInt32();
                 Jump_Blank(file, 10);
 
                 //Configuration Section
-                if (reader.ReadInt16() != 0x03EE)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.CONFIG_SEC)
                     throw new Exception("Configuration Section SID incorrected.");
                 nConfigAddress = reader.ReadInt32();
                 Jump_Blank(file, 10);
@@ -883,7 +883,7 @@ namespace ValvoRix
                 BinaryReader reader = new BinaryReader(file);
 
                 //SubHeaderSec
-                if (reader.ReadInt16() != 0x01)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.SUB_HEADER_SEC)
                     throw new Exception("SID incorrected.");
                 reader.ReadInt32();
                 Jump_Blank(file, 10);
@@ -915,7 +915,7 @@ namespace ValvoRix
 
                 BinaryReader reader = new BinaryReader(file);
 
-                if (reader.ReadInt16() != 0x03EE)
+                if (reader.ReadInt16() != (int)PAR_FILE_SECTION.CONFIG_SEC)
                     throw new Exception("SID incorrected.");
 
                 reader.ReadInt32();
@@ -1107,7 +1107,7 @@ namespace ValvoRix
 
                 BinaryReader reader = new BinaryReader(file);
 
-                if (reader.ReadInt16() != (sourceType == PAR_SURCE_TYPE.ONLINE ? 0x03EC : 0x03F6))
+                if (reader.ReadInt16() != (int)(sourceType == PAR_SURCE_TYPE.ONLINE ? PAR_FILE_SECTION.PARA_SEC_DEVICE : PAR_FILE_SECTION.PARA_SEC_TOOL))
                     throw new Exception("SID incorrected.");
 
                 reader.ReadInt32();
