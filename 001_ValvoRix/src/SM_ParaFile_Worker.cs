@@ -361,14 +361,14 @@ namespace ValvoRix
                         writer.Write((System.Int16)pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].AppGroupIndex);    //Parameter group number
                         writer.Write((System.Int16)pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].AppParaIndex);     //Parameter number
                         System.Int64 nBuf = 0;
-                        if (ii >= 3 && ii <= 5)
+                        if (ii >= (int)HIDE_GROUP_NAME.PASSWORD_1 && ii <= (int)HIDE_GROUP_NAME.PASSWORD_3)
                             nBuf = 0;
                         else
                             nBuf = (sourceType == PAR_SURCE_TYPE.ONLINE ? pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].RawVal : pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].SettingVal);
                         writer.Write((System.Int16)((nBuf & 0xFFFF0000) >> 16));//Scaled parameter value high word
                         writer.Write((System.Int16)(nBuf & 0x0000FFFF));        //Scaled parameter value low word
 
-                        if (ii >= 3 && ii <= 5)
+                        if (ii >= (int)HIDE_GROUP_NAME.PASSWORD_1 && ii <= (int)HIDE_GROUP_NAME.PASSWORD_3)
                             nBuf = 0;
                         else
                             nBuf = (sourceType == PAR_SURCE_TYPE.ONLINE ? pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].RawVal_B : pDev.ParaWorker.HiddenParaGroupList[ii]._paraModelList[jj].SettingVal_B);
