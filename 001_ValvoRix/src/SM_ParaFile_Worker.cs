@@ -341,7 +341,7 @@ namespace ValvoRix
                 {
                     for (int jj = 0; jj < pDev.ParaWorker.FSoEobjList[ii].Count; jj++)
                     {
-                        writer.Write((System.Int16)pDev.ParaWorker.FSoEobjList[ii]._objList[jj].AppGroupIndex); ;  //Parameter group number
+                        writer.Write((System.Int16)pDev.ParaWorker.FSoEobjList[ii]._objList[jj].AppGroupIndex);    //Parameter group number
                         writer.Write((System.Int16)pDev.ParaWorker.FSoEobjList[ii]._objList[jj].AppParaIndex);   //Parameter number
                         System.Int64 nBuf = (sourceType == PAR_SURCE_TYPE.ONLINE ? pDev.ParaWorker.FSoEobjList[ii]._objList[jj].RawVal : pDev.ParaWorker.FSoEobjList[ii]._objList[jj].RawDefVal);
                         writer.Write((System.Int16)((nBuf & 0xFFFF0000) >> 16));//Scaled parameter value high word
