@@ -102,7 +102,7 @@ namespace ValvoRix
                 //DEVICE INFOMATION
                 writer.Write(pDev.DevInf.Seried_ID);                    //Series ID
                 writer.Write(pDev.DevInf.nDev2);                        //Model Type  
-                writer.Write((System.Int16)1);                          //Module Number of RawUnit
+                writer.Write((System.Int16)1);                          //Module Number of Unit
                 Write_Blank_To_File(file, 2);                           //RESERVED  
 
 
@@ -149,7 +149,7 @@ namespace ValvoRix
                 //DEVICE INFOMATION
                 writer.Write(pDev.DevInf.Seried_ID);                    //Series ID
                 writer.Write(pDev.DevInf.nDev2);                        //Model Type  
-                writer.Write((System.Int16)1);                          //Module Number of RawUnit
+                writer.Write((System.Int16)1);                          //Module Number of Unit
                 Write_Blank_To_File(file, 2);                           //RESERVED  
 
                 char[] toolInfo = toolVerInfo.ToCharArray();
@@ -923,7 +923,7 @@ namespace ValvoRix
 
                 Jump_Blank(file, 8);
 
-                //Module RawUnit Number
+                //Module Unit Number
                 if (reader.ReadInt16() != 0x0001)
                     throw new Exception("Module RawUnit Number Error.");
                 Jump_Blank(file, 14);
@@ -1115,7 +1115,7 @@ namespace ValvoRix
 
                 Jump_Blank(file, 8);
 
-                //Module RawUnit Number
+                //Module Unit Number
                 if (reader.ReadInt16() != 0x0001)
                     throw new Exception("Module RawUnit Number Error.");
                 Jump_Blank(file, 14);
