@@ -59,7 +59,7 @@ namespace ValvoRix
                 if (!BuildParameterData()) throw new Exception(GetDebugMsg());
                 FileStream reportFs = new FileStream(exportPath, FileMode.Create);
                 StreamWriter sw = new StreamWriter(reportFs, Encoding.Default);
-                string String = "";
+                string captionLine = "";
                 for (int i = 0; i < HeaderInfo.Count; i++)
                 {
                     sw.WriteLine(HeaderInfo[i]);
@@ -69,13 +69,13 @@ namespace ValvoRix
                 // two must agree for the caption to match the rows.
                 if (sourceDev.OperationMode == OPERATION_MODE.FSOE_INPUT)
                 {
-                    String = "Name,CoE Address,MCU A Value,MCU B Value,Unit,Acronyms,Description";
+                    captionLine = "Name,CoE Address,MCU A Value,MCU B Value,Unit,Acronyms,Description";
                 }
                 else
                 {
-                    String = "Name,MCU A Value,MCU B Value,Unit,Acronyms,Description";
+                    captionLine = "Name,MCU A Value,MCU B Value,Unit,Acronyms,Description";
                 }
-                sw.WriteLine(String);
+                sw.WriteLine(captionLine);
                 for (int i = 0; i < ParameterData.Count; i++)
                 {
                     sw.WriteLine(ParameterData[i]);
@@ -96,7 +96,7 @@ namespace ValvoRix
             try
             {
                 ParameterData.Clear();
-                string String = string.Empty;
+                string paraLine = string.Empty;
                 if (sourceDev.OperationMode == OPERATION_MODE.IO_INPUT)
                 {
                     for (int i = 0; i < sourceDev.ParaWorker.SafeParaGroupList.Count; i++)
@@ -109,13 +109,13 @@ namespace ValvoRix
                                 continue;
                             // Values are joined with commas; a text holding a comma or a quote is
                             // quoted, so the CSV and the PDF split keep their columns.
-                            String = CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].ParaName) + ",";
-                            String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr + ",";
-                            String += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr_B + ",";
-                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RotaryUnit) + ",";
-                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Symbol) + ",";
-                            String += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Description);
-                            ParameterData.Add(String);
+                            paraLine = CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].ParaName) + ",";
+                            paraLine += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr + ",";
+                            paraLine += sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RawValStr_B + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].RotaryUnit) + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Symbol) + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].Description);
+                            ParameterData.Add(paraLine);
 
                         }
                     }
@@ -128,14 +128,14 @@ namespace ValvoRix
                     {
                         for (int j = 0; j < sourceDev.ParaWorker.FSoEobjList[i].Count - 2; j++)
                         {
-                            String = CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].ParaName) + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].CoEAddressStr + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr + ",";
-                            String += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr_B + ",";
-                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RotaryUnit) + ",";
-                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Symbol) + ",";
-                            String += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Description);
-                            ParameterData.Add(String);
+                            paraLine = CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].ParaName) + ",";
+                            paraLine += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].CoEAddressStr + ",";
+                            paraLine += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr + ",";
+                            paraLine += sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RawValStr_B + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].RotaryUnit) + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Symbol) + ",";
+                            paraLine += CsvField(sourceDev.ParaWorker.FSoEobjList[i]._objList[j].Description);
+                            ParameterData.Add(paraLine);
 
                         }
                     }
