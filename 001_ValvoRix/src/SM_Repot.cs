@@ -105,7 +105,7 @@ namespace ValvoRix
                         for (int j = 0; j < sourceDev.ParaWorker.SafeParaGroupList[i].Count - 2; j++)
                         {
                             // In group 1, the first six parameters are left out of the report.
-                            if (i == 1 && j < 6)
+                            if (i == (int)SAFE_GROUP_NAME.RATIO && j < 6)
                                 continue;
                             // Values are joined with commas; a text holding a comma or a quote is
                             // quoted, so the CSV and the PDF split keep their columns.
