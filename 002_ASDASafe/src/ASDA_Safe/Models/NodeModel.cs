@@ -458,7 +458,7 @@ namespace ASDA_Safe.Models
 
         #endregion
 
-        #region INotifyChangeProperty
+        #region INotifyPropertyChanged
 
         /// <summary>  
         /// Property changed inform mechanim  

@@ -125,7 +125,7 @@ namespace ASDA_Safe.Models
             }
         }
 
-        #region INotifyChangeProperty
+        #region INotifyPropertyChanged
         /// <summary>  
         /// Property changed inform mechanim  
         /// </summary>

@@ -120,7 +120,7 @@ namespace ASDA_Safe.Models
                 return (rtnStatus ? Control_Item.ON : Control_Item.OFF);
             }
         }
-        #region INotifyChangeProperty
+        #region INotifyPropertyChanged
         /// <summary>  
         /// Property changed inform mechanim  
         /// </summary>
