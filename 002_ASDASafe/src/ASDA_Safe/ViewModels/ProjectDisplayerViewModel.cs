@@ -317,7 +317,7 @@ namespace ASDA_Safe.ViewModels
 
 
                 // STO
-                if (addedDevice.SupportFunctionList[0] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.STO] > 0)
                 {
                     NodeModel stoNode = new NodeModel("STO", NodeType.FUNCTION, null);
                     stoNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -339,7 +339,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SS1
-                if (addedDevice.SupportFunctionList[1] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] > 0)
                 {
                     NodeModel ss1Node = new NodeModel("SS1", NodeType.FUNCTION, null);
                     ss1Node.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -362,7 +362,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SS2
-                if (addedDevice.SupportFunctionList[2] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SS2] > 0)
                 {
                     NodeModel ss2Node = new NodeModel("SS2", NodeType.FUNCTION, null);
                     ss2Node.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -382,7 +382,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SOS
-                if (addedDevice.SupportFunctionList[3] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SOS] > 0)
                 {
                     NodeModel sosNode = new NodeModel("SOS", NodeType.FUNCTION, null);
                     sosNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -401,14 +401,14 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SLS
-                if (addedDevice.SupportFunctionList[4] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SLS] > 0)
                 {
                     NodeModel slsNode = new NodeModel("SLS", NodeType.FUNCTION, null);
                     slsNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
                     // For SLS, an entry of 1 selects SLSViewModel and any other positive value
                     // selects SLSRViewModel. Both pages share FUNC_ID.ID_SLS, so jumps and lookups
                     // by function type reach either one.
-                    if (addedDevice.SupportFunctionList[4] == 1)
+                    if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SLS] == 1)
                     {
                         SLSViewModel slsVM = new SLSViewModel(addedDevice);
                         slsNode.AttachedViewModel = slsVM;
@@ -445,7 +445,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SMS
-                if (addedDevice.SupportFunctionList[5] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SMS] > 0)
                 {
                     NodeModel smsNode = new NodeModel("SMS", NodeType.FUNCTION, null);
                     smsNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -465,7 +465,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SSM
-                if (addedDevice.SupportFunctionList[6] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SSM] > 0)
                 {
                     NodeModel ssmNode = new NodeModel("SSM", NodeType.FUNCTION, null);
                     ssmNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -484,13 +484,13 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SLP
-                if (addedDevice.SupportFunctionList[9] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SLP] > 0)
                 {
                     NodeModel slpNode = new NodeModel("SLP", NodeType.FUNCTION, null);
                     slpNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
                     // For SLP, an entry of 1 selects SLPViewModel and any other positive value
                     // selects SLPHViewModel. Both pages use FUNC_ID.ID_SLP.
-                    if (addedDevice.SupportFunctionList[9] == 1)
+                    if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SLP] == 1)
                     {
                         SLPViewModel slpVM = new SLPViewModel(addedDevice);
                         slpNode.AttachedViewModel = slpVM;
@@ -526,7 +526,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SDI
-                if (addedDevice.SupportFunctionList[8] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SDI] > 0)
                 {
                     NodeModel sdiNode = new NodeModel("SDI", NodeType.FUNCTION, null);
                     sdiNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -545,7 +545,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SLI
-                if (addedDevice.SupportFunctionList[7] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SLI] > 0)
                 {
                     NodeModel sliNode = new NodeModel("SLI", NodeType.FUNCTION, null);
                     sliNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -565,7 +565,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 //SBT
-                if (addedDevice.SupportFunctionList[11] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SBT] > 0)
                 {
                     NodeModel sbtNode = new NodeModel("SBT", NodeType.FUNCTION, null);
                     sbtNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
@@ -584,7 +584,7 @@ namespace ASDA_Safe.ViewModels
                 }
 
                 // SBC
-                if (addedDevice.SupportFunctionList[10] > 0)
+                if (addedDevice.SupportFunctionList[(int)SAFETY_FUNCTION.SBC] > 0)
                 {
                     NodeModel sbcNode = new NodeModel("SBC", NodeType.FUNCTION, null);
                     sbcNode.IconPath = new Uri(System.IO.Directory.GetCurrentDirectory() + @"\Data\Picture\Setting.png");
