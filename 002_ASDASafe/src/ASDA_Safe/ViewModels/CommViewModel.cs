@@ -673,7 +673,7 @@ namespace ASDA_Safe.ViewModels
             
         }
         /// <summary>
-        /// CauliburnMicro use this property to catch error in viewmodel, and then update to view
+        /// Caliburn.Micro use this property to catch error in viewmodel, and then update to view
         /// </summary>
         public bool HasError
         {
@@ -710,7 +710,7 @@ namespace ASDA_Safe.ViewModels
         #endregion
 
 
-        #region CauliburnMicro action for click event
+        #region Caliburn.Micro action for click event
 
         /// <summary>
         /// isCancel is not used here. Any false result, including a user cancel, is followed by a
