@@ -253,7 +253,7 @@ namespace ASDA_Safe.ViewModels
             // while the box is not focused do not set the dirty flag.
             if (txb.IsFocused == true)
             {
-                ((SM_ItemModel)sourceDevice.ParaWorker.HiddenParaGroupList[1]._paraModelList[0]).IsModified = true;//Adjust modified flag
+                sourceDevice.ParaWorker.HiddenParaGroupList[1]._paraModelList[0].IsModified = true;//Adjust modified flag
             }
 
             NotifyOfPropertyChange(() => DeviceName_title);
@@ -291,7 +291,7 @@ namespace ASDA_Safe.ViewModels
             {
                 for (int j = 0; j < sourceDevice.ParaWorker.HiddenParaGroupList[i].Count; ++j)
                 {
-                    if (((SM_ItemModel)sourceDevice.ParaWorker.HiddenParaGroupList[i]._paraModelList[j]).IsModified)
+                    if (sourceDevice.ParaWorker.HiddenParaGroupList[i]._paraModelList[j].IsModified)
                     {
                         return true;
                     }

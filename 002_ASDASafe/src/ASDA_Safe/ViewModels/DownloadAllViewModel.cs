@@ -77,7 +77,7 @@ namespace ASDA_Safe.ViewModels
                         for (int j = 0; j < dev.ParaWorker.SafeParaGroupList[i]._paraModelList.Count - 2; j++)
                         {
                             //Parameter Setting
-                            if (((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[i]._paraModelList[j]).IsModified)
+                            if (dev.ParaWorker.SafeParaGroupList[i]._paraModelList[j].IsModified)
                             {
                                 _checkParaList.Add(new ParaDisplayModel(dev.ParaWorker.SafeParaGroupList[i]._paraModelList[j]));
                             }
