@@ -396,18 +396,18 @@ namespace ASDA_Safe.ViewModels
 
 
                 // Entry 0 of group 13 is the current alarm; RawVal is MCU A and RawVal_B is MCU B.
-                CurrentAlarmMCUA[0].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal;
+                CurrentAlarmMCUA[0].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[0].RawVal;
                 CurrentAlarmMCUA[0].AlarmName = GetAlarmName(CurrentAlarmMCUA[0].AlarmCode);
-                CurrentAlarmMCUB[0].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal_B;
+                CurrentAlarmMCUB[0].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[0].RawVal_B;
                 CurrentAlarmMCUB[0].AlarmName = GetAlarmName(CurrentAlarmMCUB[0].AlarmCode);
 
 
                 // Record i is entry i + 1, so this relies on each list holding exactly five items.
                 for (int i = 0; i < 5; i++)
                 {
-                    AlarmRecordMCUA[i].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[i + 1].RawVal;
+                    AlarmRecordMCUA[i].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[i + 1].RawVal;
                     AlarmRecordMCUA[i].AlarmName = GetAlarmName(AlarmRecordMCUA[i].AlarmCode);
-                    AlarmRecordMCUB[i].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[i + 1].RawVal_B;
+                    AlarmRecordMCUB[i].AlarmCode = (int)dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[i + 1].RawVal_B;
                     AlarmRecordMCUB[i].AlarmName = GetAlarmName(AlarmRecordMCUB[i].AlarmCode);
                 }
 

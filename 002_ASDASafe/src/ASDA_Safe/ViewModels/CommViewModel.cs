@@ -351,7 +351,7 @@ namespace ASDA_Safe.ViewModels
                             // then "AL1A.5", and 0x1234 gives "AL123.4". This reads the first item
                             // of hidden group 13, which only exists once IsSafetyModuleHookMode
                             // has succeeded above.
-                            string strAlarmCode = string.Format("{0:X3}", dev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal).ToUpper();
+                            string strAlarmCode = string.Format("{0:X3}", dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[0].RawVal).ToUpper();
                             strAlarmCode = "AL" + strAlarmCode.Substring(0, strAlarmCode.Length - 1) + "." + strAlarmCode.Substring(strAlarmCode.Length - 1, 1);
                             MessageBox.Show(GlobalVar.LoadMessage("msgHookModeMsg", "Safety module is in hook mode.") + " " + strAlarmCode + "\n" +
                                 GlobalVar.LoadMessage("msgFunctionLimit", "Some functions are not available.") + "\n" +

@@ -168,7 +168,7 @@ namespace ASDA_Safe.ViewModels
             try
             {
                 // fw version
-                fwVersion = new ParaEditBoxViewModel(sourceDevice.ParaWorker.HiddenParaGroupList[15]._paraModelList[0], false);
+                fwVersion = new ParaEditBoxViewModel(sourceDevice.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.FW_VERSION]._paraModelList[0], false);
                 fwVersion.SetParaNameWidth(TextWidth_2);
                 fwVersion.SetParaUnitVisibility(false);
                 fwVersion.SetEditBoxWidth(180);
@@ -253,7 +253,7 @@ namespace ASDA_Safe.ViewModels
             // while the box is not focused do not set the dirty flag.
             if (txb.IsFocused == true)
             {
-                sourceDevice.ParaWorker.HiddenParaGroupList[1]._paraModelList[0].IsModified = true;//Adjust modified flag
+                sourceDevice.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.PRODUCT_ALIAS_1]._paraModelList[0].IsModified = true;//Adjust modified flag
             }
 
             NotifyOfPropertyChange(() => DeviceName_title);
@@ -287,7 +287,7 @@ namespace ASDA_Safe.ViewModels
         {
             // Checks hidden groups 1 and 2 in full; any modified item there counts as the device
             // name being modified, which drives the "*" in DeviceName_title and IsAnyModified.
-            for (int i = 1; i <= 2; ++i)
+            for (int i = (int)HIDE_GROUP_NAME.PRODUCT_ALIAS_1; i <= (int)HIDE_GROUP_NAME.PRODUCT_ALIAS_2; ++i)
             {
                 for (int j = 0; j < sourceDevice.ParaWorker.HiddenParaGroupList[i].Count; ++j)
                 {

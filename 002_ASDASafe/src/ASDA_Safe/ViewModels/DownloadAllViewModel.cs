@@ -153,9 +153,9 @@ namespace ASDA_Safe.ViewModels
                 {
                     if (!dev.ParaWorker.HiddenParaGroupList[i].IsMonitorGroup && dev.ParaWorker.HiddenParaGroupList[i].IsGroupModified)
                     {
-                        if (i >= 3 && i <= 5)
+                        if (i >= (int)HIDE_GROUP_NAME.PASSWORD_1 && i <= (int)HIDE_GROUP_NAME.PASSWORD_3)
                             continue;
-                        else if (i == 10)//parameter of TB Teaching
+                        else if (i == (int)HIDE_GROUP_NAME.ENC_OTHER)//parameter of TB Teaching
                             continue;
                         else
                         {

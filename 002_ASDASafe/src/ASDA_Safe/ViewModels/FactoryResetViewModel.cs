@@ -135,7 +135,7 @@ namespace ASDA_Safe.ViewModels
                 });
                 if (IsResetCompleted)
                 {
-                    if (pDev.ParaWorker.HiddenParaGroupList[13]._paraModelList[0].RawVal == 0x5C10)
+                    if (pDev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ALARM]._paraModelList[0].RawVal == 0x5C10)
                     {
                         MessageBox.Show(GlobalVar.LoadMessage("msgParaResetOK","Parameter reset complete.")+"\n"+
                                         GlobalVar.LoadMessage("msgRePowerOnMsg", "Please re-power on the Servo!"), 
