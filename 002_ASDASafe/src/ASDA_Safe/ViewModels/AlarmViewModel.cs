@@ -452,7 +452,7 @@ namespace ASDA_Safe.ViewModels
                     return x.alarmCode == alarmCode;
                 });
 
-                alarmName = GlobalVar.LoadMessage("AL" + string.Format("{0:X4}", (int)alarmCode).ToUpper() + "-Name", ai.Name);
+                alarmName = GlobalVar.LoadMessage("AL" + string.Format("{0:X4}", alarmCode).ToUpper() + "-Name", ai.Name);
                 return alarmName;
             }
             catch (Exception)
@@ -482,9 +482,9 @@ namespace ASDA_Safe.ViewModels
         public void ClearAlarmHistory()
         {
             // Anything but OK, including closing the box, leaves the history untouched.
-            if (MessageBox.Show((string)GlobalVar.LoadMessage("msgClearAlarmHistoryInfo", "The current alarm history will be cleared.") + "\n"
-               + (string)GlobalVar.LoadMessage("msgClearConfirm", "Are you sure to clear?")
-        , (string)GlobalVar.LoadMessage("msgClearAlarmHistory", "Alarm history clear "),
+            if (MessageBox.Show(GlobalVar.LoadMessage("msgClearAlarmHistoryInfo", "The current alarm history will be cleared.") + "\n"
+               + GlobalVar.LoadMessage("msgClearConfirm", "Are you sure to clear?")
+        , GlobalVar.LoadMessage("msgClearAlarmHistory", "Alarm history clear "),
                  MessageBoxButton.OKCancel, MessageBoxImage.Warning) != MessageBoxResult.OK)
                 return;
 
