@@ -419,9 +419,9 @@ namespace ASDA_Safe.ViewModels
 
                 // Tab 0 selects MCU A's current alarm and tab 1 its newest record; any other tab
                 // keeps the selection.
-                if (CurrentAlarmTabIndex == 0)
+                if (CurrentAlarmTabIndex == (int)ALARM_TAB.CURRENT_ALARM)
                     SelectedAlarmItem = CurrentAlarmMCUA[0];
-                else if (CurrentAlarmTabIndex == 1)
+                else if (CurrentAlarmTabIndex == (int)ALARM_TAB.ALARM_HISTORY)
                     SelectedAlarmItem = AlarmRecordMCUA[0];
 
             }
