@@ -102,7 +102,7 @@ namespace ASDA_Safe.ViewModels
                 // Station number and SRA CRC are display-only; they are kept outside
                 // ParaSettingList, so they never count as modified, and only the station number is
                 // error-checked.
-                fsoeStationNumber = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[7]);
+                fsoeStationNumber = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)ValvoRix.SAFE_GROUP_NAME.RATIO]._paraModelList[7]);
                 fsoeStationNumber.SetParaNameWidth(paraNameWidth);
                 fsoeStationNumber.SetParaUnitVisibility(false);
                 fsoeStationNumber.IsEnable = true;
@@ -120,7 +120,7 @@ namespace ASDA_Safe.ViewModels
                 fsoeSRACRC.ParItemRefreshEventFunc = RefreshAllFuncStatusHandle;
                 ActivateItem(fsoeSRACRC);
 
-                diagnosisPara = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[8]);
+                diagnosisPara = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)ValvoRix.SAFE_GROUP_NAME.RATIO]._paraModelList[8]);
                 diagnosisPara.SetParaNameWidth(180);
                 diagnosisPara.SetParaUnitVisibility(false);
                 diagnosisPara.IsEnable = true;
@@ -131,7 +131,7 @@ namespace ASDA_Safe.ViewModels
                 ParaSettingList.Add(diagnosisPara);
                 ActivateItem(diagnosisPara);
                 //Bus Type setup
-                BusType = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[6]);
+                BusType = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)ValvoRix.SAFE_GROUP_NAME.RATIO]._paraModelList[6]);
                 BusType.AddRadioItem("Activated via Digital Safe Inputs");
                 BusType.AddRadioItem("Activated via FSoE");
                 BusType.ParItemErrorEventFunc = ErrorHandle;
