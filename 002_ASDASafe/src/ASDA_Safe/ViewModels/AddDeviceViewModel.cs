@@ -408,14 +408,14 @@ namespace ASDA_Safe.ViewModels
             // validation.
             HasDeviceNameError = false;
             DeviceNameToolTip = null;
-            string ss = (sender as TextBox).Text;
-            if (!IsVaildDeviceName(ss))
+            string newName = (sender as TextBox).Text;
+            if (!IsVaildDeviceName(newName))
             {
                 DeviceNameToolTip = GlobalVar.LoadMessage("msgInvalidDevieName", "Invalid device name");
                 HasDeviceNameError = true;
             }
             NotifyOfPropertyChange(() => DeviceNameToolTip);
-            DeviceName = ss;
+            DeviceName = newName;
           
         }
 
