@@ -396,9 +396,9 @@ namespace ASDA_Safe.ViewModels
                         , GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                string Sver = "V" + typeof(MainDialogViewModel).Assembly.GetName().Version?.ToString();
+                string swVer = "V" + typeof(MainDialogViewModel).Assembly.GetName().Version?.ToString();
                 SM_ParaFile_Worker parFileWorker = new SM_ParaFile_Worker();
-                if (!parFileWorker.Export_File_As_Spar(saveFileDialog.FileName, this.dev, Sver, selOpt))
+                if (!parFileWorker.Export_File_As_Spar(saveFileDialog.FileName, this.dev, swVer, selOpt))
                 {
                     debugMsg = "::SaveParameterFile_Click() : " + parFileWorker.GetDebugMsg();
                     GlobalVar.LogDebug(this.GetDebugMsg());
