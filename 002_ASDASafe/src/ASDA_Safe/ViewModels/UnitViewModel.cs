@@ -482,12 +482,12 @@ namespace ASDA_Safe.ViewModels
 
         public void ClickEditScaling()
         {
-            ScalingSettingViewModel test = new ScalingSettingViewModel(dev);
+            ScalingSettingViewModel scalingSettingVM = new ScalingSettingViewModel(dev);
             WindowManager wm = new WindowManager();
-            wm.ShowDialog(test, null, null);
+            wm.ShowDialog(scalingSettingVM, null, null);
 
             // Nothing is rescaled unless the dialog was closed with OK.
-            if (test.SelectedResult != Result_ID.ID_OK)
+            if (scalingSettingVM.SelectedResult != Result_ID.ID_OK)
             {
                 return;
             }
