@@ -27,7 +27,7 @@ namespace ASDA_Safe.ViewModels
             {
                 // Shown only for a rotary motor (MT_R) whose entry at index 1 of safety group 1
                 // differs from its default; that entry is also the second edit box in ItemList.
-                return ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified && dev.MotorType == MOTOR_TYPE.MT_R
+                return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -36,7 +36,7 @@ namespace ASDA_Safe.ViewModels
         {
             get
             {
-                return ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified && dev.MotorType == MOTOR_TYPE.MT_R
+                return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -47,8 +47,8 @@ namespace ASDA_Safe.ViewModels
             {
                 // Indices 5 and 2 are the same entries that ApplicationScalingStr divides, so this
                 // marker appears when either half of that ratio has been changed.
-                return (((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified
-                        || ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2]).IsModified) && dev.MotorType == MOTOR_TYPE.MT_R
+                return (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified
+                        || dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].IsModified) && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -237,13 +237,13 @@ namespace ASDA_Safe.ViewModels
                 // integer type.
                 if (dev.ParaWorker.unitScaling.PrecisionType == PrecisionItem.Rough)
                 {
-                    ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal = ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal / 1000;
-                    ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[2]).SettingVal = 1;
+                    dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal = dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal / 1000;
+                    dev.ParaWorker.unitScaling.ScaleFactorGroupList[2].SettingVal = 1;
                 }
                 else
                 {
-                    ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal = ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal * 1000;
-                    ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[2]).SettingVal = 1000;
+                    dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal = dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal * 1000;
+                    dev.ParaWorker.unitScaling.ScaleFactorGroupList[2].SettingVal = 1000;
                 }
 
                 NotifyOfPropertyChange(() => this.ApplicationScalingStr);
@@ -417,14 +417,14 @@ namespace ASDA_Safe.ViewModels
             get
             {
                 // 兼容BUG: N1.0 -> N2.0
-                if (((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2]).SettingVal == 1000)
+                if (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal == 1000)
                 {
-                    return (((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal /
-                        (decimal)((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2]).SettingVal).ToString("f3");
+                    return (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal /
+                        (decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal).ToString("f3");
                 }
                 else
                 {
-                    return ((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingValStr;
+                    return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingValStr;
                 }
             }
             // Empty setter: the value is always derived, so writes from a binding are dropped.
