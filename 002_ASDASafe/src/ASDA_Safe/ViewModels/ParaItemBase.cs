@@ -66,8 +66,8 @@ namespace ASDA_Safe.ViewModels
             // so only visible entries are reported to the IO module.
             get
             { 
-                bool condition1 = (this.itemVis == Visibility.Visible);
-                if(!condition1) { 
+                bool isVisible = (this.itemVis == Visibility.Visible);
+                if(!isVisible) { 
                     return false; 
                 }else {
                     return par.IsModified; 
@@ -149,8 +149,8 @@ namespace ASDA_Safe.ViewModels
             // WordColor and error summaries ignore hidden entries.
             get
             {
-                bool condition1 = (this.ItemVisibilty == Visibility.Visible);
-                if (!condition1)
+                bool isVisible = (this.ItemVisibilty == Visibility.Visible);
+                if (!isVisible)
                     { return false; }
                 else { return par.IsSettingValError; }
             }
