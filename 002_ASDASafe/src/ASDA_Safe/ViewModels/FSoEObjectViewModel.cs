@@ -161,14 +161,14 @@ namespace ASDA_Safe.ViewModels
         public void UpdateObjectDesceiption()
         {
             {
-                string _item;
+                string key;
 
                 for (int i = 0; i < ObjectList.Count; i++)
                 {
                     // The lookup key is "Str" plus the parameter name. The current description is
                     // the fallback, so a missing key leaves the text unchanged.
-                    _item = "Str" + ObjectList[i].ParaName;
-                    ObjectList[i].Description = GlobalVar.LoadMessage(_item, ObjectList[i].Description);
+                    key = "Str" + ObjectList[i].ParaName;
+                    ObjectList[i].Description = GlobalVar.LoadMessage(key, ObjectList[i].Description);
                 }
             }
 
