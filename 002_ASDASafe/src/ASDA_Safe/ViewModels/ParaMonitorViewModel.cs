@@ -411,7 +411,7 @@ namespace ASDA_Safe.ViewModels
                 }
                 // The callback receives the list index, not the drive value.
                 if (pChangeItemFunEvent != null)
-                    pChangeItemFunEvent((int)index);
+                    pChangeItemFunEvent(index);
 
                 NotifyOfPropertyChange(() => RadioItemList);
                 return true;
