@@ -31,9 +31,9 @@ namespace ASDA_Safe.ViewModels
             // previous selection as it was.
             HasError = IsMcuValueDifferent;
             if (par.SettingVal == StoSettingVal)
-                _selectedIndex = 0;
+                _selectedIndex = (int)ActionIndex.ID_STO;
             else if (par.SettingVal == Ss1SettingVal)
-                _selectedIndex = 1;
+                _selectedIndex = (int)ActionIndex.ID_SS1;
 
             NotifyOfPropertyChange(() => ParaName);
             NotifyOfPropertyChange(() => SelectedIndex);
@@ -65,9 +65,9 @@ namespace ASDA_Safe.ViewModels
                 _selectedIndex = value;
                 if (IsEnable)
                 {
-                    if (value == 0)
+                    if (value == (int)ActionIndex.ID_STO)
                         par.SettingVal = StoSettingVal;
-                    else if (value == 1)
+                    else if (value == (int)ActionIndex.ID_SS1)
                         par.SettingVal = Ss1SettingVal;
                     // A selection is marked as modified only when it changes the stored value, so
                     // picking the same entry again has no effect.
