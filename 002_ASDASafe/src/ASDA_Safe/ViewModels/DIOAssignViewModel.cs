@@ -850,29 +850,29 @@ namespace ASDA_Safe.ViewModels
                 ValvoRix.DSI_CODE userInDSI4 = ValvoRix.DSI_CODE.NON;
                 ValvoRix.DSO_CODE usedDSO6 = ValvoRix.DSO_CODE.NON;
 
-                bool debugInfo;
-                if (!pDSIO_worker.Get_DSIFunction((ushort)DI_idx, out oldDSICode, ValvoRix.PAR_SURCE_TYPE.CONFIG, out debugInfo))
+                bool hasError;
+                if (!pDSIO_worker.Get_DSIFunction((ushort)DI_idx, out oldDSICode, ValvoRix.PAR_SURCE_TYPE.CONFIG, out hasError))
                 {
                     MessageBox.Show(GlobalVar.LoadMessage("msgCheckDSI_NG", "Error occurred check current DSI setting."), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                     debugMsg = "::ChangeDSI() : " + pDSIO_worker.GetDebugMsg();
                     GlobalVar.LogDebug(this.GetDebugMsg());
                     return false;
                 }
-                bool debugInfo2;
-                bool debugInfo3;
+                bool hasErrorDSI4;
+                bool hasErrorDSO6;
                 // With the auto home sensor on, DSIGBSE also claims input 4 and output 6 as
                 // SAFE_HOME, so both must be checked before anything is overwritten. Otherwise
                 // they stay NON and do not affect the test below.
                 if ((DSI_Code == ValvoRix.DSI_CODE.DSIGBSE)&&(AutoSetHomeSeosor))
                 {
-                    if (!pDSIO_worker.Get_DSIFunction((ushort)4, out userInDSI4, ValvoRix.PAR_SURCE_TYPE.CONFIG, out debugInfo2))
+                    if (!pDSIO_worker.Get_DSIFunction(4, out userInDSI4, ValvoRix.PAR_SURCE_TYPE.CONFIG, out hasErrorDSI4))
                     {
                         MessageBox.Show(GlobalVar.LoadMessage("msgCheckDSI_NG", "Error occurred check current DSI setting."), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                         debugMsg = "::ChangeDSI() : " + pDSIO_worker.GetDebugMsg();
                         GlobalVar.LogDebug(this.GetDebugMsg());
                         return false;
                     }
-                    if (!pDSIO_worker.Get_DSOFunction((ushort)6, out usedDSO6, ValvoRix.PAR_SURCE_TYPE.CONFIG, out debugInfo3))
+                    if (!pDSIO_worker.Get_DSOFunction(6, out usedDSO6, ValvoRix.PAR_SURCE_TYPE.CONFIG, out hasErrorDSO6))
                     {
                         MessageBox.Show(GlobalVar.LoadMessage("msgCheckDSO_NG", "Error occurred check current DSO setting."), GlobalVar.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                         debugMsg = "::ChangeDSI() : " + pDSIO_worker.GetDebugMsg();
@@ -959,18 +959,18 @@ namespace ASDA_Safe.ViewModels
             {
                 ValvoRix.DSO_CODE oldDSO_1 = ValvoRix.DSO_CODE.NON;
                 ValvoRix.DSO_CODE oldDSO_2 = ValvoRix.DSO_CODE.NON;
-                bool debugInfo_1;
-                if (!pDSIO_worker.Get_DSOFunction((ushort)DO_idx, out oldDSO_1, ValvoRix.PAR_SURCE_TYPE.CONFIG, out debugInfo_1))
+                bool hasError_1;
+                if (!pDSIO_worker.Get_DSOFunction((ushort)DO_idx, out oldDSO_1, ValvoRix.PAR_SURCE_TYPE.CONFIG, out hasError_1))
                 {
                     MessageBox.Show(GlobalVar.LoadMessage("msgCheckDSO_NG", "Error occurred check current DSO setting."), GlobalVar.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     debugMsg = "::ChangeDSO() : " + pDSIO_worker.GetDebugMsg();
                     GlobalVar.LogDebug(this.GetDebugMsg());
                     return false;
                 }
-                bool debugInfo_2;
+                bool hasError_2;
                 if (DSO_Code == ValvoRix.DSO_CODE.INTERLOCK)
                 {
-                    if (!pDSIO_worker.Get_DSOFunction((ushort)(DO_idx + 1), out oldDSO_2, ValvoRix.PAR_SURCE_TYPE.CONFIG, out debugInfo_2))
+                    if (!pDSIO_worker.Get_DSOFunction((ushort)(DO_idx + 1), out oldDSO_2, ValvoRix.PAR_SURCE_TYPE.CONFIG, out hasError_2))
                     {
                         MessageBox.Show(GlobalVar.LoadMessage("msgCheckDSO_NG", "Error occurred check current DSO setting."), GlobalVar.AppTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                         debugMsg = "::ChangeDSO() : " + pDSIO_worker.GetDebugMsg();
