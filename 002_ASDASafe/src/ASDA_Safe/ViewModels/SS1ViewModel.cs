@@ -63,13 +63,13 @@ namespace ASDA_Safe.ViewModels
             {
                 // The getter reads the activation flag from the device group each time, so the
                 // view never holds a stale copy.
-                _enableFunc = dev.ParaWorker.SafeParaGroupList[3].IsActivate;
+                _enableFunc = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1].IsActivate;
                 return _enableFunc;
             }
             set
             {
                 _enableFunc = value;
-                dev.ParaWorker.SafeParaGroupList[3].IsActivate = _enableFunc;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1].IsActivate = _enableFunc;
 
                 // Every component follows the function's enable state, except the brake delay.
                 // That one stays disabled and collapsed unless "with SBC" is selected.
@@ -328,26 +328,26 @@ namespace ASDA_Safe.ViewModels
             try
             {
                 //垂直頁面切換
-                TypeSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[7]);
+                TypeSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[7]);
                 TypeSetting.AddRadioItem("SS1 with Time Monitoring");
                 TypeSetting.AddRadioItem("SS1 with Deceleration");
                 // The stored parameter value is used directly as the radio index: 0 selects time
                 // monitoring and 1 selects deceleration monitoring.
-                TypeSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[3]._paraModelList[7].SettingVal);
+                TypeSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[7].SettingVal);
                 TypeSetting.SetChangeItemFunc(ChangePage_MonitorType);
                 TypeSetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ActivateItem(TypeSetting);
 
                 //垂直頁面切換
-                StopSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[8]);
+                StopSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[8]);
                 StopSetting.AddRadioItem("Stop by Drive");
                 StopSetting.AddRadioItem("Stop by Controller");
-                StopSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[3]._paraModelList[8].SettingVal);
+                StopSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[8].SettingVal);
                 StopSetting.SetChangeItemFunc(ChangeDeceleration);
                 StopSetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ActivateItem(StopSetting);
 
-                ActiveSBC = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[9]);
+                ActiveSBC = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[9]);
                 // The two SBC choices carry explicit raw values, so the written parameter is that
                 // value and not the radio index. Radio 0 is "with SBC" and radio 1 is "without
                 // SBC".
@@ -361,7 +361,7 @@ namespace ASDA_Safe.ViewModels
                 //Barke Time 特殊顯示
                 BarkeTimeFocus = Visibility.Collapsed;
                 // The brake delay edit box reads from parameter group 13, not the SS1 group 3.
-                BarkeTimeDelay = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[13]._paraModelList[0], false);
+                BarkeTimeDelay = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SBC]._paraModelList[0], false);
                 BarkeTimeDelay.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 BarkeTimeDelay.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ActivateItem(BarkeTimeDelay);
@@ -378,7 +378,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Decelelration to SBC10
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[0], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0], false)
                 });
                 // Each item holds two focus markers. Slot 0 is used by the chart without SBC and
                 // slot 1 by the chart with SBC (see ParaSetting_PreviewMouseDown). Both must
@@ -391,7 +391,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Time Monitoring to SBC10
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[1], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[1], false)
                 });
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
@@ -401,11 +401,11 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Acceleration to SBC10
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[2], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[2], true)
                 });
                 // The precision callback is set on the shared parameter model. The page-2 setup
                 // assigns the same callback to the same model again.
-                dev.ParaWorker.SafeParaGroupList[3]._paraModelList[2].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[2].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -416,9 +416,9 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Deceleration to SBC10          
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3], true)
                 });
-                dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 // Each item gets its own ParaUnitScalingViewModel, but all of them wrap parameter
@@ -426,7 +426,7 @@ namespace ASDA_Safe.ViewModels
                 // ModbusAddress.
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList[ItemList.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -438,7 +438,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Acc/Dec Time Limit to SBC10
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3])
+                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3])
                 });
                 // This calculator wraps the same parameter as the previous item,
                 // _paraModelList[3]. ChangeDeceleration shows only one of the two, depending on
@@ -447,7 +447,7 @@ namespace ASDA_Safe.ViewModels
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList[ItemList.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -465,7 +465,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Zero speed to First SBC10
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[4], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[4], false)
                 });
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
@@ -488,7 +488,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Decelelration to SBC20
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[0], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[0], false)
                 });
                 // Page 2 builds its own components over the same parameter models as page 1. Edits
                 // on either page change the same underlying value.
@@ -500,7 +500,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Time Monitoring to SBC20
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[1], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[1], false)
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
@@ -510,9 +510,9 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Acceleration to SBC20
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[2], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[2], true)
                 });
-                dev.ParaWorker.SafeParaGroupList[3]._paraModelList[2].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[2].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ItemList_2[ItemList_2.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -524,14 +524,14 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Deceleration to SBC20               
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3], true)
                 });
-                dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList_2[ItemList_2.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -543,13 +543,13 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Acc/Dec Time Limit to SBC20
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[3])
+                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3])
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList_2[ItemList_2.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -566,7 +566,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Zero speed to First SBC20
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[4], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[4], false)
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
@@ -577,7 +577,7 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Torque to First SBC10
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[6], false)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[6], false)
                 });
                 // In ItemList_2, indices 0–5 mirror ItemList. They are followed by 6 torque, 7
                 // torque gradient and 8 torque decrease time, all over _paraModelList[6] and [5].
@@ -590,14 +590,14 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Torque Decrease Gradient to First SBC10
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[5], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[5], true)
                 });
-                dev.ParaWorker.SafeParaGroupList[3]._paraModelList[5].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
+                dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[5].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList_2[ItemList_2.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -609,13 +609,13 @@ namespace ASDA_Safe.ViewModels
                 //SS1 Torque Decrease Time Limit to First SBC10
                 ItemList_2.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[5])
+                    UISetting = new ParaEditBoxAccCalViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[5])
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 if (dev.SupportFunctionList[1] >= 2)
                 {
-                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[3]._paraModelList[10]));
+                    ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
                 }
                 ItemList_2[ItemList_2.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -642,7 +642,7 @@ namespace ASDA_Safe.ViewModels
 
                 // Assigning through the setter pushes the stored activation state to every
                 // component, and applies brake delay visibility from the SBC choice.
-                EnableFunc = dev.ParaWorker.SafeParaGroupList[3].IsActivate;
+                EnableFunc = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1].IsActivate;
                 return true;
             }
             catch (Exception e)
