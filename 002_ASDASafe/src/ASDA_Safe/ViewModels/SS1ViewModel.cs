@@ -339,10 +339,10 @@ namespace ASDA_Safe.ViewModels
                 ActivateItem(TypeSetting);
 
                 //垂直頁面切換
-                StopSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[8]);
+                StopSetting = new ParaRadioViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[(int)SAFETY_COMMON_PARA.COMMON_StopMode]);
                 StopSetting.AddRadioItem("Stop by Drive");
                 StopSetting.AddRadioItem("Stop by Controller");
-                StopSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[8].SettingVal);
+                StopSetting.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[(int)SAFETY_COMMON_PARA.COMMON_StopMode].SettingVal);
                 StopSetting.SetChangeItemFunc(ChangeDeceleration);
                 StopSetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ActivateItem(StopSetting);
@@ -351,7 +351,7 @@ namespace ASDA_Safe.ViewModels
                 // The two SBC choices carry explicit raw values, so the written parameter is that
                 // value and not the radio index. Radio 0 is "with SBC" and radio 1 is "without
                 // SBC".
-                ActiveSBC.AddRadioItem(GlobalVar.LoadMessage("StrSS1-P9_1", "with SBC"), 1717567489L);
+                ActiveSBC.AddRadioItem(GlobalVar.LoadMessage("StrSS1-P9_1", "with SBC"), (long)STO_SWITCH.ENABLE);
                 ActiveSBC.AddRadioItem(GlobalVar.LoadMessage("StrSS1-P9_2", "without SBC"), 0L);
                 ActiveSBC.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
                 ActiveSBC.SetChangeItemFunc(ChangePage_ActiveSBC);
@@ -424,7 +424,7 @@ namespace ASDA_Safe.ViewModels
                 // Each item gets its own ParaUnitScalingViewModel, but all of them wrap parameter
                 // 10. That shared register is what ParaItemAutoScaling matches on by
                 // ModbusAddress.
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList[ItemList.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
@@ -445,7 +445,7 @@ namespace ASDA_Safe.ViewModels
                 // the device's deceleration calculation method.
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList[ItemList.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
@@ -529,7 +529,7 @@ namespace ASDA_Safe.ViewModels
                 dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[3].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
@@ -547,7 +547,7 @@ namespace ASDA_Safe.ViewModels
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
@@ -595,7 +595,7 @@ namespace ASDA_Safe.ViewModels
                 dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[5].Get_CurrentPrecisionTypeFunc = dev.ParaWorker.unitScaling.GetPrecisionType;
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
@@ -613,7 +613,7 @@ namespace ASDA_Safe.ViewModels
                 });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(RefreshAllFuncStatusHandle);
-                if (dev.SupportFunctionList[1] >= 2)
+                if (dev.SupportFunctionList[(int)SAFETY_FUNCTION.SS1] >= 2)
                 {
                     ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.SS1]._paraModelList[10]));
                     ItemList_2[ItemList_2.Count - 1].UISetting.SetUnitExponentComponent(ExponentList[ExponentList.Count - 1]);
