@@ -264,11 +264,11 @@ namespace ASDA_Safe.ViewModels
                 // rebuilds the items instead of appending duplicates.
                 ItemList.Clear();
 
-                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[0], true) });
+                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_SPEED], true) });
                 // Entries 0 and 4 are built with the second argument true. They get a precision
                 // callback and pulse/user-unit converters from the unit scaling object, so they
                 // follow unit changes; entries 1 to 3 get none.
-                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[0].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
+                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_SPEED].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 // Each tab-1 item gets one focus slot. ParaSetting_PreviewMouseDown indexes it
@@ -278,27 +278,27 @@ namespace ASDA_Safe.ViewModels
                 ((ParaEditBoxViewModel)ItemList[ItemList.Count - 1].UISetting).ConvertPulseToUserUnitEvent = new ParaEditBoxViewModel.ConvertPulseToUserUnitFunc(dev.ParaWorker.unitScaling.ConvertPulseToScaling);
                 ((ParaEditBoxViewModel)ItemList[ItemList.Count - 1].UISetting).ConvertUserUnittoPulseEvent = new ParaEditBoxViewModel.ConvertUserUnittoPulseFunc(dev.ParaWorker.unitScaling.ConvertScaledToPulse);
 
-                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[1], false) });
+                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_STOP_MODE], false) });
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
 
-                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[2], false) });
+                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_STOP_DECSPEED_CONFIRM], false) });
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
 
-                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[3], false) });
+                ItemList.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_STOP_TARGETSPEED], false) });
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
 
                 ItemList.Add(new ParaSettingItem()
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[4], true),
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_STOP_TIME], true),
                     FocusImg = new Image()
                 });
-                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[4].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
+                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_STOP_TIME].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 ItemList[ItemList.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].TabImgParaFocusList.Add(Visibility.Hidden);
@@ -307,7 +307,7 @@ namespace ASDA_Safe.ViewModels
 
                 // Entry 5 is the error-reaction selector. It has no error handler and no focus
                 // slot, and only items of type ParaEditBoxViewModel take part in focus handling.
-                ItemList.Add(new ParaSettingItem() { UISetting = new ParaErrorReactionViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[5]) });
+                ItemList.Add(new ParaSettingItem() { UISetting = new ParaErrorReactionViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS)]._paraModelList[(int)SafeParaCode.SLSR_1_ERROR_REACTION]) });
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList[ItemList.Count - 1].UISetting.JumpToPageFunc = JumpToPageFuncHandle;
 
@@ -326,36 +326,36 @@ namespace ASDA_Safe.ViewModels
 
                 // Tab-2 items mirror tab 1 entry for entry, but they are built from group SLS_2
                 // and do not get focus slots.
-                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[0], true) });
-                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[0].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
+                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_SPEED], true) });
+                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_SPEED].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ((ParaEditBoxViewModel)ItemList_2[ItemList_2.Count - 1].UISetting).ConvertPulseToUserUnitEvent = new ParaEditBoxViewModel.ConvertPulseToUserUnitFunc(dev.ParaWorker.unitScaling.ConvertPulseToScaling);
                 ((ParaEditBoxViewModel)ItemList_2[ItemList_2.Count - 1].UISetting).ConvertUserUnittoPulseEvent = new ParaEditBoxViewModel.ConvertUserUnittoPulseFunc(dev.ParaWorker.unitScaling.ConvertScaledToPulse);
 
-                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[1], false) });
+                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_STOP_MODE], false) });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
 
-                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[2], false) });
+                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_STOP_DECSPEED_CONFIRM], false) });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
 
-                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[3], false) });
+                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_STOP_TARGETSPEED], false) });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
 
                 ItemList_2.Add(new ParaSettingItem()
                 {
-                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[4], true)
+                    UISetting = new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_STOP_TIME], true)
                 });
-                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[4].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
+                dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_STOP_TIME].Get_CurrentPrecisionTypeFunc = new SM_ParaModel.Get_CurrentPrecisionType(dev.ParaWorker.unitScaling.GetPrecisionType);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemErrorEventFunc = new ParaItemBase.PatItemErrorEvent(this.ErrorHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ((ParaEditBoxViewModel)ItemList_2[ItemList_2.Count - 1].UISetting).ConvertPulseToUserUnitEvent = new ParaEditBoxViewModel.ConvertPulseToUserUnitFunc(dev.ParaWorker.unitScaling.ConvertPulseToScaling);
                 ((ParaEditBoxViewModel)ItemList_2[ItemList_2.Count - 1].UISetting).ConvertUserUnittoPulseEvent = new ParaEditBoxViewModel.ConvertUserUnittoPulseFunc(dev.ParaWorker.unitScaling.ConvertScaledToPulse);
 
-                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaErrorReactionViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[5]) });
+                ItemList_2.Add(new ParaSettingItem() { UISetting = new ParaErrorReactionViewModel(dev.ParaWorker.SafeParaGroupList[((int)ParaGroupCode.SLS_2)]._paraModelList[(int)SafeParaCode.SLSR_2_ERROR_REACTION]) });
                 ItemList_2[ItemList_2.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
                 ItemList_2[ItemList_2.Count - 1].UISetting.JumpToPageFunc = JumpToPageFuncHandle;
 
