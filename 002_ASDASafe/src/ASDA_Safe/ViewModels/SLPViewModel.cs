@@ -226,7 +226,7 @@ namespace ASDA_Safe.ViewModels
                 // it only requests refreshes.
                 ItemList.Add(new ParaSettingItem
                 {
-                    UISetting = new ParaMonitorViewModel(dev, dev.ParaWorker.HiddenParaGroupList[14]._paraModelList[(int)PARA_ID_HIDDEN.Origin_Current_STO_Status]),
+                    UISetting = new ParaMonitorViewModel(dev, dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.MONITOR]._paraModelList[(int)PARA_ID_HIDDEN.Origin_Current_STO_Status]),
                 });
 
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = new ParaItemBase.ParItemRefreshEvent(this.RefreshAllFuncStatusHandle);
