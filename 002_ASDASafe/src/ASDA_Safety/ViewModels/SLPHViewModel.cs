@@ -224,7 +224,7 @@ namespace ASDA_Safety.ViewModels
                 HomeMethod.AddRadioItem("Current Position");
                 // The initial radio selection comes from the stored setting value. It is made
                 // before Change_HomeMethod is registered as the change handler.
-                HomeMethod.SetSelectedRadio((int)((ValvoRix.Models.SM_ItemModel)dev.ParaWorker.SafeParaGroupList[(int)SafeParaGroupType.SLPH - 1]._paraModelList[6]).SettingVal);
+                HomeMethod.SetSelectedRadio((int)dev.ParaWorker.SafeParaGroupList[(int)SafeParaGroupType.SLPH - 1]._paraModelList[6].SettingVal);
                 HomeMethod.SetChangeItemFunc(Change_HomeMethod);
                 HomeMethod.ParItemRefreshEventFunc = RefreshAllFuncStatusHandle;
                 this.ActivateItem(HomeMethod);

@@ -53,7 +53,7 @@ namespace ASDA_Safety.ViewModels
         {
             // Distance per motor turn is entry 5 divided by entry 2 of group 1. For example, 10000
             // / 4000 gives "2.500". A zero in entry 2 throws a DivideByZeroException.
-            decimal DistancePerMotorTurn = ((decimal)((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal / (decimal)((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2]).SettingVal);
+            decimal DistancePerMotorTurn = ((decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal / (decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal);
             ApplicationScalingStr = DistancePerMotorTurn.ToString("f3");
         }
 
@@ -64,14 +64,14 @@ namespace ASDA_Safety.ViewModels
         /// </summary>
         void BackupSetting()
         {
-            Backup[0] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal;
-            Backup[1] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal;
-            Backup[2] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal;
-            Backup[3] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal;
-            BackupModified[0] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified;
-            BackupModified[1] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified;
-            BackupModified[2] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified;
-            BackupModified[3] = ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).IsModified;
+            Backup[0] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal;
+            Backup[1] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal;
+            Backup[2] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal;
+            Backup[3] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal;
+            BackupModified[0] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified;
+            BackupModified[1] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified;
+            BackupModified[2] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified;
+            BackupModified[3] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].IsModified;
         }
 
         /// <summary>
@@ -80,18 +80,18 @@ namespace ASDA_Safety.ViewModels
         /// </summary>
         void RestoreSetting()
         {
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal = Backup[0];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).SettingVal_B = Backup[0];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1]).IsModified = BackupModified[0];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal = Backup[1];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).SettingVal_B = Backup[1];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4]).IsModified = BackupModified[1];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal = Backup[2];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).SettingVal_B = Backup[2];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5]).IsModified = BackupModified[2];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal = Backup[3];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).SettingVal_B = Backup[3];
-            ((SM_ItemModel)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0]).IsModified = BackupModified[3];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal = Backup[0];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal_B = Backup[0];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified = BackupModified[0];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal = Backup[1];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal_B = Backup[1];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified = BackupModified[1];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal = Backup[2];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal_B = Backup[2];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified = BackupModified[2];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal = Backup[3];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal_B = Backup[3];
+            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].IsModified = BackupModified[3];
         }
 
         /// <summary>
@@ -307,8 +307,8 @@ namespace ASDA_Safety.ViewModels
             }
             // Upper bound in display units; the raw limit is stored ×1000, so a raw maximum of
             // 5000 allows 5.000 here.
-            decimal maxVal = ((decimal)((SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).RawMaxVal/(decimal)1000);
-            decimal minVal = ((decimal)((SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).RawMinVal/(decimal)1000);
+            decimal maxVal = ((decimal)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].RawMaxVal/(decimal)1000);
+            decimal minVal = ((decimal)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].RawMinVal/(decimal)1000);
             if (parVal > maxVal || parVal < minVal)
             {
                 AppScalingHasError = true;
@@ -324,8 +324,8 @@ namespace ASDA_Safety.ViewModels
                 NotifyOfPropertyChange(() => ApplicationScalingStr);
 
                 // write to ScaleFactorGroupList  parVal * 1000 
-                ((SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal = (long)(parVal * 1000);
-                ((SM_ItemModel)dev.ParaWorker.unitScaling.ScaleFactorGroupList[5]).SettingVal_B =(long)(parVal * 1000);
+                dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal = (long)(parVal * 1000);
+                dev.ParaWorker.unitScaling.ScaleFactorGroupList[5].SettingVal_B =(long)(parVal * 1000);
             }
             NotifyOfPropertyChange(() => ApplicationScalingWordColor);
         }
