@@ -292,7 +292,7 @@ namespace ASDA_Safety.ViewModels
                 // Item 4 is a monitor of the homing error status. Its unit exponent comes from
                 // parameter 9 of SafeParaGroupList[1].
                 ItemList.Add(new ParaSettingItem() { UISetting = new ParaMonitorViewModel(dev, dev.ParaWorker.HiddenParaGroupList[(int)HiddenParaGroupType.FeedbackAB - 1]._paraModelList[(int)FeedbackABParaType.HomingErrorStatus - 1]) });
-                this.ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[9]));
+                this.ExponentList.Add(new ParaUnitScalingViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[9]));
                 ItemList[ItemList.Count - 1].UISetting.SetUnitExponentComponent(this.ExponentList[this.ExponentList.Count - 1]);
                 ItemList[ItemList.Count - 1].UISetting.ParItemRefreshEventFunc = RefreshAllFuncStatusHandle;
                 ItemList[ItemList.Count - 1].UISetting.AutoScalingEventFunc = ParaItemAutoScaling;

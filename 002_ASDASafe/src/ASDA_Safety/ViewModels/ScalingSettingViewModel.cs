@@ -53,7 +53,7 @@ namespace ASDA_Safety.ViewModels
         {
             // Distance per motor turn is entry 5 divided by entry 2 of group 1. For example, 10000
             // / 4000 gives "2.500". A zero in entry 2 throws a DivideByZeroException.
-            decimal DistancePerMotorTurn = ((decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal / (decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal);
+            decimal DistancePerMotorTurn = ((decimal)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingVal / (decimal)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[2].SettingVal);
             ApplicationScalingStr = DistancePerMotorTurn.ToString("f3");
         }
 
@@ -64,14 +64,14 @@ namespace ASDA_Safety.ViewModels
         /// </summary>
         void BackupSetting()
         {
-            Backup[0] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal;
-            Backup[1] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal;
-            Backup[2] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal;
-            Backup[3] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal;
-            BackupModified[0] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified;
-            BackupModified[1] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified;
-            BackupModified[2] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified;
-            BackupModified[3] = dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].IsModified;
+            Backup[0] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].SettingVal;
+            Backup[1] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].SettingVal;
+            Backup[2] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingVal;
+            Backup[3] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0].SettingVal;
+            BackupModified[0] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].IsModified;
+            BackupModified[1] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].IsModified;
+            BackupModified[2] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].IsModified;
+            BackupModified[3] = dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0].IsModified;
         }
 
         /// <summary>
@@ -80,18 +80,18 @@ namespace ASDA_Safety.ViewModels
         /// </summary>
         void RestoreSetting()
         {
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal = Backup[0];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].SettingVal_B = Backup[0];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified = BackupModified[0];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal = Backup[1];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].SettingVal_B = Backup[1];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified = BackupModified[1];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal = Backup[2];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal_B = Backup[2];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified = BackupModified[2];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal = Backup[3];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].SettingVal_B = Backup[3];
-            dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0].IsModified = BackupModified[3];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].SettingVal = Backup[0];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].SettingVal_B = Backup[0];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].IsModified = BackupModified[0];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].SettingVal = Backup[1];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].SettingVal_B = Backup[1];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].IsModified = BackupModified[1];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingVal = Backup[2];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingVal_B = Backup[2];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].IsModified = BackupModified[2];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0].SettingVal = Backup[3];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0].SettingVal_B = Backup[3];
+            dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0].IsModified = BackupModified[3];
         }
 
         /// <summary>
@@ -103,10 +103,10 @@ namespace ASDA_Safety.ViewModels
         {
             try
             {
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0], false));
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1], false));
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4], false));
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5], false));
 
                 for (int i = 0; i < ItemList.Count; i++)
                 {
