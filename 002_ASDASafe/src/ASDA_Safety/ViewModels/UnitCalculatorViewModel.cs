@@ -129,8 +129,7 @@ namespace ASDA_Safety.ViewModels
             // that starts with a digit; together with the Space block in PreviewKeyDown it keeps
             // the boxes numeric while typing.
             Regex regex = new Regex("^[0-9]");
-            var reulst = regex.IsMatch(e.Text);
-            if (!reulst) e.Handled = true;
+            if (!regex.IsMatch(e.Text)) e.Handled = true;
         }
 
         public void PosParVal_KeyDown(object sender, KeyEventArgs e)
