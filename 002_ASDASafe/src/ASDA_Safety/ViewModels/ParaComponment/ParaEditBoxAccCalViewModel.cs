@@ -541,16 +541,16 @@ namespace ASDA_Safety.ViewModels.ParaComponment
 
             HasTimeValError = false;
 
-            long ParaVal = 0;
+            long timeVal = 0;
 
-            if (ConvertParaStrToParaVal(txt.Text, out ParaVal) == false)
+            if (ConvertParaStrToParaVal(txt.Text, out timeVal) == false)
             {
                 HasTimeValError = true;
                 TimeValToolTipStr = GlobalVar.LoadMessage("msgInvalidInput", "Invalid input.");
                 return;
             }
 
-            if (ParaVal < TimeMin || ParaVal > TimeMax)
+            if (timeVal < TimeMin || timeVal > TimeMax)
             {
                 HasTimeValError = true;
                 TimeValToolTipStr = GlobalVar.LoadMessage("msgRange", "Range") + " : " + TimeMin.ToString() + " ~ " + TimeMax.ToString();
@@ -563,7 +563,7 @@ namespace ASDA_Safety.ViewModels.ParaComponment
             if (isEditing == true) return;
             // Order matters: write to the model, reformat the text from the model, raise the model
             // event, and only then recompute acc from the reformatted text.
-            par.JumpTime = ParaVal;
+            par.JumpTime = timeVal;
             TimeValStr = par.JumpTimeStr;
             ((SM_ParaModel)par).UpdateJumoTimeEvent();
             CalAccToPulseUseGUI();
@@ -581,16 +581,16 @@ namespace ASDA_Safety.ViewModels.ParaComponment
 
             HasSpeedValError = false;
 
-            decimal ParaVal = 0;
+            decimal speedVal = 0;
 
-            if (ConvertScaledStrToVal(txt.Text, out ParaVal) == false)
+            if (ConvertScaledStrToVal(txt.Text, out speedVal) == false)
             {
                 HasSpeedValError = true;
                 SpeedValToolTipStr = GlobalVar.LoadMessage("msgInvalidInput", "Invalid input.");
                 return;
             }
 
-            if (ParaVal < SpeedMin || ParaVal > SpeedMax)
+            if (speedVal < SpeedMin || speedVal > SpeedMax)
             {
                 HasSpeedValError = true;
                 SpeedValToolTipStr = GlobalVar.LoadMessage("msgRange", "Range") + " : " + SpeedMin.ToString() + " ~ " + SpeedMax.ToString();
@@ -600,7 +600,7 @@ namespace ASDA_Safety.ViewModels.ParaComponment
             // Same deferral as for the time box: while the box has focus, nothing is committed to
             // the model.
             if (isEditing == true) return;
-            par.JumpSpeed = ParaVal;
+            par.JumpSpeed = speedVal;
             SpeedValStr = par.JumpSpeedStr;
             ((SM_ParaModel)par).UpdateJumpSpeedEvent();
             CalAccToPulseUseGUI();
