@@ -111,7 +111,7 @@ namespace ASDA_Safe.ViewModels
                 _objList.Clear();
 
                 //連線狀態-Output
-                _objList.Add(new FSoEObjModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[8], "0x3810.1"));
+                _objList.Add(new FSoEObjModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[8], "0x3810.1"));
                 #endregion
 
                 #region 輸入

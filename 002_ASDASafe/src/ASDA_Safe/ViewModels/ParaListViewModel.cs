@@ -591,7 +591,7 @@ namespace ASDA_Safe.ViewModels
             }
             else if (SelectedPara.AppGroupIndex == 83)
             {
-                retVal = dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[19]);
+                retVal = dev.ParaWorker.ReadParaGroupImage(dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ICT]);
             }
             else if (SelectedPara.AppGroupIndex >= 80 && SelectedPara.AppGroupIndex < 83)
             {
@@ -629,7 +629,7 @@ namespace ASDA_Safe.ViewModels
             }
             else if (SelectedPara.AppGroupIndex == 83)
             {
-                retVal = dev.ParaWorker.DownloadParaGroup(dev.ParaWorker.HiddenParaGroupList[19]);
+                retVal = dev.ParaWorker.DownloadParaGroup(dev.ParaWorker.HiddenParaGroupList[(int)HIDE_GROUP_NAME.ICT]);
             }
             else if (SelectedPara.AppGroupIndex >= 80 && SelectedPara.AppGroupIndex < 83)
             {

@@ -27,7 +27,7 @@ namespace ASDA_Safe.ViewModels
             {
                 // Shown only for a rotary motor (MT_R) whose entry at index 1 of safety group 1
                 // differs from its default; that entry is also the second edit box in ItemList.
-                return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
+                return dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -36,7 +36,7 @@ namespace ASDA_Safe.ViewModels
         {
             get
             {
-                return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
+                return dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4].IsModified && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -47,8 +47,8 @@ namespace ASDA_Safe.ViewModels
             {
                 // Indices 5 and 2 are the same entries that ApplicationScalingStr divides, so this
                 // marker appears when either half of that ratio has been changed.
-                return (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].IsModified
-                        || dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].IsModified) && dev.MotorType == MOTOR_TYPE.MT_R
+                return (dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].IsModified
+                        || dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[2].IsModified) && dev.MotorType == MOTOR_TYPE.MT_R
                     ? Visibility.Visible : Visibility.Collapsed;
             }
         }
@@ -317,9 +317,9 @@ namespace ASDA_Safe.ViewModels
             {
                 // The edit boxes show entries 0, 1 and 4 of safety group 1, in that order.
                 // LinearMotorModeDisplay relies on this order because it skips index 0.
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[0], false));
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[1], false));
-                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[1]._paraModelList[4], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[0], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[1], false));
+                ItemList.Add(new ParaEditBoxViewModel(dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[4], false));
 
                 for (int i = 0; i < ItemList.Count; i++)
                 {
@@ -417,14 +417,14 @@ namespace ASDA_Safe.ViewModels
             get
             {
                 // 兼容BUG: N1.0 -> N2.0
-                if (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal == 1000)
+                if (dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[2].SettingVal == 1000)
                 {
-                    return (dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingVal /
-                        (decimal)dev.ParaWorker.SafeParaGroupList[1]._paraModelList[2].SettingVal).ToString("f3");
+                    return (dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingVal /
+                        (decimal)dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[2].SettingVal).ToString("f3");
                 }
                 else
                 {
-                    return dev.ParaWorker.SafeParaGroupList[1]._paraModelList[5].SettingValStr;
+                    return dev.ParaWorker.SafeParaGroupList[(int)SAFE_GROUP_NAME.RATIO]._paraModelList[5].SettingValStr;
                 }
             }
             // Empty setter: the value is always derived, so writes from a binding are dropped.

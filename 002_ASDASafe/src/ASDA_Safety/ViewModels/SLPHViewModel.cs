@@ -371,10 +371,10 @@ namespace ASDA_Safety.ViewModels
                     // The home sensor method uses fixed channels: input 4 for HomeSensor and
                     // output 6 for HomingComplete. The functions now on those channels are read
                     // first.
-                    dev.DIOWorker.Get_DSIFunction((ushort)4, out _selDSIFuncIdx, PAR_SURCE_TYPE.SM, out isAllwaysOn_sel);
+                    dev.DIOWorker.Get_DSIFunction(4, out _selDSIFuncIdx, PAR_SURCE_TYPE.SM, out isAllwaysOn_sel);
                     DSO_CODE _selDSOFuncIdx;
                     bool isAllwaysOn2_sel;
-                    dev.DIOWorker.Get_DSOFunction((ushort)6, out _selDSOFuncIdx, PAR_SURCE_TYPE.SM, out isAllwaysOn2_sel);
+                    dev.DIOWorker.Get_DSOFunction(6, out _selDSOFuncIdx, PAR_SURCE_TYPE.SM, out isAllwaysOn2_sel);
 
                     // If either channel already carries a different function, the home sensor
                     // signals are not forced onto it. The current SLPH input selection is cleared
@@ -390,8 +390,8 @@ namespace ASDA_Safety.ViewModels
                     {
                         // Both channels are free or already hold the home sensor signals, so they
                         // are assigned directly.
-                        dev.DIOWorker.Set_DSIFunction((ushort)4, DSI_CODE.HomeSensor);
-                        dev.DIOWorker.Set_DSOFunction((ushort)6, DSO_CODE.HomingComplete);
+                        dev.DIOWorker.Set_DSIFunction(4, DSI_CODE.HomeSensor);
+                        dev.DIOWorker.Set_DSOFunction(6, DSO_CODE.HomingComplete);
                     }
                 }
             }
